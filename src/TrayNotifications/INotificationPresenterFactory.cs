@@ -1,0 +1,7 @@
+namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
+{
+    public interface INotificationPresenterFactory
+    {
+        INotificationPresenter CreateNotificationPresenter();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
+{
+    public enum NotificationType
+    {
+        Info,
+        Warning
+    }
+}
