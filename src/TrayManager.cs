@@ -20,8 +20,11 @@ using Tobii.EyeX.Interaction.Tray.TrayIcon;
 using Tobii.EyeX.Interaction.Tray.TrayMenu;
 using Tobii.EyeX.Interaction.Tray.TrayNotifications;
 using Tobii.EyeX.Interaction.Tray.TrayPanel;
+using Tobii.EyeX.Interaction.Tray.Updates;
 using Tobii.EyeX.Interaction.Tray.Utils;
 using Tobii.EyeX.Interaction.Tray.Vouchers;
+using IApplicationManager = Tobii.EyeX.Interaction.Tray.Applications.IApplicationManager;
+using ApplicationState = Tobii.EyeX.Interaction.Tray.Applications.ApplicationState;
 using Tobii.Common.Logging;
 using Tobii.Common.Processes;
 
@@ -50,6 +53,8 @@ namespace Tobii.EyeX.Interaction.Tray {
         private readonly IPreSetupNotificationsManager _preSetupNotificationsManager;
         private readonly INonCriticalNotificationScheduler _nonCriticalNotificationScheduler;
         private readonly ISignalNotificationsManager _signalNotificationsManager;
+        private readonly IUpdateNotifier _updateNotifier;
+        private readonly IWaitHandleUpdateCheck _waitHandleUpdateCheck;
 
         private bool _rootViewDisplayed;
         private readonly AutoResetEvent _autoResetEvent = new AutoResetEvent(false);
@@ -78,7 +83,9 @@ namespace Tobii.EyeX.Interaction.Tray {
                            ITrayPanelMessageBoardManager trayPanelMessageBoardManager, 
                            IPreSetupNotificationsManager preSetupNotificationsManager,
                            INonCriticalNotificationScheduler nonCriticalNotificationScheduler,
-                           ISignalNotificationsManager signalNotificationsManager) {
+                           ISignalNotificationsManager signalNotificationsManager,
+                           IUpdateNotifier updateNotifier,
+                           IWaitHandleUpdateCheck waitHandleUpdateCheck) {
             _blackBarsSelectionManager = blackBarsSelectionManager;
             _trayFeatureAvailabilityManager = trayFeatureAvailabilityManager;
             _voucherManager = voucherManager;
@@ -100,6 +107,8 @@ namespace Tobii.EyeX.Interaction.Tray {
             _notificationManager = notificationManager;
             _cancellationToken = _tokenSource.Token;
             _signalNotificationsManager = signalNotificationsManager;
+            _updateNotifier = updateNotifier;
+            _waitHandleUpdateCheck = waitHandleUpdateCheck;
 
             _oobManager.OobVisibleChanged += oobManager_OobVisibleChanged;
         }
@@ -133,6 +142,8 @@ namespace Tobii.EyeX.Interaction.Tray {
 
             _blackBarsSelectionManager.Run();
             _voucherManager.Run();
+            _updateNotifier.Run();
+            _waitHandleUpdateCheck.Start();
             
             _trayPanelMessageBoardManager.Run();
 
@@ -227,7 +238,7 @@ namespace Tobii.EyeX.Interaction.Tray {
                     // the application shuts down.
                     Task.Delay(100).ContinueWith(task1 => {
                         this.LogInfo("Application shutdown - Shutdown!");
-                        Execute.OnUIThreadAsync(() => System.Windows.Application.Current.Shutdown());
+                        Execute.OnUIThreadAsync(async () => System.Windows.Application.Current.Shutdown());
                     });
                 }
             }, TaskCreationOptions.LongRunning);
@@ -323,6 +334,8 @@ namespace Tobii.EyeX.Interaction.Tray {
             _blackBarsSelectionManager.Halt();
             _trayFeatureAvailabilityManager.Halt();
             _voucherManager.Halt();
+            _updateNotifier.Halt();
+            _waitHandleUpdateCheck.Stop();
             _oobManager.Halt();
             _trayStateProvider.Halt();
             _trayPanelMessageBoardManager.Halt();
@@ -360,7 +373,7 @@ namespace Tobii.EyeX.Interaction.Tray {
             // The first open raises DisplayRootView so the root view is created. Later opens only
             // show the existing panel on the UI thread.
             if (_rootViewDisplayed) {
-                Execute.OnUIThreadAsync(() => {
+                Execute.OnUIThreadAsync(async () => {
                     this.LogInfo("OpenTrayPanel - Open tray panel");
                     _trayPanel.Show();
                 });
@@ -391,7 +404,7 @@ namespace Tobii.EyeX.Interaction.Tray {
                 Task.Delay(100).ContinueWith(t => {
                     Execute.OnUIThread(Halt);
                     Task.WaitAll(_applicationHandler.StopAllApplications());
-                    Execute.OnUIThreadAsync(() => System.Windows.Application.Current.Shutdown());
+                    Execute.OnUIThreadAsync(async () => System.Windows.Application.Current.Shutdown());
                 });
             }
         }

@@ -19,6 +19,9 @@ namespace Tobii.EyeX.Interaction.Tray
         Error,
         Strobe,
         FirmwareUpdateInProgress,
-        NoDisplaySetupAndNoCalibrationProfile
+        NoDisplaySetupAndNoCalibrationProfile,
+        Hidden,
+        TrackingLost,
+        WelcomeAllUser
     }
 }

@@ -408,7 +408,7 @@ namespace Tobii.EyeX.Interaction.Tray
 
 						break;
 					case EyeTrackingDeviceStatus.DeviceValid:
-						TrayState = _eyeTrackingEnabled ? TrayState.Hidden : TrayState.NotTracking;
+						TrayState = _eyeTrackingEnabled ? TrayState.Hidden : TrayState.TrackingDisabled;
 						break;
 					case EyeTrackingDeviceStatus.Pending:
 						TrayState = TrayState.Initializing;
@@ -425,13 +425,13 @@ namespace Tobii.EyeX.Interaction.Tray
 
 						break;
 					case EyeTrackingDeviceStatus.ConfiguringDevice:
-						TrayState = _eyeTrackingEnabled ? TrayState.Calibrating : TrayState.NotTracking;
+						TrayState = _eyeTrackingEnabled ? TrayState.Configuring : TrayState.TrackingDisabled;
 						break;
 					case EyeTrackingDeviceStatus.ColdStart:
-						TrayState = _eyeTrackingEnabled ? TrayState.GettingReady : TrayState.NotTracking;
+						TrayState = _eyeTrackingEnabled ? TrayState.Initializing : TrayState.TrackingDisabled;
 						break;
 					case EyeTrackingDeviceStatus.Recovery:
-						TrayState = _eyeTrackingEnabled ? TrayState.TrackingLost : TrayState.NotTracking;
+						TrayState = _eyeTrackingEnabled ? TrayState.TrackingLost : TrayState.TrackingDisabled;
 						break;
 					case EyeTrackingDeviceStatus.DeviceNotConnected:
 					case EyeTrackingDeviceStatus.TrackingOtherApp:
@@ -469,10 +469,10 @@ namespace Tobii.EyeX.Interaction.Tray
 				case EyeTrackingConfigurationStatus.UserNotPresent:
 					// With no user present, existing profiles mean the user can pick one; none
 					// means a profile must be created first.
-					TrayState = _profiles.Any() ? TrayState.WelcomeAllUser : TrayState.NoTrackingProfiles;
+					TrayState = _profiles.Any() ? TrayState.WelcomeAllUser : TrayState.NoCalibrationProfile;
 					break;
 				case EyeTrackingConfigurationStatus.UserNotCalibrated:
-					TrayState = string.IsNullOrEmpty(_profileName) ? TrayState.WelcomeNoUser : TrayState.WelcomeUser;
+					TrayState = string.IsNullOrEmpty(_profileName) ? TrayState.NoCalibrationProfile : TrayState.InvalidCalibration;
 					break;
 				case EyeTrackingConfigurationStatus.WrongTrackerCalibrationState:
 					TrayState = TrayState.Error;

@@ -40,7 +40,10 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
 				{TobiiApplication.EngineCore, interactionEngineStarter},
 				{TobiiApplication.TobiiTray, new DefaultTobiiApplicationStarter(TobiiApplication.TobiiTray)},
 				{TobiiApplication.GameHub, new IntroAndOverviewStarter(TobiiApplication.GameHub)},
-				{TobiiApplication.GameHubCalibration, new IntroAndOverviewStarter(TobiiApplication.GameHubCalibration)}
+				{TobiiApplication.GameHubCalibration, new IntroAndOverviewStarter(TobiiApplication.GameHubCalibration)},
+				{TobiiApplication.Intro, new IntroAndOverviewStarter(TobiiApplication.GameHubIntroVideo)},
+				{TobiiApplication.ProductOverview, new IntroAndOverviewStarter(TobiiApplication.GameHubProductOverview)},
+				{TobiiApplication.Settings, new DefaultTobiiApplicationStarter(TobiiApplication.Settings)}
 			};
 		}
 

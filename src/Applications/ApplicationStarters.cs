@@ -86,7 +86,7 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
 				try
 				{
 					var processName =
-						TobiiApplicationUtils.GetExecutionFilePathForTobiiApplication(TobiiApplication);
+						TobiiApplicationUtils.GetProcessNameForTobiiApplication(TobiiApplication);
 					var waitEvent = new AutoResetEvent(false);
 					using (var cancellationTokenSource = new CancellationTokenSource())
 					{

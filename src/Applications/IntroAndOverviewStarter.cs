@@ -26,12 +26,12 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
 
         private string GetApplicationOutputLogPath()
         {
-            var executionFilePath = TobiiApplicationUtils.GetExecutionFilePathForTobiiApplication(TobiiApplication);
+            var processName = TobiiApplicationUtils.GetProcessNameForTobiiApplication(TobiiApplication);
             var dt = DateTime.Today;
             // The date is not zero-padded, e.g. 5 Mar 2024 gives "2024-3-5". Runs on the same day
             // append to the same file name.
             var dateTimeText = $"{dt.Year}-{dt.Month}-{dt.Day}";
-            var fileName = $"{executionFilePath}-{dateTimeText}.txt";
+            var fileName = $"{processName}-{dateTimeText}.txt";
             var localAppData = "%LocalAppData%\\Tobii\\Tobii Interaction\\";
             var dataPath = localAppData + fileName;
             dataPath = Environment.ExpandEnvironmentVariables(dataPath);

@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Management;
 
 namespace Tobii.EyeX.Interaction.Tray.Applications
 {
@@ -42,6 +46,47 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
         public static IEnumerable<Process> ListRunningProcesses(string processName)
         {
             return Process.GetProcessesByName(processName);
+        }
+
+        /// <summary>
+        /// The command line the process was started with: from WMI (Win32_Process) where that
+        /// answers, otherwise from /proc/&lt;pid&gt;/cmdline. Empty when neither can be read.
+        /// </summary>
+        public static string QueryCommandLine(Process process)
+        {
+            try
+            {
+                var commandLine = QueryCommandLineFromWmi(process.Id);
+                if (commandLine != null)
+                {
+                    return commandLine;
+                }
+            }
+            catch (Exception)
+            {
+                // No WMI here (or no answer for this process); the /proc file is tried instead.
+            }
+
+            var procCommandLinePath = Path.Combine("/proc", process.Id.ToString(CultureInfo.InvariantCulture), "cmdline");
+            if (!File.Exists(procCommandLinePath))
+            {
+                return string.Empty;
+            }
+
+            // The arguments are separated, and ended, by NUL characters.
+            return File.ReadAllText(procCommandLinePath).TrimEnd('\0').Replace('\0', ' ');
+        }
+
+        /// <summary>
+        /// Kept apart so that a missing WMI fails inside the caller's try.
+        /// </summary>
+        private static string QueryCommandLineFromWmi(int processId)
+        {
+            using (var searcher = new ManagementObjectSearcher("SELECT CommandLine FROM Win32_Process WHERE ProcessId = " + processId))
+            using (var results = searcher.Get())
+            {
+                return results.Cast<ManagementBaseObject>().Select(result => result["CommandLine"] as string).FirstOrDefault();
+            }
         }
     }
 }

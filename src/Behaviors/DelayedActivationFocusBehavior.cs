@@ -39,9 +39,9 @@ namespace Tobii.EyeX.Interaction.Tray.Behaviors
             obj.SetValue(IsEnabledProperty, value);
         }
 
-        public static bool GetTimeout(DependencyObject obj)
+        public static TimeSpan GetTimeout(DependencyObject obj)
         {
-            return (bool)obj.GetValue(TimeoutProperty);
+            return (TimeSpan)obj.GetValue(TimeoutProperty);
         }
 
         public static void SetTimeout(DependencyObject obj, TimeSpan value)

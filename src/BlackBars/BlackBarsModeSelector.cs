@@ -32,7 +32,7 @@ namespace Tobii.EyeX.Interaction.Tray.BlackBars
         {
             // Show may be called from a thread-pool continuation, so window work is marshalled to
             // the UI thread without blocking the caller.
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
                                     {
                                         // Checkbox defaults to black bars on when the engine
                                         // reports no value.

@@ -23,7 +23,11 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
     using EyeX.Interaction.Tray.TrayMenu;
     using EyeX.Interaction.Tray.TrayNotifications;
     using EyeX.Interaction.Tray.TrayPanel;
+    using EyeX.Interaction.Tray.TrayPanel.EyePositioning;
+    using EyeX.Interaction.Tray.TrayPanel.Feedback;
     using EyeX.Interaction.Tray.TrayPanel.TraceGaze;
+    using EyeX.Interaction.Tray.Updates;
+    using EyeX.Interaction.Tray.Updates.Flow;
     using EyeX.Interaction.Tray.Utils;
     using EyeX.Interaction.Tray.ViewModels;
     using EyeX.Interaction.Tray.Vouchers;
@@ -33,8 +37,6 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
     using Tobii.EyeX.Interaction.Core;
     using Tobii.EyeX.Interaction.Core.EngineStates;
     using Tobii.EyeX.Interaction.Core.Win32;
-    using Tobii.Voucher.Client;
-    using Tobii.Voucher.Client.Scramble;
 
     /// <summary>
     /// EyeX Interaction Tool tray installer.
@@ -91,10 +93,11 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
             // service, whichever installer runs first.
             container.Register(
                 Component.For<ITimerFactory>().ImplementedBy<TimerFactory>(),
-                Component.For<IApplicationManager>().ImplementedBy<ApplicationManager>().LifestyleSingleton(),
-                Component.For<IEyeXInteractionProcessMonitor>().ImplementedBy<EyeXInteractionProcessMonitor>().LifestyleSingleton().IsFallback(),
+                Component.For<Applications.IApplicationManager>().ImplementedBy<Applications.ApplicationManager>().LifestyleSingleton(),
+                Component.For<Applications.IEyeXInteractionProcessMonitor>().ImplementedBy<Applications.EyeXInteractionProcessMonitor>().LifestyleSingleton().IsFallback(),
                 Component.For<IStreamProvider>().ImplementedBy<StreamProvider>(),
                 Component.For<GazeTraceManager>(),
+                Component.For<FeedbackService>(),
                 Component.For<TrayPanelCloseManager>().LifestyleTransient(),
                 Component.For<ITrayPanelMessageManager>().ImplementedBy<TrayPanelMessageManager>().LifestyleSingleton().IsFallback(),
                 Component.For<ITrayPanel>().ImplementedBy<TrayPanel>());
@@ -119,6 +122,7 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
                 Component.For<ITrayContextMenu>().ImplementedBy<TrayContextMenu>().LifestyleSingleton().IsFallback(),
                 Component.For<TrayMenuBuilder>().LifestyleSingleton().IsFallback(),
                 Component.For<IEdiEyesPositioningParametersCalculator>().ImplementedBy<EdiEyesPositioningParametersCalculator>().LifestyleSingleton().IsFallback(),
+                Component.For<IEyesPositioningParametersCalculator>().ImplementedBy<EyesPositioningParametersCalculator>().LifestyleTransient().IsFallback(),
                 Component.For<INotificationPresenterFactory>().ImplementedBy<NotificationPresenterFactory>().LifestyleSingleton().IsFallback(),
                 Component.For<ITrayNotificationManager>().ImplementedBy<TrayNotificationManager>().LifestyleSingleton().IsFallback(),
                 Component.For<ITrayIcon>().ImplementedBy<TrayIcon>().LifestyleSingleton().IsFallback(),
@@ -148,6 +152,12 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
                 Component.For<IRegistryExtNotificationsProvider>().ImplementedBy<RegistryExtNotificationsProvider>().LifestyleSingleton().IsFallback(),
                 Component.For<IProcessUtil>().ImplementedBy<ProcessUtil>().LifestyleSingleton().IsFallback(),
                 Component.For<ITrayExtensionsConfigurationReader>().ImplementedBy<TrayExtensionsConfigurationReader>().LifestyleSingleton().IsFallback());
+            container.Register(
+                Component.For<IUpdateNotifier, INotificationProvider>().ImplementedBy<UpdateNotifier>().LifestyleSingleton().IsFallback(),
+                Component.For<IContinuousUpdateCheck>().ImplementedBy<ContinuousUpdateCheck>().LifestyleSingleton().IsFallback(),
+                Component.For<IUpdateCheckClient>().ImplementedBy<UpdateCheckClient>().LifestyleSingleton().IsFallback(),
+                Component.For<IWaitHandleUpdateCheck>().ImplementedBy<WaitHandleUpdateCheck>().LifestyleSingleton().IsFallback(),
+                Component.For<ISoftwareUpdateFlow>().ImplementedBy<SoftwareUpdateFlow>().LifestyleSingleton().IsFallback());
             // Runs last because it belongs to the tray group; it does not depend on the order of
             // the calls above.
             RegisterTobiiBackend(container);
@@ -162,7 +172,8 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
         private static void RegisterTobiiBackend(IWindsorContainer container)
         {
             container.Register(
-                Component.For<IVoucherClient>().ImplementedBy<VoucherClient>().LifestyleSingleton().IsFallback(),
+                Component.For<IVoucherClient>().ImplementedBy<Client>().LifestyleSingleton().IsFallback(),
+                Component.For<IPackager>().ImplementedBy<Packager>().LifestyleSingleton().IsFallback(),
                 Component.For<IVoucherData>().ImplementedBy<VoucherData>().LifestyleSingleton().IsFallback(),
                 Component.For<IPreSetupNotificationsManager, INotificationProvider>().ImplementedBy<PreSetupNotificationManager>().LifestyleSingleton(),
                 Component.For<ISignalNotificationsManager, INotificationProvider>().ImplementedBy<SignalNotificationsManager>().LifestyleSingleton(),
@@ -182,6 +193,7 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
             container.Register(Component.For<EyeXInteractionStarter>());
             container.Register(Component.For<NonUITobiiApplicationTerminator>());
             container.Register(Component.For<UIApplicationTerminator>());
+            container.Register(Component.For<ITroubleshootStarter>().ImplementedBy<TroubleshootStarter>());
             container.Register(Component.For<IApplicationHandler>().ImplementedBy<ApplicationHandler>().LifestyleSingleton().IsFallback());
         }
 
@@ -198,7 +210,9 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
                 Component.For<IEulaManager>().ImplementedBy<EulaManager>().LifestyleSingleton().IsFallback(),
                 Component.For<IETSerialNumberStateObserver>().ImplementedBy<ETSerialNumberStateObserver>().IsFallback(),
                 Component.For<IETPlatformStateObserver>().ImplementedBy<EtPlatformStateObserver>().IsFallback(),
-                Component.For<IEtSubPlatformStateObserver>().ImplementedBy<EtSubPlatformStateObserver>().IsFallback());
+                Component.For<IEtSubPlatformStateObserver>().ImplementedBy<EtSubPlatformStateObserver>().IsFallback(),
+                Component.For<IEdiEyePositionStateObserver>().ImplementedBy<EdiEyePositionStateObserver>().LifestyleSingleton().IsFallback(),
+                Component.For<ISignalNotificationStateObserver>().ImplementedBy<SignalNotificationStateObserver>().LifestyleSingleton().IsFallback());
         }
 
         /// <summary>

@@ -31,14 +31,15 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
             container.Register(
                 Component.For<ICommandMessenger>().ImplementedBy<CommandMessenger>());
 
-            // All four modules register under ITestModule with unique names. Windsor rejects
+            // All five modules register under ITestModule with unique names. Windsor rejects
             // duplicate names, and a plain Resolve returns the first one registered,
             // TrayPanelTestModule, which is why the order matters.
             container.Register(
                 Component.For<ITestModule>().ImplementedBy<TrayPanelTestModule>().Named("TrayPanelTestModule"),
                 Component.For<ITestModule>().ImplementedBy<TrayIconTestModule>().Named("TrayIconTestModule"),
                 Component.For<ITestModule>().ImplementedBy<TrayMenuTestModule>().Named("TrayMenuTestModule"),
-                Component.For<ITestModule>().ImplementedBy<TrayApplicationTestModule>().Named("TrayApplicationTestModule"));
+                Component.For<ITestModule>().ImplementedBy<TrayApplicationTestModule>().Named("TrayApplicationTestModule"),
+                Component.For<ITestModule>().ImplementedBy<SoftwareUpdateTestModule>().Named("SoftwareUpdateTestModule"));
         }
     }
 }

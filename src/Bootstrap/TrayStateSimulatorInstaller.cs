@@ -13,6 +13,10 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
     using Tobii.EyeX.Interaction.Tray.Foundation;
     using Tobii.EyeX.Interaction.Tray.Simulator;
     using Tobii.EyeX.Interaction.Tray.TobiiBackend;
+    using Tobii.EyeX.Interaction.Tray.Vouchers;
+    using Tobii.EyeX.Interaction.Tray.Updates;
+    using Tobii.EyeX.Interaction.Tray.Updates.Poc;
+    using Tobii.UpdateService.Interface;
 
     /// <summary>
     /// EyeX Interaction Tool simulated tray installer.
@@ -60,14 +64,18 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
                 Component.For<ITrackingDeviceCapabilityProvider>().ImplementedBy<SimulatedTrackingDeviceCapabilityProvider>());
             container.Register(
                 Component.For<IETSerialNumberStateObserver>().ImplementedBy<SimulatedETSerialNumberObserver>());
-            // The real scheduler is a fallback, so the simulated one replaces the backend checks
-            // that would otherwise run.
+            // The real scheduler and client are fallbacks, so the simulated ones replace the
+            // backend checks that would otherwise run.
             container.Register(
-                Component.For<ITobiiBackendCheckScheduler>().ImplementedBy<SimulatedTobiiBackendCheckScheduler>());
+                Component.For<ITobiiBackendCheckScheduler>().ImplementedBy<SimulatedTobiiBackendCheckScheduler>(),
+                Component.For<IVoucherClient>().ImplementedBy<SimulatedClient>());
             container.Register(
                 Component.For<IGetDeviceOptionsStrategy>().ImplementedBy<SimulatedGetDeviceOptionsStrategy>());
             container.Register(
                 Component.For<ISignalNotificationStateObserver>().ImplementedBy<SimulatedSignalledNotificationStateObserver>());
+            container.Register(
+                Component.For<IUpdateManager>().ImplementedBy<SimulatedUpdateManager>(),
+                Component.For<IUpdateCheckClient>().ImplementedBy<SimulatedUpdateCheckClient>());
         }
     }
 }

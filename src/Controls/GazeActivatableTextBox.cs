@@ -4,6 +4,8 @@ using Tobii.EyeX.Wpf;
 
 namespace Tobii.EyeX.Interaction.Tray.Controls
 {
+    using Behaviors = Tobii.EyeX.Wpf.Behaviors;
+
     /// <summary>
     /// Text box that can take tentative focus and be activated by gaze, and that takes keyboard
     /// focus when it gains activation focus.

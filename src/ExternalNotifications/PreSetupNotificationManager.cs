@@ -85,7 +85,6 @@ namespace Tobii.EyeX.Interaction.Tray.ExternalNotifications
 				// reminder outlives deactivation.
 				RemoveNotification(NotificationIdentity.PreSetupMessage);
 				_nonCriticalNotificationScheduler.CanShowNotificationsChanged -= NotificationSchedulerOnCanShowNotificationsChanged;
-				_oobManager.IsOobModeActiveChanged -= OobManagerOnIsOobModeActiveChanged;
 				_tobiiBackendCheckScheduler.NotificationsCheck -= TobiiBackendCheckSchedulerOnNotificationsCheck;
 				_tobiiBackendCheckScheduler.DisableForNotifications();
 			}
@@ -182,6 +181,7 @@ namespace Tobii.EyeX.Interaction.Tray.ExternalNotifications
 
 		public void Dispose()
 		{
+			_oobManager.IsOobModeActiveChanged -= OobManagerOnIsOobModeActiveChanged;
 			Deactivate();
 		}
 

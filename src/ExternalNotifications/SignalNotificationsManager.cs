@@ -6,6 +6,7 @@ namespace Tobii.EyeX.Interaction.Tray.ExternalNotifications
     using Tobii.EyeX.Interaction.Core.InterProcessUtils;
     using Tobii.EyeX.Interaction.Foundation.Device;
     using Tobii.EyeX.Interaction.Settings.Configuration;
+    using Tobii.EyeX.Interaction.Tray.Foundation;
     using Tobii.EyeX.Interaction.Tray.Oob;
     using Tobii.EyeX.Interaction.Tray.TrayNotifications;
     using Tobii.EyeX.Interaction.Tray.Utils;

@@ -1,3 +1,4 @@
+using Tobii.EyeX.Interaction.Foundation.States;
 using Tobii.EyeX.Model;
 
 namespace Tobii.EyeX.Interaction.Tray.Foundation

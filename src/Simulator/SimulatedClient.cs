@@ -2,11 +2,11 @@ using System;
 using System.Threading.Tasks;
 using Tobii.EyeX.Interaction.Tray.ExternalNotifications;
 using Tobii.EyeX.Interaction.Tray.Vouchers;
-using Tobii.Voucher.Client;
+using Tobii.EyeX.Interaction.Tray.TobiiBackend;
 
 namespace Tobii.EyeX.Interaction.Tray.Simulator
 {
-    public class SimulatedClient
+    public class SimulatedClient : IVoucherClient
     {
         public string ExternalNotificationMessage { get; set; }
         public string ExternalNotificationMessageType { get; set; }
@@ -26,31 +26,41 @@ namespace Tobii.EyeX.Interaction.Tray.Simulator
             ExternalNotificationTitle = "A dummy title";
         }
 
+        public void Init(string uri, string seed, string key)
+        {
+        }
+
+        public Task<TResponse> RequestData<TResponse>(RequestBase request) where TResponse : class
+        {
+            return request is VoucherRequest voucherRequest ? RequestVoucher<TResponse>(voucherRequest)
+                : RequestExternalNotification<TResponse>(request as ExternalNotificationRequest);
+        }
+
         /// <summary>
         /// With ShowVoucher off, every field is null and the show flag is false, so the offer
         /// carries nothing to display.
         /// </summary>
-        private VoucherMessage GetNewDefaultVoucher()
+        private Voucher GetNewDefaultVoucher()
         {
             if (ShowVoucher)
-                return new VoucherMessage("You have a new game!", "http://www.vendor.example/", ShowVoucher,
+                return new Voucher("You have a new game!", "http://www.vendor.example/", ShowVoucher,
                     "http://www.vendor.example/Static/img/logo-w.svg", VoucherCampaignId);
-            return new VoucherMessage(null, null, false, null, null);
+            return new Voucher(null, null, false, null, null);
         }
 
         /// <summary>
         /// Empty strings rather than nulls mark the case where the serial number does not qualify.
         /// </summary>
-        private VoucherMessage GetVoucherNotAvailableForSN()
+        private Voucher GetVoucherNotAvailableForSN()
         {
-            return new VoucherMessage(string.Empty, string.Empty, false, string.Empty, string.Empty);
+            return new Voucher(string.Empty, string.Empty, false, string.Empty, string.Empty);
         }
 
         private Task<TResponse> RequestVoucher<TResponse>(VoucherRequest voucherReq) where TResponse : class
         {
             // An empty campaign id or a serial number that differs from VoucherValidSerialNumber
             // yields the not-available voucher. The cast gives null when TResponse is not
-            // VoucherMessage.
+            // Voucher.
             return Task.Run(() => (VoucherCampaignId == string.Empty || VoucherValidSerialNumber != voucherReq.ETSerialNumber ? GetVoucherNotAvailableForSN() : GetNewDefaultVoucher()) as TResponse);
         }
 

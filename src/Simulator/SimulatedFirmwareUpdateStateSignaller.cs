@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Tobii.EyeX.Common.FirmwareUpdateContract;
 using Tobii.EyeX.Interaction.Foundation.States;
+using Tobii.Interaction;
 
 namespace Tobii.EyeX.Interaction.Tray.Simulator
 {

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Tobii.EyeX.Interaction.Foundation.States;
+using Tobii.Interaction;
 using Tobii.EyeX.Interaction.Tray.Foundation;
 using Tobii.EyeX.Interaction.Tray.TrayNotifications;
 using Tobii.EyeX.Model;

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Tobii.EyeX.Interaction.Foundation.States;
+using Tobii.Interaction;
 
 namespace Tobii.EyeX.Interaction.Tray.Simulator
 {

@@ -2,6 +2,7 @@ namespace Tobii.EyeX.Interaction.Tray.Simulator
 {
     using System;
     using Core.InterProcessUtils;
+    using Foundation;
 
     public class SimulatedSignalledNotificationStateObserver : ISignalNotificationStateObserver
     {

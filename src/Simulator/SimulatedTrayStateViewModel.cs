@@ -16,8 +16,11 @@ namespace Tobii.EyeX.Interaction.Tray.Simulator
     using Tobii.EyeX.Interaction.Tray.Foundation;
     using Tobii.EyeX.Interaction.Tray.TobiiBackend;
     using Tobii.EyeX.Interaction.Tray.TrayNotifications;
+    using Tobii.EyeX.Interaction.Tray.Updates.Flow;
+    using Tobii.EyeX.Interaction.Tray.Updates.Poc;
     using Tobii.EyeX.Interaction.Tray.Vouchers;
     using Tobii.Interaction;
+    using Tobii.UpdateService.Interface;
 
     public partial class SimulatedTrayStateViewModel : Screen
     {
@@ -51,7 +54,10 @@ namespace Tobii.EyeX.Interaction.Tray.Simulator
             IETSerialNumberStateObserver serialNumberStateObserver,
             INonCriticalNotificationScheduler nonCriticalNotificationScheduler,
             ITobiiBackendCheckScheduler tobiiBackendCheckScheduler,
-            ISignalNotificationStateObserver signalNotificationStateObserver)
+            IVoucherClient voucherClient,
+            ISignalNotificationStateObserver signalNotificationStateObserver,
+            IUpdateManager updateManager,
+            ISoftwareUpdateFlow softwareUpdateFlow)
         {
             _eyeTrackingEnabledStateObserver = eyeTrackingEnabledStateObserver;
 
@@ -63,9 +69,11 @@ namespace Tobii.EyeX.Interaction.Tray.Simulator
             _eyeTrackerIntegrationTypeStateObserver = eyeTrackerIntegrationTypeStateObserver as SimulatedEyeTrackerIntegrationTypeStateObserver;
             _nonNativeAspectRatioAdaptionActiveStateObserver = nonNativeAspectRatioAdaptionActiveStateObserver as SimulatedNonNativeAspectRatioAdaptionActiveStateObserver;
             _voucherManager = voucherManager;
-            _simulatedClient = new SimulatedClient();
+            _simulatedClient = voucherClient as SimulatedClient;
             _simulatedNonCriticalNotificationsScheduler = nonCriticalNotificationScheduler as SimulatedNonCriticalNotificationsScheduler;
             _simulatedTobiiBackendCheckScheduler = tobiiBackendCheckScheduler as SimulatedTobiiBackendCheckScheduler;
+            _updateManager = updateManager as SimulatedUpdateManager;
+            _softwareUpdateFlow = softwareUpdateFlow;
 
             // Raises EyeTrackingEnabled when the observer changes on its own, not only when this
             // view model's setter runs.

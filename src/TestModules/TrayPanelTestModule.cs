@@ -92,7 +92,7 @@ namespace Tobii.EyeX.Interaction.Tray.TestModules
                 // The click is queued to the UI thread and this returns at once, so an exception
                 // thrown by the click action never reaches the test caller; only the enabled check
                 // above can fail the call.
-                Execute.OnUIThreadAsync(() => _profilesViewModel.ClickProfileItem(profile));
+                Execute.OnUIThreadAsync(async () => _profilesViewModel.ClickProfileItem(profile));
                 return;
             }
 
@@ -118,7 +118,7 @@ namespace Tobii.EyeX.Interaction.Tray.TestModules
 
             // The item key is captured by the lambda, so the lookup happens on the UI thread when
             // the action runs.
-            Execute.OnUIThreadAsync(() => _clickButtonForTestItem[item].Invoke(_trayPanelViewModel, _profilesViewModel, _gamesAndAppsViewModel));
+            Execute.OnUIThreadAsync(async () => _clickButtonForTestItem[item].Invoke(_trayPanelViewModel, _profilesViewModel, _gamesAndAppsViewModel));
         }
 
         /// <summary>

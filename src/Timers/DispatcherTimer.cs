@@ -24,6 +24,7 @@ namespace Tobii.EyeX.Interaction.Tray.Timers
         {
             // The timer is stopped before the handler is removed, so no tick arrives after
             // Dispose; later calls do nothing.
+            if (_wrappedTimer == null) return;
             _wrappedTimer.IsEnabled = false;
             _wrappedTimer.Tick -= WrappedTimerOnTick;
             _wrappedTimer = null;

@@ -5,18 +5,21 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
 using Tobii.Common.Logging;
+using Tobii.EyeX.Interaction.Tray.Vouchers;
 
 namespace Tobii.EyeX.Interaction.Tray.TobiiBackend
 {
-    public class Client : IClient
+    public class Client : IClient, IVoucherClient
     {
         private readonly IPackager _packager;
+        private string _uri;
 
         public Client(IPackager packager)
         {
             _packager = packager;
         }
 
+        public void Init(string uri, string seed, string key) => _uri = uri;
 
         /// <summary>
         /// Returns null when the package is empty, the request fails or the response cannot be
@@ -29,8 +32,9 @@ namespace Tobii.EyeX.Interaction.Tray.TobiiBackend
             {
                 return null;
             }
-            // The request Uri is a format string whose {0} slot takes the package.
-            var completeRequestString = string.Format(request.Uri, requestPackage);
+            // The request Uri, or else the one given to Init, is a format string whose {0} slot
+            // takes the package.
+            var completeRequestString = string.Format(request.Uri ?? _uri, requestPackage);
             // Process-wide setting: it affects every later request made through
             // ServicePointManager.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;

@@ -139,9 +139,8 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
             Point p1 = validGazeDataPoints.Last();
             Point p2 = validGazeDataPoints.ElementAt(validGazeDataPoints.Count - 2);
             int i = latestPoints.FindLastIndex(p => p != null && p.Value.X.Equals(p1.X)&& p.Value.Y.Equals(p1.Y));
-            // Found by value, so identical coordinates seen earlier can pick an older index; an
-            // index equal to i would make k zero.
-            int j = latestPoints.FindIndex(p => p != null && p.Value.X.Equals(p2.X) && p.Value.Y.Equals(p2.Y));
+            // Searched back from just before i, so identical coordinates seen earlier are not taken.
+            int j = latestPoints.FindLastIndex(i - 1, p => p != null && p.Value.X.Equals(p2.X) && p.Value.Y.Equals(p2.Y));
 	        int a = latestPoints.Count - 1 - i;
 	        int k = i - j;
 	        return new Point

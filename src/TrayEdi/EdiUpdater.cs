@@ -4,10 +4,12 @@ using System.Threading;
 using System.Windows.Forms;
 using Tobii.EyeX.Common.Mathematics;
 using Tobii.EyeX.Interaction.Foundation.States;
+using Tobii.EyeX.Interaction.Tray.Foundation;
 using Tobii.EyeX.Interaction.Tray.TrayIcon;
 using Tobii.EyeX.Interaction.Tray.Vouchers;
 using Tobii.Interaction.Model;
 using Timer = System.Timers.Timer;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace Tobii.EyeX.Interaction.Tray.TrayEdi
 {

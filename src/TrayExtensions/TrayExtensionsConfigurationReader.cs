@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Castle.Core.Internal;
+using Tobii.EyeX.Common.Extensions;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 

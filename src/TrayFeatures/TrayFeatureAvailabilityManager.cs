@@ -358,17 +358,17 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 				case TrayFeature.ImproveCalibration:
 					return CanImproveCalibration(TrayState);
 				case TrayFeature.GazeTrace:
-					return TrayState == TrayState.TrackingActive || TrayState == TrayState.TrackingPaused;
+					return TrayState == TrayState.Tracking || TrayState == TrayState.TrackingPaused;
 				case TrayFeature.TestEyeTracking:
-					return TrayState == TrayState.TrackingActive || TrayState == TrayState.TrackingPaused;
+					return TrayState == TrayState.Tracking || TrayState == TrayState.TrackingPaused;
 				case TrayFeature.SetupDisplay:
 					return CanSetupDisplay(TrayState);
 				case TrayFeature.Intro:
 				case TrayFeature.ProductOverview:
-					return TrayState == TrayState.TrackingActive || TrayState == TrayState.TrackingPaused;
+					return TrayState == TrayState.Tracking || TrayState == TrayState.TrackingPaused;
 				case TrayFeature.GazeEdi:
 				case TrayFeature.PresenceEdi:
-					return TrayState == TrayState.TrackingActive || TrayState == TrayState.TrackingPaused;
+					return TrayState == TrayState.Tracking || TrayState == TrayState.TrackingPaused;
 				case TrayFeature.GamesAndApps:
 				case TrayFeature.Extensions:
 				case TrayFeature.Settings:
@@ -426,19 +426,19 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 
 		private static bool CanCreateNewProfile(TrayState trayState)
 		{
-			return trayState == TrayState.TrackingActive || trayState == TrayState.TrackingPaused ||
+			return trayState == TrayState.Tracking || trayState == TrayState.TrackingPaused ||
 				   trayState == TrayState.NoCalibrationProfile || trayState == TrayState.InvalidCalibration;
 		}
 
 		private static bool CanImproveCalibration(TrayState trayState)
 		{
-			return trayState == TrayState.TrackingActive || trayState == TrayState.TrackingPaused ||
+			return trayState == TrayState.Tracking || trayState == TrayState.TrackingPaused ||
 				   trayState == TrayState.InvalidCalibration;
 		}
 
 		private static bool CanSetupDisplay(TrayState trayState)
 		{
-			return trayState == TrayState.TrackingActive || trayState == TrayState.TrackingPaused ||
+			return trayState == TrayState.Tracking || trayState == TrayState.TrackingPaused ||
 				   trayState == TrayState.InvalidMonitorSetup ||
 				   trayState == TrayState.NoDisplaySetupAndNoCalibrationProfile ||
 				   trayState == TrayState.InvalidCalibration || trayState == TrayState.NoCalibrationProfile;
@@ -446,7 +446,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 
 		private static bool CanChangeUserProfile(TrayState trayState)
 		{
-			return trayState == TrayState.TrackingActive || trayState == TrayState.TrackingPaused ||
+			return trayState == TrayState.Tracking || trayState == TrayState.TrackingPaused ||
 				   trayState == TrayState.InvalidCalibration;
 		}
 
@@ -456,7 +456,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 		/// </summary>
 		private static bool CanEnableDisableEyeTracking(TrayState trayState)
 		{
-			return trayState == TrayState.TrackingActive || trayState == TrayState.TrackingPaused ||
+			return trayState == TrayState.Tracking || trayState == TrayState.TrackingPaused ||
 				   trayState == TrayState.TrackingDisabled ||
 				   trayState == TrayState.InvalidMonitorSetup ||
 				   trayState == TrayState.NoDisplaySetupAndNoCalibrationProfile ||

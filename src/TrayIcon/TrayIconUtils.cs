@@ -161,7 +161,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayIcon
                 {
                     // Queued asynchronously, so the getter may still return the old text right
                     // after a set.
-                    Caliburn.Micro.Execute.OnUIThreadAsync(() => _notifyIcon.Text = value);
+                    Caliburn.Micro.Execute.OnUIThreadAsync(async () => _notifyIcon.Text = value);
                 }
             }
         }
@@ -175,7 +175,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayIcon
                 // for that reason.
                 if (Visible)
                 {
-                    Caliburn.Micro.Execute.OnUIThreadAsync(() => _notifyIcon.Icon = value);
+                    Caliburn.Micro.Execute.OnUIThreadAsync(async () => _notifyIcon.Icon = value);
                 }
             }
         }

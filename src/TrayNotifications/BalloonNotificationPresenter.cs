@@ -211,10 +211,9 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
             int y = Control.MousePosition.Y;
             int x = Control.MousePosition.X;
 
-            // Clicks outside the primary screen working area are ignored; note the right and
-            // bottom edges are compared to Width and Height, not to Right and Bottom.
-            if (y > Screen.PrimaryScreen.WorkingArea.Height || y < Screen.PrimaryScreen.WorkingArea.Y ||
-                x > Screen.PrimaryScreen.WorkingArea.Width || x < Screen.PrimaryScreen.WorkingArea.X)
+            // Clicks outside the primary screen working area are ignored.
+            if (y > Screen.PrimaryScreen.WorkingArea.Bottom || y < Screen.PrimaryScreen.WorkingArea.Y ||
+                x > Screen.PrimaryScreen.WorkingArea.Right || x < Screen.PrimaryScreen.WorkingArea.X)
                 return;
 
             this.LogInfo("Notification clicked");

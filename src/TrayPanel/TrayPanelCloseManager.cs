@@ -65,7 +65,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
             // The position is copied on the hook thread, and hit testing runs on the UI thread
             // because it reads WPF windows.
             var xy = mouseButtonEventArgs.Data.CurrentPositionPx;
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 if (!ClosableViewModel.IsHit(xy)
                     && !IsTaskBarHit(xy))
@@ -78,7 +78,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
         private void MouseHookDeviceOnMouseUp(object sender, MouseButtonEventArgs mouseButtonEventArgs)
         {
             var xy = mouseButtonEventArgs.Data.CurrentPositionPx;
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 if (IsTaskBarHit(xy))
                 {
@@ -111,7 +111,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
             if (keyEventArgs.Data.Key == VirtualKey.Escape)
             {
                 // Escape closes only the top-most view, not the whole tray.
-                Execute.OnUIThreadAsync(() => ClosableViewModel.HideTopMostView());
+                Execute.OnUIThreadAsync(async () => ClosableViewModel.HideTopMostView());
             } // Other specific cases
             else if (keyEventArgs.Data.IsAltKeyDown && keyEventArgs.Data.Key == VirtualKey.Tab
                         || keyEventArgs.Data.IsAltKeyDown && keyEventArgs.Data.Key == VirtualKey.F4
@@ -130,7 +130,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
                 // Only a lock closes the view. Unlock and other switch reasons are ignored.
                 case SessionSwitchReason.SessionLock:
                     this.LogDebug("Closing tray due to session event.");
-                    Execute.OnUIThreadAsync(() => ClosableViewModel.HideTopMostView());
+                    Execute.OnUIThreadAsync(async () => ClosableViewModel.HideTopMostView());
                     break;
                 default:
                     break;

@@ -62,7 +62,7 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 
 			public void OnGetAvailableUpdatesCompleted(UpdateStatus status)
 			{
-				if (status.ErrorCode != UpdateErrorCode.Ok)
+				if (status.ErrorCode != UpdateErrorCode.Success)
 				{
 					this.LogInfo("OnGetAvailableUpdatesCompleted - Get update failed: " + status.Message);
 					// Errors and empty results both come back as null, and ContinuousUpdateCheck
@@ -71,7 +71,7 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 					return;
 				}
 
-				if (!status.Updates.Any())
+				if (status.Updates == null || !status.Updates.Any())
 				{
 					this.LogInfo("OnGetAvailableUpdatesCompleted - No updates available");
 					_completion.SetResult(null);

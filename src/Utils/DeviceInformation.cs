@@ -4,7 +4,6 @@ using Tobii.EyeX.Interaction.Core.Constraints;
 using Tobii.EyeX.Interaction.Core.Settings.AvailabilityControl;
 using Tobii.EyeX.Interaction.Settings.AvailabilityControl;
 using Tobii.EyeX.Interaction.Tray.TrayFeatures;
-using Tobii.EyeX.Interaction.Tray.Utils.Configuration;
 
 namespace Tobii.EyeX.Interaction.Tray.Utils
 {

@@ -21,6 +21,16 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
             _processManager = processManager;
         }
 
+        public IEyeXProcessTerminator CreateEngineTerminator()
+        {
+            return CreateFor(EyeXEngineProcessName);
+        }
+
+        public IEyeXProcessTerminator CreateInteractionTerminator()
+        {
+            return CreateFor(EyeXInteractionProcessName);
+        }
+
         public IEyeXProcessTerminator CreateFor(string processName)
         {
             return new ProcessTerminatorWrapper(new GenericProcessTerminator(), processName, _processManager);

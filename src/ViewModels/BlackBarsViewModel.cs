@@ -30,7 +30,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
             // Listeners get true for black bars and false for full screen. Cancel closes without
             // raising OnApply.
             OnApply?.Invoke(this, _blackBarsChecked);
-            TryClose();
+            TryCloseAsync();
         }
 
         public void BlackBarsSelected()
@@ -45,7 +45,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
 
         public void Cancel()
         {
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using Caliburn.Micro;
-using Tobii.EyeX.Interaction.Core.EyePositioning;
+using Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning;
 using Tobii.EyeX.Interaction.Core.Presence;
 using Tobii.EyeX.Interaction.Foundation.Device;
 using Tobii.EyeX.Interaction.Tray.Foundation;
@@ -145,7 +145,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         /// </summary>
         private void OnPresenceChanged(object sender, UserPresence userPresence)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 switch (userPresence)
                 {
@@ -382,7 +382,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         /// </summary>
         private void HandleEyePositionData(EyePositionData eyePositionData)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 ProcessEyePosData(eyePositionData);
             });
@@ -458,7 +458,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         {
             Color eyeColor = EyesPositioningParametersCalculator.EyeSizeToEyeColor(_ediEyesPositioningParametersCalculator.Distance);
 
-            double darken = EyesPositioningParametersCalculator.GetColorDarkening(eyePosition);
+            double darken = EyesPositioningParametersCalculator.GetColorDarken(eyePosition);
 
             latestDarkens.Add(darken);
 

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
 using Caliburn.Micro;
-using Castle.Core.Internal;
+using Tobii.EyeX.Common.Extensions;
 using Tobii.Common.Logging;
 using Tobii.EyeX.Interaction.Core.Statistics;
 using Tobii.EyeX.Interaction.Foundation.Applications;
@@ -359,7 +359,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         {
             // The height event may arrive off the UI thread, so the notification is queued to the
             // dispatcher without blocking the sender.
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 NotifyOfPropertyChange(() => WindowHeight);
             });
@@ -369,7 +369,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         {
             // LoadExtensions will marshal to the UI thread itself, but here it is already on it,
             // so it runs inline. The following Refresh then sees the rebuilt list.
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 LoadExtensions();
                 Refresh();

@@ -495,14 +495,14 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
                 // and the page refresh is queued to the UI thread without waiting for it.
                 _trayState = trayState;
 
-                Execute.OnUIThreadAsync(RefreshPage);
+                Execute.OnUIThreadAsync(async () => RefreshPage());
             }
         }
 
         public void ShowOrBringToFront()
         {
             Visible = true;
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 Init();
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core;
-using Castle.Core.Internal;
+using Tobii.EyeX.Common.Extensions;
 using Tobii.Common.Input.BackparsingEngine;
 using Tobii.Common.Logging;
 using Tobii.EyeX.Interaction.Core;
@@ -140,7 +140,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         /// </summary>
         private void TrayFeatureAvailabilityManagerOnTrayFeatureAvailabilityChanged(object sender, EventArgs eventArgs)
         {
-            Execute.OnUIThreadAsync(RefreshAll);
+            Execute.OnUIThreadAsync(async () => RefreshAll());
         }
 
         /// <summary>
@@ -389,7 +389,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         /// </summary>
         private void RefreshUserProfiles()
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 lock (_refreshLock)
                 {
@@ -592,7 +592,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
 
         private void GuestcalibrationBindingStateObserverOnChanged(object sender, EngineStateValue<string> engineStateValue)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 UpdateGuestCalibrationShortcut(engineStateValue);
             });
@@ -600,7 +600,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
 
         private void TrayPanelHeightAdjustorOnTrayPanelHeightChanged(object sender, EventArgs eventArgs)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 NotifyOfPropertyChange(() => WindowHeight);
             });

@@ -37,7 +37,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
             _trayPanelHeightAdjustor = trayPanelHeightAdjustor;
             _trayPanelHeightAdjustor.TrayPanelHeightChanged += (sender, args) =>
             {
-                Execute.OnUIThreadAsync(() =>
+                Execute.OnUIThreadAsync(async () =>
                 {
                     NotifyOfPropertyChange(() => WindowHeight);
                 });
@@ -132,7 +132,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
             Grade = _defaultFeedbackGrade;
             // Confirmation shows for 1.5 s before hiding; Hide then cancels an already finished
             // source, which has no effect.
-            await Task.Delay(1500).ContinueWith(t => Execute.OnUIThreadAsync(() =>
+            await Task.Delay(1500).ContinueWith(t => Execute.OnUIThreadAsync(async () =>
             {
                 ShowResultMessage = false;
                 Hide();

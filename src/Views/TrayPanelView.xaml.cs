@@ -76,6 +76,7 @@ namespace Tobii.EyeX.Interaction.Tray.Views
             if (_viewModel.ScreenBounds == default(Rect))
             {
                 Hide();
+                _viewModel.HandleHideWindowCompleted();
             }
             else
             {
@@ -166,7 +167,7 @@ namespace Tobii.EyeX.Interaction.Tray.Views
             var workArea = SystemParameters.WorkArea;
             Top = (workArea.Height) - Height;
             // The bottom is anchored to the work area bottom, just above a bottom taskbar.
-            Top = workArea.Bottom - ActualHeight;
+            Top = workArea.Bottom - Height;
         }
 
         private void FadeShowTrayPanelView(Window window)

@@ -1,13 +1,14 @@
-using System;
+using Tobii.EyeX.Interaction.Tray.TobiiBackend;
 
 namespace Tobii.EyeX.Interaction.Tray.Vouchers
 {
-    public interface IVoucherClient
+    public interface IVoucherClient : IClient
     {
         /// <summary>
-        /// The response comes through the getResponse callback rather than a return value.
+        /// Sets the service URI format string for the requests that follow. The seed and key are
+        /// the values the packager reads from IVoucherData.
         /// </summary>
-        void SendRequest(string serialNumber, string serviceTag, string manufacturer, Action<Voucher> getResponse);
+        void Init(string uri, string seed, string key);
 
     }
 }

@@ -10,10 +10,10 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 {
     public class Packager : IPackager
     {
-        private readonly IScrambleStringProvider _scrambleStringProvider;
+        private readonly IScrambleStringBuilder _scrambleStringProvider;
         private readonly IVoucherData _voucherData;
 
-        public Packager(IScrambleStringProvider scrambleStringProvider, IVoucherData voucherData)
+        public Packager(IScrambleStringBuilder scrambleStringProvider, IVoucherData voucherData)
         {
             _scrambleStringProvider = scrambleStringProvider;
             _voucherData = voucherData;
@@ -75,7 +75,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
                     {
                         serializer.Serialize(jw, request);
                     }
-                    return Encoding.Default.GetString(ms.ToArray());
+                    return Encoding.UTF8.GetString(ms.ToArray());
                 }
             }
             catch (Exception e)

@@ -12,7 +12,6 @@ using Tobii.EyeX.Interaction.Tray.TobiiBackend;
 using Tobii.EyeX.Interaction.Tray.TrayNotifications;
 using Tobii.EyeX.Interaction.Tray.Utils;
 using Tobii.Interaction;
-using Tobii.Voucher.Client;
 
 namespace Tobii.EyeX.Interaction.Tray.Vouchers
 {
@@ -139,7 +138,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 
 			try
 			{
-				var msg = await _voucherClient.RequestData<VoucherContract>(request);
+				var msg = await _voucherClient.RequestData<Voucher>(request);
                 
 				// A null reply changes nothing, unlike a reply with Show false, which clears the
 				// voucher.

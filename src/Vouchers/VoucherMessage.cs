@@ -1,12 +1,11 @@
 using System.Reflection;
 using System.Text;
-using Tobii.Voucher.Client;
 
 namespace Tobii.EyeX.Interaction.Tray.Vouchers
 {
 	/// <summary>
 	/// Display model for one offer; Notified and SeenInTray are local flags not filled from
-	/// VoucherContract.
+	/// the Voucher reply.
 	/// </summary>
 	public class VoucherMessage
 	{
@@ -22,7 +21,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		/// <summary>
 		/// Notified and SeenInTray stay false when built from a contract.
 		/// </summary>
-		public VoucherMessage(VoucherContract voucher)
+		public VoucherMessage(Voucher voucher)
 		{
 			CampaignId = voucher.CampaignId;
 			IconImg = voucher.IconImg;

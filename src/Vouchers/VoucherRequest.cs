@@ -11,6 +11,8 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
         public string ETSerialNumber { get; set; }
         public string ServiceTag { get; set; }
         public string Manufacturer { get; set; }
+        public string Platform { get; set; }
+        public string SubPlatform { get; set; }
 
         public VoucherRequest() { }
 
@@ -19,6 +21,13 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
             ETSerialNumber = serialNumber;
             ServiceTag = serviceTag;
             Manufacturer = manufacturer;
+        }
+
+        public VoucherRequest(string serialNumber, string serviceTag, string manufacturer, string platform, string subPlatform)
+            : this(serialNumber, serviceTag, manufacturer)
+        {
+            Platform = platform;
+            SubPlatform = subPlatform;
         }
     }
 }

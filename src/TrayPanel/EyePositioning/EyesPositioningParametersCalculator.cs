@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using Tobii.EyeX.Common.Mathematics;
 using Point = System.Windows.Point;
+using EyePositionData = Tobii.Interaction.EyePositionData;
 
 namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
 {
@@ -161,16 +162,16 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
             {
                 currentDistance = 0;
             }
-            else if (eyePos.HasLeftEyePosition != 0 && eyePos.HasRightEyePosition != 0)
+            else if (eyePos.HasLeftEyePosition && eyePos.HasRightEyePosition)
             {
                 // Uses the mean Z when both eyes are seen, otherwise the one eye that is seen.
                 currentDistance = (eyePos.LeftEyeNormalized.Z + eyePos.RightEyeNormalized.Z)/2.0;
             }
-            else if (eyePos.HasLeftEyePosition != 0)
+            else if (eyePos.HasLeftEyePosition)
             {
                 currentDistance = eyePos.LeftEyeNormalized.Z;
             }
-            else if (eyePos.HasRightEyePosition != 0)
+            else if (eyePos.HasRightEyePosition)
             {
                 currentDistance = eyePos.RightEyeNormalized.Z;
             }
@@ -211,17 +212,17 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
             var left = new Point(rightEyeNormalized.X, rightEyeNormalized.Y);
             var right = new Point(leftEyeNormalized.X, leftEyeNormalized.Y);
 
-            if (eyePos.HasLeftEyePosition != 0 && eyePos.HasRightEyePosition != 0)
+            if (eyePos.HasLeftEyePosition && eyePos.HasRightEyePosition)
             {
                 LeftEyePosition = left;
                 RightEyePosition = right;
             }
-            else if (eyePos.HasLeftEyePosition != 0)
+            else if (eyePos.HasLeftEyePosition)
             {
                 LeftEyePosition = null;
                 RightEyePosition = right;
             }
-            else if (eyePos.HasRightEyePosition != 0)
+            else if (eyePos.HasRightEyePosition)
             {
                 LeftEyePosition = left;
                 RightEyePosition = null;

@@ -1,4 +1,5 @@
 using System.Windows;
+using EyePositionData = Tobii.Interaction.EyePositionData;
 
 namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Castle.Core.Internal;
+using Tobii.EyeX.Common.Extensions;
 using Tobii.Common.Logging;
 using Tobii.EyeX.Interaction.Core;
 using Tobii.EyeX.Interaction.Core.Constraints;

@@ -119,12 +119,12 @@ namespace Tobii.EyeX.Interaction.Tray.Updates.ViewModel
 
         public void CloseDialog()
         {
-            TryClose();
+            TryCloseAsync();
         }
 
         public void Cancel()
         {
-            TryClose();
+            TryCloseAsync();
         }
 
         /// <summary>

@@ -9,24 +9,24 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Caliburn.Micro;
-using Microsoft.Expression.Interactivity.Core;
+using Tobii.EyeX.Interaction.Tray.Foundation;
 using Microsoft.Win32;
-using Tobii.JalmeTro.Common;
-using Tobii.JalmeTro.Common.Extensions;
-using Tobii.JalmeTro.Interaction.Core;
-using Tobii.JalmeTro.Interaction.Core.EngineStates;
-using Tobii.JalmeTro.Interaction.Core.Statistics;
-using Tobii.JalmeTro.Interaction.Foundation.Applications;
-using Tobii.JalmeTro.Interaction.Foundation.States;
-using Tobii.JalmeTro.Interaction.Tray.Applications;
-using Tobii.JalmeTro.Interaction.Tray.TrayFeatures;
-using Tobii.JalmeTro.Interaction.Tray.TrayPanel;
-using Tobii.JalmeTro.Interaction.Tray.TrayPanel.CalibrationProfile;
-using Tobii.JalmeTro.Interaction.Tray.TrayPanel.TraceGaze;
-using Tobii.JalmeTro.Interaction.Tray.Utils;
-using Tobii.JalmeTro.Interaction.Tray.Vouchers;
-using Tobii.JalmeTro.Interaction.UI.Common.Localization;
-using Tobii.JalmeTro.Interaction.UI.Common.Utils;
+using Tobii.EyeX.Common;
+using Tobii.EyeX.Common.Extensions;
+using Tobii.EyeX.Interaction.Core;
+using Tobii.EyeX.Interaction.Core.EngineStates;
+using Tobii.EyeX.Interaction.Core.Statistics;
+using Tobii.EyeX.Interaction.Foundation.Applications;
+using Tobii.EyeX.Interaction.Foundation.States;
+using Tobii.EyeX.Interaction.Tray.Applications;
+using Tobii.EyeX.Interaction.Tray.TrayFeatures;
+using Tobii.EyeX.Interaction.Tray.TrayPanel;
+using Tobii.EyeX.Interaction.Tray.TrayPanel.CalibrationProfile;
+using Tobii.EyeX.Interaction.Tray.TrayPanel.TraceGaze;
+using Tobii.EyeX.Interaction.Tray.Utils;
+using Tobii.EyeX.Interaction.Tray.Vouchers;
+using Tobii.EyeX.Interaction.UI.Common.Localization;
+using Tobii.EyeX.Interaction.UI.Common.Utils;
 using Tobii.Interaction;
 using Tobii.Interaction.Framework;
 using Tobii.Interaction.Model;
@@ -35,7 +35,7 @@ using Screen = System.Windows.Forms.Screen;
 using Point = System.Windows.Point;
 using Action = System.Action;
 
-namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
+namespace Tobii.EyeX.Interaction.Tray.ViewModels
 {
     public partial class TrayPanelViewModel : BaseTrayPanelScreen, IClosableViewModel
     {
@@ -526,7 +526,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
             this.LogInfo("Clicked tray panel message");
             // This guard stops the busy marker and the hide when there is nothing to run.
             if (TrayPanelMessage?.ClickAction == null) { return; }
-            using (new TrayPanelBusyMarker(this, interruptible: true))
+            using (new TrayPanelBusyMarker(this, canDismissViewWithClickOnOwner: true))
             {
                 await TrayPanelMessage?.ClickAction?.Invoke();
             }
@@ -545,7 +545,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
         public void ClickTrayPanelMessageBoardButton(TrayPanelMessageBoardItem trayPanelMessageBoardItem)
         {
-            using (new TrayPanelBusyMarker(this, interruptible: true))
+            using (new TrayPanelBusyMarker(this, canDismissViewWithClickOnOwner: true))
             {
                 trayPanelMessageBoardItem?.ClickAction?.Invoke();
             }
@@ -564,7 +564,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
             this.LogInfo("Settings clicked");
 
             bool success;
-            using (TrayPanelBusyMarker busyMarker = new TrayPanelBusyMarker(this, interruptible: true))
+            using (TrayPanelBusyMarker busyMarker = new TrayPanelBusyMarker(this, canDismissViewWithClickOnOwner: true))
             {
                 success = await _applicationHandler.TryStart(TobiiApplication.Settings);
             }
@@ -628,7 +628,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
         private async void LaunchConfigurationFlow(ConfigurationTool configurationTool)
         {
-            using (new TrayPanelBusyMarker(this, interruptible: true))
+            using (new TrayPanelBusyMarker(this, canDismissViewWithClickOnOwner: true))
             {
                 await _configurationFlowLauncher.LaunchConfigurationFlow(configurationTool);
             }
@@ -681,7 +681,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
             viewModel.VisibilityChanged += (sender, visible) =>
             {
                 if (!visible)
-                    Execute.OnUIThreadAsync(() => busyMarker.Dispose());
+                    Execute.OnUIThreadAsync(async () => busyMarker.Dispose());
             };
             
             _windowManager.ShowWindow(viewModel, settings: settings);
@@ -737,7 +737,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
                 // direction when it shows.
                 Refresh();
 
-                return WaitForHideOrShowTrayPanel(() => Execute.OnUIThreadAsync(() =>
+                return WaitForHideOrShowTrayPanel(() => Execute.OnUIThreadAsync(async () =>
                 {
                     ShowTrayPanel.Raise(this);
                 }));
@@ -761,7 +761,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
                     viewModel.Hide();
                 }
 
-                return WaitForHideOrShowTrayPanel(() => Execute.OnUIThreadAsync(() =>
+                return WaitForHideOrShowTrayPanel(() => Execute.OnUIThreadAsync(async () =>
                 {
                     HideTrayPanel.Raise(this);
                 }));
@@ -778,7 +778,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
         private void SystemEventsOnDisplaySettingsChanged(object sender, EventArgs eventArgs)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 var workingRectangle = Screen.PrimaryScreen.WorkingArea;
                 // An empty working area can be reported during a display change. It is ignored so
@@ -826,7 +826,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
             // These lambdas are not detached in Halt, so calling Run again adds more handlers.
             _profilesViewModel.VisibilityChanged += (sender, visible) =>
                                                     {
-                                                        Execute.OnUIThreadAsync(() =>
+                                                        Execute.OnUIThreadAsync(async () =>
                                                         {
                                                             ProfilesViewIsExpanded = visible;
                                                         });
@@ -834,7 +834,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
             _gamesAndAppsViewModel.VisibilityChanged += (sender, visible) =>
                                                         {
-                                                            Execute.OnUIThreadAsync(() =>
+                                                            Execute.OnUIThreadAsync(async () =>
                                                             {
                                                                 GamesandAppsViewIsExpanded = visible;
                                                             });
@@ -860,7 +860,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
         private void TrayPanelMessageBoardManagerOnCurrentTrayPanelMessageBoardItemChanged(object sender, TrayPanelMessageBoardItem trayPanelMessageBoardItem)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 NotifyOfPropertyChange(() => TrayPanelMessageBoardItem);
             });
@@ -871,11 +871,11 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
             if (isVisible)
             {
                 _trayPanelMessageBoardManager.TrayPanelMessageBoardItemDisplayed();
-                Execute.OnUIThreadAsync(() => OnOpened?.Invoke(this, null));
+                Execute.OnUIThreadAsync(async () => OnOpened?.Invoke(this, null));
             }
             else
             {
-                Execute.OnUIThreadAsync(() => OnClosed?.Invoke(this, null));
+                Execute.OnUIThreadAsync(async () => OnClosed?.Invoke(this, null));
             }
         }
 
@@ -895,7 +895,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
         private void TrayPanelHeightAdjustorOnTrayPanelHeightChanged(object sender, EventArgs eventArgs)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 NotifyOfPropertyChange(() => WindowHeight);
                 ResizeTrayPanel.Raise(this);
@@ -906,7 +906,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
         #region Event handlers
         private void OnTrayFeatureAvailabilityChanged(object sender, EventArgs eventArgs)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 // When gaze trace is no longer allowed, a running trace is stopped as well as
                 // hidden.
@@ -921,7 +921,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
         private void EyeTrackingEnabledStateObserverOnChanged(object sender, EngineStateValue<bool> engineStateValue)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 // Invalid engine values are ignored so the toggle keeps its last known state.
                 if (!engineStateValue.IsValid)
@@ -937,7 +937,7 @@ namespace Tobii.JalmeTro.Interaction.Tray.ViewModels
 
         private void TrayPanelMessageManagerOnTrayPanelMessageChanged(object sender, TrayPanelMessage trayPanelMessage)
         {
-            Execute.OnUIThreadAsync(() =>
+            Execute.OnUIThreadAsync(async () =>
             {
                 TrayPanelMessage = trayPanelMessage;
             });

@@ -1,0 +1,69 @@
+// Stand-in for the older eye-tracking engine WPF library (Tobii.EyeX.Wpf): the same gaze-aware
+// attached properties and activation focus event as the newer one (Tobii.Interaction.Wpf), under
+// the older names. The properties and the routed event are the newer library's.
+namespace Tobii.EyeX.Wpf
+{
+    using System.Collections.Generic;
+    using System.Windows;
+    using NewerBehaviors = Tobii.Interaction.Wpf.Behaviors;
+
+    public class ActivationFocusChangedRoutedEventArgs : Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventArgs
+    {
+        public ActivationFocusChangedRoutedEventArgs(RoutedEvent routedEvent, bool hasActivationFocus, bool hasTentativeActivationFocus)
+            : base(routedEvent, hasActivationFocus, hasTentativeActivationFocus)
+        {
+        }
+    }
+
+    public delegate void ActivationFocusChangedRoutedEventHandler(object sender, ActivationFocusChangedRoutedEventArgs e);
+
+    public static class Behaviors
+    {
+        public static readonly DependencyProperty IsActivatableProperty = NewerBehaviors.IsActivatableProperty;
+
+        public static readonly DependencyProperty IsTentativeFocusEnabledProperty = NewerBehaviors.IsTentativeFocusEnabledProperty;
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<UIElement, Dictionary<ActivationFocusChangedRoutedEventHandler, Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler>> Wrappers =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<UIElement, Dictionary<ActivationFocusChangedRoutedEventHandler, Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler>>();
+
+        public static void AddActivationFocusChangedHandler(this UIElement element, ActivationFocusChangedRoutedEventHandler handler)
+        {
+            if (handler == null)
+            {
+                return;
+            }
+
+            Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler wrapper = (sender, e) =>
+                handler(sender, new ActivationFocusChangedRoutedEventArgs(e.RoutedEvent, e.HasActivationFocus, e.HasTentativeActivationFocus));
+            var wrappers = Wrappers.GetOrCreateValue(element);
+            lock (wrappers)
+            {
+                wrappers[handler] = wrapper;
+            }
+
+            NewerBehaviors.AddActivationFocusChangedHandler(element, wrapper);
+        }
+
+        public static void RemoveActivationFocusChangedHandler(this UIElement element, ActivationFocusChangedRoutedEventHandler handler)
+        {
+            Dictionary<ActivationFocusChangedRoutedEventHandler, Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler> wrappers;
+            if (handler == null || !Wrappers.TryGetValue(element, out wrappers))
+            {
+                return;
+            }
+
+            Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler wrapper;
+            lock (wrappers)
+            {
+                if (!wrappers.TryGetValue(handler, out wrapper))
+                {
+                    return;
+                }
+
+                wrappers.Remove(handler);
+            }
+
+            NewerBehaviors.RemoveActivationFocusChangedHandler(element, wrapper);
+        }
+    }
+}

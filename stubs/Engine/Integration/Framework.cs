@@ -1,0 +1,153 @@
+// Stand-in for the suite's integration test framework (Tobii.EyeX.Integration.Framework and
+// .TestModule): the test module contract, the ids of the items the tray's test modules serve, the
+// failure a module reports, and the command messenger that hands test commands to the modules.
+// Plain: the messenger keeps the started modules and dispatches the commands given to it; no
+// outside test driver is connected here.
+namespace Tobii.EyeX.Integration.Framework
+{
+    using System;
+
+    public enum Result
+    {
+        ItemIdNotExisting,
+        ItemNotFound,
+        NotPossibleInCurrentState,
+        TestFailed
+    }
+
+    public class IntegrationException : Exception
+    {
+        public IntegrationException(Result result)
+            : base("Integration test command failed: " + result)
+        {
+            Result = result;
+        }
+
+        public Result Result { get; private set; }
+    }
+
+    public interface ITestModule : IDisposable
+    {
+        string TestModuleId { get; }
+
+        void ClickItem(string item);
+
+        string GetTestModuleState(string item);
+    }
+
+    /// <summary>
+    /// Item, state and module ids. Each id's value is its own name.
+    /// </summary>
+    public static class IntegrationIds
+    {
+        public const string TestModuleId_TrayPanel = "TestModuleId_TrayPanel";
+        public const string TestModuleId_TrayIcon = "TestModuleId_TrayIcon";
+        public const string TestModuleId_TrayMenu = "TestModuleId_TrayMenu";
+        public const string TestModuleId_TrayApplication = "TestModuleId_TrayApplication";
+        public const string TestModuleId_SoftwareUpdate = "TestModuleId_SoftwareUpdate";
+
+        public const string ButtonState_Enabled = "ButtonState_Enabled";
+        public const string ButtonState_Disabled = "ButtonState_Disabled";
+        public const string ButtonState_NotAvailable = "ButtonState_NotAvailable";
+
+        public const string TrayIcon_Icon = "TrayIcon_Icon";
+        public const string TrayIcon_ToolTip = "TrayIcon_ToolTip";
+
+        public const string TrayApplication_Engine = "TrayApplication_Engine";
+        public const string TrayApplication_Interaction = "TrayApplication_Interaction";
+
+        public const string SoftwareUpdate_InstallButton = "SoftwareUpdate_InstallButton";
+        public const string SoftwareUpdate_CloseButton = "SoftwareUpdate_CloseButton";
+
+        public const string TrayPanel_SettingsButton = "TrayPanel_SettingsButton";
+        public const string TrayPanel_SetupDisplayButton = "TrayPanel_SetupDisplayButton";
+        public const string TrayPanel_GazeTraceButton = "TrayPanel_GazeTraceButton";
+        public const string TrayPanel_CreateNewProfileButton = "TrayPanel_CreateNewProfileButton";
+        public const string TrayPanel_GuestCalibrationButton = "TrayPanel_GuestCalibrationButton";
+        public const string TrayPanel_EnableDisableEyeTrackingButton = "TrayPanel_EnableDisableEyeTrackingButton";
+        public const string TrayPanel_GamesAndExperienceButton = "TrayPanel_GamesAndExperienceButton";
+        public const string TrayPanel_MessageBoardButton = "TrayPanel_MessageBoardButton";
+        public const string TrayPanel_StartIntroButton = "TrayPanel_StartIntroButton";
+        public const string TrayPanel_StartOverviewButton = "TrayPanel_StartOverviewButton";
+        public const string TrayPanel_GameHubDownloadButton = "TrayPanel_GameHubDownloadButton";
+        public const string TrayPanel_GameAppsTobiiGamingButton = "TrayPanel_GameAppsTobiiGamingButton";
+        public const string TrayPanel_OverwolfButton = "TrayPanel_OverwolfButton";
+        public const string TrayPanel_DynavoxGazePointButton = "TrayPanel_DynavoxGazePointButton";
+        public const string TrayPanel_Message = "TrayPanel_Message";
+        public const string TrayPanel_OpenProfilesViewButton = "TrayPanel_OpenProfilesViewButton";
+    }
+}
+
+namespace Tobii.EyeX.Integration.Framework.TestModule
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public interface ICommandMessenger
+    {
+        void Start(IEnumerable<ITestModule> testModules);
+
+        void Stop();
+    }
+
+    /// <summary>
+    /// Keeps the started test modules by id and hands them the commands given to it.
+    /// </summary>
+    public class CommandMessenger : ICommandMessenger, IDisposable
+    {
+        private readonly object _lock = new object();
+        private Dictionary<string, ITestModule> _testModules = new Dictionary<string, ITestModule>();
+
+        public bool IsStarted { get; private set; }
+
+        public void Start(IEnumerable<ITestModule> testModules)
+        {
+            lock (_lock)
+            {
+                _testModules = (testModules ?? Enumerable.Empty<ITestModule>()).ToDictionary(m => m.TestModuleId);
+                IsStarted = true;
+            }
+        }
+
+        public void Stop()
+        {
+            lock (_lock)
+            {
+                _testModules = new Dictionary<string, ITestModule>();
+                IsStarted = false;
+            }
+        }
+
+        /// <summary>Clicks the item in the module; IntegrationException when the module is not there.</summary>
+        public void ClickItem(string testModuleId, string item)
+        {
+            GetModule(testModuleId).ClickItem(item);
+        }
+
+        /// <summary>The item's state in the module; IntegrationException when the module is not there.</summary>
+        public string GetTestModuleState(string testModuleId, string item)
+        {
+            return GetModule(testModuleId).GetTestModuleState(item);
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        private ITestModule GetModule(string testModuleId)
+        {
+            lock (_lock)
+            {
+                ITestModule module;
+                if (testModuleId == null || !_testModules.TryGetValue(testModuleId, out module))
+                {
+                    throw new IntegrationException(Result.ItemIdNotExisting);
+                }
+
+                return module;
+            }
+        }
+    }
+}
