@@ -17,6 +17,7 @@ namespace Tray.Tests
     using Tobii.EyeX.Interaction.Tray.TrayMenu;
     using Tobii.EyeX.Interaction.Tray.TrayNotifications;
     using Tobii.EyeX.Interaction.Tray.TrayPanel;
+    using Tobii.EyeX.Interaction.Tray.Updates;
     using Tobii.EyeX.Interaction.Tray.Vouchers;
     using Xunit;
 
@@ -67,6 +68,7 @@ namespace Tray.Tests
                     container.Resolve<IVoucherManager>(),
                     container.Resolve<ITrayPanelMessageBoardManager>(),
                     container.Resolve<ISignalNotificationsManager>(),
+                    container.Resolve<IUpdateNotifier>(),
                 };
                 foreach (var module in modules)
                 {
