@@ -39,8 +39,6 @@ namespace Tobii.Stubs
                     .ImplementedBy<Tobii.EyeX.Interaction.Foundation.States.Concrete.EyeTrackerInfoGenerationObserver>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Foundation.States.IGazeTrackingCapabilityEnabledObserver>()
                     .ImplementedBy<Tobii.EyeX.Interaction.Foundation.States.Concrete.GazeTrackingCapabilityEnabledObserver>().LifestyleSingleton().IsFallback(),
-                Component.For<Tobii.EyeX.Interaction.Foundation.States.IHasFixedDisplayAreaStateObserver>()
-                    .ImplementedBy<Tobii.EyeX.Interaction.Foundation.States.Concrete.HasFixedDisplayAreaStateObserver>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Foundation.States.IEyeTrackingDeviceStatusObserver>()
                     .ImplementedBy<Tobii.EyeX.Interaction.Foundation.States.Concrete.EyeTrackingDeviceStatusObserver>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Foundation.States.IEyetrackingConfigurationStatusObserver>()
@@ -52,12 +50,8 @@ namespace Tobii.Stubs
                     .ImplementedBy<Tobii.EyeX.Interaction.Foundation.Device.TrackingDeviceTypeProvider>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Foundation.Device.ITrackingDeviceCapabilityProvider>()
                     .ImplementedBy<Tobii.EyeX.Interaction.Foundation.Device.TrackingDeviceCapabilityProvider>().LifestyleSingleton().IsFallback(),
-                Component.For<Tobii.EyeX.Interaction.Core.Capabilities.IDeviceCapabilityProvider>()
-                    .ImplementedBy<Tobii.EyeX.Interaction.Core.Capabilities.DeviceCapabilityProvider>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Settings.AvailabilityControl.IAvailabilityController>()
                     .ImplementedBy<Tobii.EyeX.Interaction.Settings.AvailabilityControl.AvailabilityController>().LifestyleSingleton().IsFallback(),
-                Component.For<Tobii.EyeX.Interaction.Core.Constraints.IGetDeviceOptionsStrategy>()
-                    .ImplementedBy<Tobii.EyeX.Interaction.Core.Constraints.GetDeviceOptionsStrategy>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Core.Constraints.IGetWindowsVersionStrategy>()
                     .ImplementedBy<Tobii.EyeX.Interaction.Core.Constraints.GetWindowsVersionStrategy>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Foundation.Applications.IConfigurationFlowLauncher>()

@@ -1,6 +1,6 @@
 // Stand-in for Caliburn.Micro's BootstrapperBase (platform part; not served, only
 // Caliburn.Micro.Core is). Only what TrayBootstrapper uses: Initialize, the overridable container
-// hooks, start-up and exit, DisplayRootViewFor. WPF types stay inside method bodies, so a
+// hooks, start-up, DisplayRootViewFor. WPF types stay inside method bodies, so a
 // bootstrapper can be built where PresentationFramework cannot load (Mono).
 namespace Caliburn.Micro
 {
@@ -15,9 +15,9 @@ namespace Caliburn.Micro
         private bool _isInitialized;
 
         /// <summary>
-        /// With a WPF Application: hooks its Startup and Exit to OnStartup and OnExit and makes
-        /// Execute run work on its Dispatcher. Then points IoC at GetInstance, GetAllInstances and
-        /// BuildUp, and calls Configure. Runs once.
+        /// With a WPF Application: hooks its Startup to OnStartup and makes Execute run work on its
+        /// Dispatcher. Then points IoC at GetInstance and GetAllInstances, and calls Configure. Runs
+        /// once.
         /// </summary>
         protected void Initialize()
         {
@@ -35,7 +35,6 @@ namespace Caliburn.Micro
 
             IoC.GetInstance = GetInstance;
             IoC.GetAllInstances = GetAllInstances;
-            IoC.BuildUp = BuildUp;
 
             Configure();
         }
@@ -57,10 +56,6 @@ namespace Caliburn.Micro
             return new[] { Activator.CreateInstance(service) };
         }
 
-        protected virtual void BuildUp(object instance)
-        {
-        }
-
         /// <summary>
         /// Application.Startup; e is the StartupEventArgs.
         /// </summary>
@@ -69,23 +64,11 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Application.Exit; e is the ExitEventArgs.
-        /// </summary>
-        protected virtual void OnExit(object sender, EventArgs e)
-        {
-        }
-
-        /// <summary>
         /// Shows the view model of the given type (from IoC) in a window, through IWindowManager.
         /// </summary>
-        protected void DisplayRootViewFor(Type viewModelType, IDictionary<string, object> settings = null)
+        protected void DisplayRootViewFor<TViewModel>()
         {
-            IoC.Get<IWindowManager>().ShowWindow(IoC.GetInstance(viewModelType, null), null, settings);
-        }
-
-        protected void DisplayRootViewFor<TViewModel>(IDictionary<string, object> settings = null)
-        {
-            DisplayRootViewFor(typeof(TViewModel), settings);
+            IoC.Get<IWindowManager>().ShowWindow(IoC.GetInstance(typeof(TViewModel), null));
         }
 
         private static bool WpfApplicationExists()
@@ -113,7 +96,6 @@ namespace Caliburn.Micro
             var application = Application.Current;
             PlatformProvider.Current = new DispatcherPlatformProvider(application.Dispatcher);
             application.Startup += OnStartup;
-            application.Exit += OnExit;
         }
     }
 }

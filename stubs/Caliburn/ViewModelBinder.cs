@@ -4,8 +4,7 @@
 //   (any ButtonBase: Button, ToggleButton, CheckBox, RadioButton); a bool Can<Name> property
 //   enables it, re-read when the property changes;
 // - an element named like a property binds its default property: TextBox.Text (two-way, as
-//   typed), TextBlock.Text, ToggleButton.IsChecked, ItemsControl.ItemsSource (a Selector's
-//   SelectedItem also to Active/Selected/Current<singular name> when there is one),
+//   typed), TextBlock.Text, ToggleButton.IsChecked, ItemsControl.ItemsSource,
 //   ContentControl.Content, and for other elements Visibility from a bool or Visibility;
 // - A_B names bind the nested path A.B.
 // Bindings are relative to the DataContext (the view model); an existing binding is kept.
@@ -145,10 +144,6 @@ namespace Caliburn.Micro
                     break;
                 case ItemsControl itemsControl:
                     SetBinding(itemsControl, ItemsControl.ItemsSourceProperty, path, BindingMode.OneWay);
-                    if (itemsControl is Selector selector)
-                    {
-                        BindSelectedItem(modelType, selector, path);
-                    }
                     break;
                 case ContentControl contentControl:
                     SetBinding(contentControl, ContentControl.ContentProperty, path, BindingMode.OneWay);
@@ -163,30 +158,6 @@ namespace Caliburn.Micro
                         SetBinding(element, UIElement.VisibilityProperty, path, BindingMode.OneWay);
                     }
                     break;
-            }
-        }
-
-        /// <summary>
-        /// Binds SelectedItem to the first of Active/Selected/Current + the singular of the last
-        /// path part (Items → Item, Capabilities → Capability) that exists.
-        /// </summary>
-        private static void BindSelectedItem(Type modelType, Selector selector, string path)
-        {
-            var lastDot = path.LastIndexOf('.');
-            var prefix = lastDot < 0 ? string.Empty : path.Substring(0, lastDot + 1);
-            var name = path.Substring(lastDot + 1);
-            var singular = name.EndsWith("ies", StringComparison.Ordinal)
-                ? name.Substring(0, name.Length - 3) + "y"
-                : name.EndsWith("s", StringComparison.Ordinal) ? name.Substring(0, name.Length - 1) : name;
-
-            foreach (var candidate in new[] { "Active", "Selected", "Current" }.Select(p => prefix + p + singular))
-            {
-                var property = GetProperty(modelType, candidate);
-                if (property != null)
-                {
-                    SetBinding(selector, Selector.SelectedItemProperty, candidate, property.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay);
-                    return;
-                }
             }
         }
 

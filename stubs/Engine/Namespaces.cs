@@ -1,6 +1,6 @@
-// The interaction platform namespaces that the tray imports without using any type of them
+// Stand-in for the interaction platform namespaces that the tray imports without using any type of them
 // (Tobii.EyeX.Interaction.Core.Settings.Settings, .Core.TraceConfig, .Core.Diagnostics,
-// .Core.EyePositioning, Tobii.EyeX.Interaction.Settings.Framework).
+// Tobii.EyeX.Interaction.Settings.Framework).
 // A namespace exists only when a type is in it, so each holds one internal marker and nothing else.
 namespace Tobii.EyeX.Interaction.Core.Settings.Settings
 {
@@ -17,13 +17,6 @@ namespace Tobii.EyeX.Interaction.Core.TraceConfig
 }
 
 namespace Tobii.EyeX.Interaction.Core.Diagnostics
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Tobii.EyeX.Interaction.Core.EyePositioning
 {
     internal static class NamespaceMarker
     {

@@ -71,7 +71,7 @@ namespace Tobii.Stubs.Voucher
         }
 
         /// <summary>
-        /// For a manual run: the seed and key come from the tray's plain Voucher.bin JSON.
+        /// For a manual run (README): the seed and key come from the tray's plain Voucher.bin JSON.
         /// </summary>
         public static LocalVoucherServer Start(string voucherDataFile, string campaignsFile, int port)
         {
@@ -79,7 +79,7 @@ namespace Tobii.Stubs.Voucher
             return new LocalVoucherServer((string)data["SharedSeed"], (string)data["SharedKeyForEncryption"], campaignsFile, port);
         }
 
-        public int Port { get; }
+        private int Port { get; }
 
         /// <summary>
         /// The value for the settings' voucher ServiceUri.

@@ -1,11 +1,10 @@
 // Stand-in for the maker's extension helpers (Tobii.EyeX.Common.Extensions): Raise for event
-// handlers, IsNullOrEmpty for strings and sequences, ForEach, FirstOrFallback, ToSpacedString, and
+// handlers, IsNullOrEmpty for strings, ForEach, FirstOrFallback, ToSpacedString, and
 // LogExtensions, the static (non-extension) form of the log calls that some files write out in full;
 // it forwards to Tobii.Common.Logging, which holds the extension methods.
 namespace Tobii.EyeX.Common.Extensions
 {
     using System;
-    using System.Collections;
     using System.Collections.Generic;
     using System.Text;
 
@@ -63,23 +62,6 @@ namespace Tobii.EyeX.Common.Extensions
 
     public static class EnumerableExtensions
     {
-        public static bool IsNullOrEmpty(this IEnumerable source)
-        {
-            if (source == null)
-            {
-                return true;
-            }
-            var enumerator = source.GetEnumerator();
-            try
-            {
-                return !enumerator.MoveNext();
-            }
-            finally
-            {
-                (enumerator as IDisposable)?.Dispose();
-            }
-        }
-
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {
             foreach (var item in source)
@@ -105,10 +87,6 @@ namespace Tobii.EyeX.Common.Extensions
 
         public static void LogInfo(object source, string message) => Tobii.Common.Logging.LogExtensions.LogInfo(source, message);
 
-        public static void LogWarning(object source, string message) => Tobii.Common.Logging.LogExtensions.LogWarning(source, message);
-
         public static void LogError(object source, string message) => Tobii.Common.Logging.LogExtensions.LogError(source, message);
-
-        public static void LogError(object source, string message, Exception exception) => Tobii.Common.Logging.LogExtensions.LogError(source, message, exception);
     }
 }

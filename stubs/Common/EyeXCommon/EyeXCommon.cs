@@ -15,8 +15,8 @@ namespace Tobii.EyeX.Common
     /// </summary>
     public static class EyeXInteractionConstants
     {
-        public const string RegistryKey = @"SOFTWARE\Tobii\EyeXInteraction";
-        public const string WakeupEventName = @"Global\WakeupEyeXInteraction";
+        private const string RegistryKey = @"SOFTWARE\Tobii\EyeXInteraction";
+        private const string WakeupEventName = @"Global\WakeupEyeXInteraction";
 
         /// <summary>Full path of the interaction executable, or null when it is not installed.</summary>
         public static string GetExePath()
@@ -113,9 +113,9 @@ namespace Tobii.EyeX.Common.WindowsRegistry
     /// </summary>
     public static class SupportLinkHelper
     {
-        public const string RegistryKey = @"SOFTWARE\Tobii\Support";
-        public const string FallbackSupportLink = "https://support.example/";
-        public const string FallbackFaqLink = "https://support.example/faq";
+        private const string RegistryKey = @"SOFTWARE\Tobii\Support";
+        private const string FallbackSupportLink = "https://support.example/";
+        private const string FallbackFaqLink = "https://support.example/faq";
 
         public static string GetSupportLink() => Read("SupportLink") ?? FallbackSupportLink;
 

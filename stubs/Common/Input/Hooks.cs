@@ -1,6 +1,6 @@
 // Stand-in for the maker's global mouse and keyboard hooks (Tobii.Common.Input.Mouse / .Keyboard /
-// .EventArguments). Plain: Register and Unregister are kept (IsRegistered); no OS hook is installed,
-// so the events are raised only by whoever drives the stand-in, never on their own.
+// .EventArguments). Plain: no OS hook is installed, so Register and Unregister do nothing and the
+// events are never raised.
 namespace Tobii.Common.Input.EventArguments
 {
     using System;
@@ -60,11 +60,13 @@ namespace Tobii.Common.Input.Keyboard
         public event EventHandler<KeyEventArgs> KeyDown;
         public event EventHandler<KeyEventArgs> KeyUp;
 
-        public bool IsRegistered { get; private set; }
+        public void Register()
+        {
+        }
 
-        public void Register() => IsRegistered = true;
-
-        public void Unregister() => IsRegistered = false;
+        public void Unregister()
+        {
+        }
     }
 }
 
@@ -86,10 +88,12 @@ namespace Tobii.Common.Input.Mouse
         public event EventHandler<MouseButtonEventArgs> MouseDown;
         public event EventHandler<MouseButtonEventArgs> MouseUp;
 
-        public bool IsRegistered { get; private set; }
+        public void Register()
+        {
+        }
 
-        public void Register() => IsRegistered = true;
-
-        public void Unregister() => IsRegistered = false;
+        public void Unregister()
+        {
+        }
     }
 }

@@ -11,14 +11,10 @@ namespace Tobii.Common.Interop
     {
         public enum MapVirtualKeyMapTypes : uint
         {
-            MAPVK_VK_TO_VSC = 0,
-            MAPVK_VSC_TO_VK = 1,
-            MAPVK_VK_TO_CHAR = 2,
-            MAPVK_VSC_TO_VK_EX = 3,
-            MAPVK_VK_TO_VSC_EX = 4
+            MAPVK_VSC_TO_VK_EX = 3
         }
 
-        internal static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+        private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         public virtual bool IsIconic(IntPtr hWnd)
         {

@@ -11,8 +11,6 @@ namespace Tobii.Common.Lifetime
     {
         private int _disposed;
 
-        protected bool IsDisposed => _disposed != 0;
-
         public void Dispose()
         {
             if (System.Threading.Interlocked.Exchange(ref _disposed, 1) != 0)

@@ -17,7 +17,7 @@ namespace Tobii.Common.Logging
         private static string _logFilePath;
 
         /// <summary>Full path of the log file this process writes to.</summary>
-        public static string LogFilePath
+        private static string LogFilePath
         {
             get
             {

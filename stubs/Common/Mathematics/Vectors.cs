@@ -70,8 +70,6 @@ namespace Tobii.EyeX.Common.Mathematics
 
         public double Left => X;
         public double Top => Y;
-        public double Right => X + Width;
-        public double Bottom => Y + Height;
 
         public override string ToString() => "(" + X + ", " + Y + ", " + Width + " x " + Height + ")";
     }

@@ -7,8 +7,7 @@
 //   screen notices are signalled).
 // - Tobii.EyeX.Interaction.Core.Bootstrapping.AppHelper.
 // - Tobii.EyeX.Interaction.Core.Extensions: IsProtocolUrl / GetArgumentsFromProtocolUrl.
-// - Tobii.EyeX.Interaction.Core.Utils.ToastHelper (plain: no toast API here; it logs the toast and
-//   keeps it in Shown).
+// - Tobii.EyeX.Interaction.Core.Utils.ToastHelper (plain: no toast API here; it logs the toast).
 namespace Tobii.EyeX.Interaction.Core.Win32
 {
     public enum TaskBarPosition
@@ -75,8 +74,8 @@ namespace Tobii.EyeX.Interaction.Core.InterProcessUtils
 
     public static class CheckForUpdateSignaller
     {
-        public static readonly Guid CheckForUpdatesEventId = new Guid("5D0F6C54-0C0B-4D4A-9E58-2B8D4E2F7A31");
-        public static readonly Guid CheckForUpdatesDoneEventId = new Guid("A3B9E4B1-6E0D-4C1F-8D7A-3F5C2E9B1D42");
+        private static readonly Guid CheckForUpdatesEventId = new Guid("5D0F6C54-0C0B-4D4A-9E58-2B8D4E2F7A31");
+        private static readonly Guid CheckForUpdatesDoneEventId = new Guid("A3B9E4B1-6E0D-4C1F-8D7A-3F5C2E9B1D42");
 
         /// <summary>The event another process sets to ask for an update check.</summary>
         public static bool TryCreateCheckForUpdatesEventWaitHandle(out EventWaitHandle eventWaitHandle)
@@ -84,17 +83,7 @@ namespace Tobii.EyeX.Interaction.Core.InterProcessUtils
             return InterProcessWaitEvent.TryCreateEventWaitHandle(CheckForUpdatesEventId, out eventWaitHandle);
         }
 
-        public static bool SignalCheckForUpdates()
-        {
-            return InterProcessWaitEvent.SignalEvent(CheckForUpdatesEventId);
-        }
-
-        /// <summary>The event the asking process may wait on to learn that the check is over.</summary>
-        public static bool TryCreateCheckForUpdatesDoneEventWaitHandle(out EventWaitHandle eventWaitHandle)
-        {
-            return InterProcessWaitEvent.TryCreateEventWaitHandle(CheckForUpdatesDoneEventId, out eventWaitHandle);
-        }
-
+        /// <summary>Tells the asking process, if it waits, that the check is over.</summary>
         public static bool SignalCheckForUpdatesDone()
         {
             return InterProcessWaitEvent.SignalEvent(CheckForUpdatesDoneEventId);
@@ -201,51 +190,18 @@ namespace Tobii.EyeX.Interaction.Core.Extensions
 namespace Tobii.EyeX.Interaction.Core.Utils
 {
     using System;
-    using System.Collections.Generic;
     using Windows.UI.Notifications;
 
     public static class ToastHelper
     {
-        private static readonly List<ShownToast> ShownToasts = new List<ShownToast>();
-
-        /// <summary>Toasts handed to ShowToaster, oldest first.</summary>
-        public static IReadOnlyList<ShownToast> Shown
-        {
-            get
-            {
-                lock (ShownToasts)
-                {
-                    return ShownToasts.ToArray();
-                }
-            }
-        }
-
         /// <summary>
-        /// Plain stand-in for the toast API: records and logs the toast; no toast appears, so none of
-        /// the activation, dismissal or failure callbacks is called.
+        /// Plain stand-in for the toast API: logs the toast; no toast appears, so none of the
+        /// activation, dismissal or failure callbacks is called.
         /// </summary>
         public static void ShowToaster(string title, string message, Action<string> log, Action<string> activated,
             Action<ToastDismissalReason, string> dismissed, Action<Exception> failed, string arguments)
         {
-            lock (ShownToasts)
-            {
-                ShownToasts.Add(new ShownToast(title, message, arguments));
-            }
             log?.Invoke("Toast: " + title + " - " + message + " [" + arguments + "]");
-        }
-
-        public class ShownToast
-        {
-            public ShownToast(string title, string message, string arguments)
-            {
-                Title = title;
-                Message = message;
-                Arguments = arguments;
-            }
-
-            public string Title { get; }
-            public string Message { get; }
-            public string Arguments { get; }
         }
     }
 }

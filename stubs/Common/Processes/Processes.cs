@@ -31,7 +31,6 @@ namespace Tobii.EyeX.Interaction.Core.Processes
     public interface IProcess
     {
         int Id { get; }
-        string ProcessName { get; }
     }
 
     public interface IProcessManager
@@ -47,7 +46,7 @@ namespace Tobii.EyeX.Interaction.Core.Processes
             try
             {
                 processes = Process.GetProcessesByName(processName)
-                    .Select(p => (IProcess)new ProcessInfo(p.Id, p.ProcessName))
+                    .Select(p => (IProcess)new ProcessInfo(p.Id))
                     .ToArray();
             }
             catch (InvalidOperationException)
@@ -59,14 +58,12 @@ namespace Tobii.EyeX.Interaction.Core.Processes
 
         private class ProcessInfo : IProcess
         {
-            public ProcessInfo(int id, string processName)
+            public ProcessInfo(int id)
             {
                 Id = id;
-                ProcessName = processName;
             }
 
             public int Id { get; }
-            public string ProcessName { get; }
         }
     }
 }

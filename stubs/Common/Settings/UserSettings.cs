@@ -13,13 +13,6 @@ namespace Tobii.EyeX.Interaction.Settings.Configuration
 
     public class SettingsUpdatedEventArgs : EventArgs
     {
-        public SettingsUpdatedEventArgs(string settingName)
-        {
-            SettingName = settingName;
-        }
-
-        /// <summary>The setting that changed, e.g. "PersistentSettings.HasClickedGetStarted".</summary>
-        public string SettingName { get; }
     }
 
     public interface IUserSettings
@@ -117,23 +110,17 @@ namespace Tobii.EyeX.Interaction.Settings.Configuration
 
     public class UserSettings : IUserSettings
     {
-        public const string SettingsFileName = "TraySettings.json";
+        private const string SettingsFileName = "TraySettings.json";
 
         private readonly object _fileLock = new object();
         private readonly string _filePath;
 
-        /// <summary>Reads TraySettings.json from the program's folder.</summary>
+        /// <summary>Reads TraySettings.json from the program's folder; a missing or broken file throws.</summary>
         public UserSettings()
-            : this(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SettingsFileName))
         {
-        }
-
-        /// <summary>Reads the given settings file; a missing or broken file throws.</summary>
-        public UserSettings(string filePath)
-        {
-            _filePath = filePath;
-            var file = JsonConvert.DeserializeObject<SettingsFile>(File.ReadAllText(filePath))
-                       ?? throw new InvalidDataException("Empty settings file: " + filePath);
+            _filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SettingsFileName);
+            var file = JsonConvert.DeserializeObject<SettingsFile>(File.ReadAllText(_filePath))
+                       ?? throw new InvalidDataException("Empty settings file: " + _filePath);
 
             Vouchers = file.Vouchers ?? new VouchersSettings();
             ExternalNotifications = file.ExternalNotifications ?? new ExternalNotificationsSettings();
@@ -147,7 +134,6 @@ namespace Tobii.EyeX.Interaction.Settings.Configuration
 
         public event EventHandler<SettingsUpdatedEventArgs> SettingsUpdated;
 
-        public string FilePath => _filePath;
         public VouchersSettings Vouchers { get; }
         public ExternalNotificationsSettings ExternalNotifications { get; }
         public TraySettings Tray { get; }
@@ -175,7 +161,7 @@ namespace Tobii.EyeX.Interaction.Settings.Configuration
                 this.LogError("Could not save " + name + " to " + _filePath, e);
             }
 
-            SettingsUpdated?.Invoke(this, new SettingsUpdatedEventArgs(nameof(PersistentSettings) + "." + name));
+            SettingsUpdated?.Invoke(this, new SettingsUpdatedEventArgs());
         }
 
         private class SettingsFile

@@ -1,14 +1,12 @@
 // Stand-in for the interaction platform's constraint helpers (Tobii.EyeX.Interaction.Core.Constraints):
-// the "EyeX Lite connected" constraint marker, the device options strategy (followed from engine
-// states on the engine context) and the Windows version strategy (answered from the real OS version).
+// the "EyeX Lite connected" constraint marker, the device options strategy interface (implemented by
+// the tray's simulator; nothing in the tray takes it, so no implementation is registered here) and the
+// Windows version strategy (answered from the real OS version).
 namespace Tobii.EyeX.Interaction.Core.Constraints
 {
     using System;
     using Tobii.EyeX.Interaction.Foundation.Device;
-    using Tobii.EyeX.Interaction.Foundation.States;
     using Tobii.EyeX.Interaction.Settings.AvailabilityControl.ConstraintAttributes;
-    using Tobii.Interaction;
-    using Tobii.Interaction.Model;
 
     /// <summary>
     /// Constraint marker: the connected device is an EyeX Lite.
@@ -44,79 +42,9 @@ namespace Tobii.EyeX.Interaction.Core.Constraints
         DeviceOptions GetDeviceOptions();
     }
 
-    /// <summary>
-    /// Device options from the engine states "eyeTracking.deviceOptions.wakeOnGaze" and
-    /// ".powerSave", followed from Start on; both are false until the engine sets them.
-    /// </summary>
-    public class GetDeviceOptionsStrategy : IGetDeviceOptionsStrategy, IDisposable
-    {
-        internal const string WakeOnGazeStatePath = "eyeTracking.deviceOptions.wakeOnGaze";
-        internal const string PowerSaveStatePath = "eyeTracking.deviceOptions.powerSave";
-
-        private readonly object _lock = new object();
-        private readonly IContext _context;
-        private Tobii.EyeX.Interaction.Foundation.States.EngineStateObserver<bool> _wakeOnGaze;
-        private Tobii.EyeX.Interaction.Foundation.States.EngineStateObserver<bool> _powerSave;
-
-        public GetDeviceOptionsStrategy(IContext context)
-        {
-            _context = context;
-        }
-
-        public event EventHandler DeviceOptionsChanged;
-
-        public bool SupportsWakeOnGaze
-        {
-            get { lock (_lock) { return _wakeOnGaze != null && _wakeOnGaze.GetValueOrDefault(false); } }
-        }
-
-        public bool SupportsPowerSave
-        {
-            get { lock (_lock) { return _powerSave != null && _powerSave.GetValueOrDefault(false); } }
-        }
-
-        public void Start()
-        {
-            lock (_lock)
-            {
-                if (_wakeOnGaze != null)
-                {
-                    return;
-                }
-
-                _wakeOnGaze = new Tobii.EyeX.Interaction.Foundation.States.EngineStateObserver<bool>(_context, WakeOnGazeStatePath);
-                _powerSave = new Tobii.EyeX.Interaction.Foundation.States.EngineStateObserver<bool>(_context, PowerSaveStatePath);
-                _wakeOnGaze.Changed += OnChanged;
-                _powerSave.Changed += OnChanged;
-            }
-        }
-
-        public DeviceOptions GetDeviceOptions()
-        {
-            return new DeviceOptions(SupportsWakeOnGaze, SupportsPowerSave);
-        }
-
-        public void Dispose()
-        {
-            lock (_lock)
-            {
-                _wakeOnGaze?.Dispose();
-                _powerSave?.Dispose();
-            }
-        }
-
-        private void OnChanged(object sender, EngineStateValue<bool> e)
-        {
-            DeviceOptionsChanged?.Invoke(this, EventArgs.Empty);
-        }
-    }
-
     public enum WindowsVersionEnum
     {
-        Windows7,
-        Windows8,
-        Windows81,
-        Windows10
+        Windows8
     }
 
     public interface IGetWindowsVersionStrategy
@@ -145,14 +73,10 @@ namespace Tobii.EyeX.Interaction.Core.Constraints
         {
             switch (windowsVersion)
             {
-                case WindowsVersionEnum.Windows7:
-                    return new Version(6, 1);
                 case WindowsVersionEnum.Windows8:
                     return new Version(6, 2);
-                case WindowsVersionEnum.Windows81:
-                    return new Version(6, 3);
                 default:
-                    return new Version(10, 0);
+                    throw new ArgumentOutOfRangeException(nameof(windowsVersion));
             }
         }
     }

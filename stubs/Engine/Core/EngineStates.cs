@@ -52,15 +52,6 @@ namespace Tobii.EyeX.Interaction.Core.EngineStates
 
     public class ScreenBoundsChangedEventArgs : EventArgs
     {
-        public ScreenBoundsChangedEventArgs(Rectangle oldBounds, Rectangle newBounds)
-        {
-            OldBounds = oldBounds;
-            NewBounds = newBounds;
-        }
-
-        public Rectangle OldBounds { get; private set; }
-
-        public Rectangle NewBounds { get; private set; }
     }
 
     /// <summary>
@@ -130,7 +121,7 @@ namespace Tobii.EyeX.Interaction.Core.EngineStates
 
             if (raise && !oldBounds.Equals(bounds))
             {
-                TrackedScreenBoundsChanged?.Invoke(this, new ScreenBoundsChangedEventArgs(oldBounds, bounds));
+                TrackedScreenBoundsChanged?.Invoke(this, new ScreenBoundsChangedEventArgs());
             }
         }
     }

@@ -1,7 +1,7 @@
 // Stand-in for the interaction platform's presence and gaze providers
 // (Tobii.EyeX.Interaction.Core.Presence, .Gaze): user presence from the engine state on the engine
-// context, and eye position samples from the data stream agent. Each delivers only what the engine
-// sets or the stream is fed.
+// context, and eye position samples from the data stream agent's eye position stream. Each delivers
+// only what the engine sets or the stream delivers (no device feeds the stream here).
 namespace Tobii.EyeX.Interaction.Core.Presence
 {
     using System;

@@ -3,7 +3,6 @@
 // the older names. The properties and the routed event are the newer library's.
 namespace Tobii.EyeX.Wpf
 {
-    using System.Collections.Generic;
     using System.Windows;
     using NewerBehaviors = Tobii.Interaction.Wpf.Behaviors;
 
@@ -23,9 +22,6 @@ namespace Tobii.EyeX.Wpf
 
         public static readonly DependencyProperty IsTentativeFocusEnabledProperty = NewerBehaviors.IsTentativeFocusEnabledProperty;
 
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<UIElement, Dictionary<ActivationFocusChangedRoutedEventHandler, Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler>> Wrappers =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<UIElement, Dictionary<ActivationFocusChangedRoutedEventHandler, Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler>>();
-
         public static void AddActivationFocusChangedHandler(this UIElement element, ActivationFocusChangedRoutedEventHandler handler)
         {
             if (handler == null)
@@ -33,37 +29,8 @@ namespace Tobii.EyeX.Wpf
                 return;
             }
 
-            Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler wrapper = (sender, e) =>
-                handler(sender, new ActivationFocusChangedRoutedEventArgs(e.RoutedEvent, e.HasActivationFocus, e.HasTentativeActivationFocus));
-            var wrappers = Wrappers.GetOrCreateValue(element);
-            lock (wrappers)
-            {
-                wrappers[handler] = wrapper;
-            }
-
-            NewerBehaviors.AddActivationFocusChangedHandler(element, wrapper);
-        }
-
-        public static void RemoveActivationFocusChangedHandler(this UIElement element, ActivationFocusChangedRoutedEventHandler handler)
-        {
-            Dictionary<ActivationFocusChangedRoutedEventHandler, Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler> wrappers;
-            if (handler == null || !Wrappers.TryGetValue(element, out wrappers))
-            {
-                return;
-            }
-
-            Tobii.Interaction.Wpf.ActivationFocusChangedRoutedEventHandler wrapper;
-            lock (wrappers)
-            {
-                if (!wrappers.TryGetValue(handler, out wrapper))
-                {
-                    return;
-                }
-
-                wrappers.Remove(handler);
-            }
-
-            NewerBehaviors.RemoveActivationFocusChangedHandler(element, wrapper);
+            NewerBehaviors.AddActivationFocusChangedHandler(element, (sender, e) =>
+                handler(sender, new ActivationFocusChangedRoutedEventArgs(e.RoutedEvent, e.HasActivationFocus, e.HasTentativeActivationFocus)));
         }
     }
 }

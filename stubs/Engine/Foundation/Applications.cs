@@ -1,15 +1,13 @@
 // Stand-in for the interaction platform's application table (Tobii.EyeX.Interaction.Foundation.Applications):
 // the suite's applications, their process names and where they are installed, and the configuration
-// flow launcher (plain: each launch is logged and kept; no configuration tool is shipped here). Plain: an application
+// flow launcher (plain: each launch is logged; no configuration tool is shipped here). Plain: an application
 // counts as installed when its executable lies beside the running program (the suite's install
 // folder); it is then started for real. When it is not installed its path is null and nothing starts.
 namespace Tobii.EyeX.Interaction.Foundation.Applications
 {
     using System;
     using System.Diagnostics;
-    using System.Collections.Generic;
     using System.IO;
-    using System.Linq;
     using System.Threading.Tasks;
     using Tobii.Common.Logging;
 
@@ -35,11 +33,20 @@ namespace Tobii.EyeX.Interaction.Foundation.Applications
     {
         /// <summary>
         /// The process name: the executable's file name without extension. The tray is this program
-        /// (Tobii.EyeX.Tray); every other application is named Tobii.EyeX.&lt;application&gt;.
+        /// (Tobii.EyeX.Tray), the interaction is Tobii.EyeX.Interaction; every other application is named
+        /// Tobii.EyeX.&lt;application&gt;.
         /// </summary>
         public static string GetProcessNameForTobiiApplication(TobiiApplication application)
         {
-            return application == TobiiApplication.TobiiTray ? "Tobii.EyeX.Tray" : "Tobii.EyeX." + application;
+            switch (application)
+            {
+                case TobiiApplication.TobiiTray:
+                    return "Tobii.EyeX.Tray";
+                case TobiiApplication.EyeXInteraction:
+                    return "Tobii.EyeX.Interaction";
+                default:
+                    return "Tobii.EyeX." + application;
+            }
         }
 
         /// <summary>
@@ -125,22 +132,8 @@ namespace Tobii.EyeX.Interaction.Foundation.Applications
 
     public class ConfigurationFlowLauncher : IConfigurationFlowLauncher
     {
-        private readonly object _lock = new object();
-        private readonly List<ConfigurationTool> _launched = new List<ConfigurationTool>();
-
-        /// <summary>The tools launched so far, in order.</summary>
-        public IReadOnlyList<ConfigurationTool> Launched
-        {
-            get { lock (_lock) { return _launched.ToList(); } }
-        }
-
         public Task LaunchConfigurationFlow(ConfigurationTool configurationTool)
         {
-            lock (_lock)
-            {
-                _launched.Add(configurationTool);
-            }
-
             this.LogInfo("Configuration flow launched: " + configurationTool);
             return Task.FromResult(true);
         }

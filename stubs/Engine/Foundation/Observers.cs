@@ -1,7 +1,7 @@
 // Stand-in for the interaction platform's engine state observers
 // (Tobii.EyeX.Interaction.Foundation.States and .States.Concrete): the observer interfaces the tray
-// takes, and engine-backed implementations that follow the engine state at their path on the
-// engine context (nothing is read until the engine state is set).
+// takes or implements, and engine-backed implementations of those it takes, each following the
+// engine state at its path on the engine context (nothing is read until the engine state is set).
 namespace Tobii.EyeX.Interaction.Foundation.States
 {
     using System;
@@ -123,14 +123,6 @@ namespace Tobii.EyeX.Interaction.Foundation.States.Concrete
     {
         public GazeTrackingCapabilityEnabledObserver(IContext context)
             : base(context, StatePaths.GazeTrackingCapabilityEnabled)
-        {
-        }
-    }
-
-    public class HasFixedDisplayAreaStateObserver : EngineStateObserver<bool>, IHasFixedDisplayAreaStateObserver
-    {
-        public HasFixedDisplayAreaStateObserver(IContext context)
-            : base(context, StatePaths.HasFixedDisplayArea)
         {
         }
     }

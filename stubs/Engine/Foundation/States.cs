@@ -91,12 +91,6 @@ namespace Tobii.EyeX.Interaction.Foundation.States
 
         public void Dispose()
         {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
             int ticket;
             lock (_lock)
             {

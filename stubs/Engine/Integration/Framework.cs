@@ -1,8 +1,8 @@
 // Stand-in for the suite's integration test framework (Tobii.EyeX.Integration.Framework and
 // .TestModule): the test module contract, the ids of the items the tray's test modules serve, the
-// failure a module reports, and the command messenger that hands test commands to the modules.
-// Plain: the messenger keeps the started modules and dispatches the commands given to it; no
-// outside test driver is connected here.
+// failure a module reports, and the command messenger that would hand test commands to the
+// modules. Plain: the messenger keeps the started modules; no outside test driver is connected here,
+// so no command reaches them.
 namespace Tobii.EyeX.Integration.Framework
 {
     using System;
@@ -92,21 +92,19 @@ namespace Tobii.EyeX.Integration.Framework.TestModule
     }
 
     /// <summary>
-    /// Keeps the started test modules by id and hands them the commands given to it.
+    /// Keeps the started test modules by id until stopped. No outside test driver is connected, so
+    /// no command reaches them.
     /// </summary>
     public class CommandMessenger : ICommandMessenger, IDisposable
     {
         private readonly object _lock = new object();
         private Dictionary<string, ITestModule> _testModules = new Dictionary<string, ITestModule>();
 
-        public bool IsStarted { get; private set; }
-
         public void Start(IEnumerable<ITestModule> testModules)
         {
             lock (_lock)
             {
                 _testModules = (testModules ?? Enumerable.Empty<ITestModule>()).ToDictionary(m => m.TestModuleId);
-                IsStarted = true;
             }
         }
 
@@ -115,39 +113,12 @@ namespace Tobii.EyeX.Integration.Framework.TestModule
             lock (_lock)
             {
                 _testModules = new Dictionary<string, ITestModule>();
-                IsStarted = false;
             }
-        }
-
-        /// <summary>Clicks the item in the module; IntegrationException when the module is not there.</summary>
-        public void ClickItem(string testModuleId, string item)
-        {
-            GetModule(testModuleId).ClickItem(item);
-        }
-
-        /// <summary>The item's state in the module; IntegrationException when the module is not there.</summary>
-        public string GetTestModuleState(string testModuleId, string item)
-        {
-            return GetModule(testModuleId).GetTestModuleState(item);
         }
 
         public void Dispose()
         {
             Stop();
-        }
-
-        private ITestModule GetModule(string testModuleId)
-        {
-            lock (_lock)
-            {
-                ITestModule module;
-                if (testModuleId == null || !_testModules.TryGetValue(testModuleId, out module))
-                {
-                    throw new IntegrationException(Result.ItemIdNotExisting);
-                }
-
-                return module;
-            }
         }
     }
 }

@@ -184,18 +184,6 @@ namespace Tobii.Interaction.Model
             _values[statePath] = value;
         }
 
-        internal bool ContainsState(string statePath)
-        {
-            return _values.ContainsKey(statePath);
-        }
-
-        internal object GetRawStateValue(string statePath)
-        {
-            object value;
-            _values.TryGetValue(statePath, out value);
-            return value;
-        }
-
         public bool TryGetStateValue<T>(string statePath, out T value)
         {
             object raw;

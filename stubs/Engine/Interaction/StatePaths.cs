@@ -12,7 +12,6 @@ namespace Tobii.Interaction
         public const string IntegrationType = "eyeTracking.info.integrationType";
         public const string InfoGeneration = "eyeTracking.info.generation";
         public const string GazeTrackingCapabilityEnabled = "eyeTracking.capabilities.gazeTracking.enabled";
-        public const string HasFixedDisplayArea = "eyeTracking.displayArea.fixed";
         public const string StartFirmwareUpdate = "firmwareUpdate.start";
         public const string GuestCalibrationBinding = "eyeTracking.guestCalibration.binding";
     }

@@ -1,11 +1,10 @@
 // Stand-in for the eye-tracking engine client library (Tobii.Interaction): data streams (eye
-// position, fixation, gaze point), their data and the global stream agent that creates them. A
-// stream delivers only the data fed to it (GlobalDataStreamAgent.Feed), and only while enabled.
+// position, fixation, gaze point), their data and the global stream agent that creates them. Plain:
+// a stream keeps whether it is enabled and its callback; no device feeds data here, so it delivers
+// nothing.
 namespace Tobii.Interaction
 {
     using System;
-    using System.Collections.Generic;
-    using System.Linq;
     using Tobii.Interaction.Framework;
     using Tobii.Interaction.Model;
 
@@ -68,23 +67,20 @@ namespace Tobii.Interaction
     }
 
     /// <summary>
-    /// One sample of a stream, with the time it arrived.
+    /// One sample of a stream.
     /// </summary>
     public class StreamData<T>
     {
         public StreamData(T data)
         {
             Data = data;
-            Timestamp = DateTime.Now;
         }
 
         public T Data { get; private set; }
-
-        public DateTime Timestamp { get; private set; }
     }
 
     /// <summary>
-    /// A data stream: delivers fed samples to its callback while it is enabled.
+    /// A data stream; it keeps whether it is enabled and its callback.
     /// </summary>
     public abstract class DataStream<TData>
     {
@@ -105,17 +101,6 @@ namespace Tobii.Interaction
                 _callback = callback;
             }
         }
-
-        internal void Deliver(TData data)
-        {
-            Action<TData> callback;
-            lock (_lock)
-            {
-                callback = IsEnabled ? _callback : null;
-            }
-
-            callback?.Invoke(data);
-        }
     }
 
     public class EyePositionStream : DataStream<EyePositionData>
@@ -134,75 +119,42 @@ namespace Tobii.Interaction
 
     public class FixationDataStream : DataStream<object>
     {
-        internal FixationDataStream(FixationDataMode mode, bool isEnabled)
+        internal FixationDataStream(bool isEnabled)
             : base(isEnabled)
         {
-            Mode = mode;
         }
-
-        public FixationDataMode Mode { get; private set; }
     }
 
     public class GazePointDataStream : DataStream<object>
     {
-        internal GazePointDataStream(GazePointDataMode mode, bool isEnabled)
+        internal GazePointDataStream(bool isEnabled)
             : base(isEnabled)
         {
-            Mode = mode;
         }
-
-        public GazePointDataMode Mode { get; private set; }
     }
 
     /// <summary>
-    /// Creates data streams on the engine context and hands them what is fed.
+    /// Creates data streams on the engine context.
     /// </summary>
     public class GlobalDataStreamAgent
     {
-        private readonly object _lock = new object();
-        private readonly List<WeakReference> _eyePositionStreams = new List<WeakReference>();
-
         public GlobalDataStreamAgent(IContext context)
         {
         }
 
         public EyePositionStream CreateEyePositionStream(bool enabled = true)
         {
-            var stream = new EyePositionStream(enabled);
-            lock (_lock)
-            {
-                _eyePositionStreams.RemoveAll(w => !w.IsAlive);
-                _eyePositionStreams.Add(new WeakReference(stream));
-            }
-
-            return stream;
+            return new EyePositionStream(enabled);
         }
 
         public FixationDataStream CreateFixationDataStream(FixationDataMode mode, bool enabled = true)
         {
-            return new FixationDataStream(mode, enabled);
+            return new FixationDataStream(enabled);
         }
 
         public GazePointDataStream CreateGazePointDataStream(GazePointDataMode mode, bool enabled = true)
         {
-            return new GazePointDataStream(mode, enabled);
-        }
-
-        /// <summary>
-        /// Feeds one eye position sample (from the device) to every enabled eye position stream.
-        /// </summary>
-        public void Feed(EyePositionData data)
-        {
-            List<EyePositionStream> streams;
-            lock (_lock)
-            {
-                streams = _eyePositionStreams.Select(w => w.Target as EyePositionStream).Where(s => s != null).ToList();
-            }
-
-            foreach (var stream in streams)
-            {
-                stream.Deliver(data);
-            }
+            return new GazePointDataStream(enabled);
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the eye-tracking engine's WPF library (Tobii.Interaction.Wpf): the gaze-aware
 // attached properties and the activation focus routed event. Plain: the properties are stored on
-// the element; the routed event is raised only when gaze activation focus is set on an element
-// (nothing feeds gaze here, so it stays quiet unless a caller sets it).
+// the element; nothing feeds gaze here, so the routed event is never raised.
 namespace Tobii.Interaction.Wpf
 {
     using System;
@@ -44,46 +43,16 @@ namespace Tobii.Interaction.Wpf
         public static readonly DependencyProperty IsTentativeFocusEnabledProperty =
             DependencyProperty.RegisterAttached("IsTentativeFocusEnabled", typeof(bool), typeof(Behaviors), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty HasTentativeActivationFocusProperty =
-            DependencyProperty.RegisterAttached("HasTentativeActivationFocus", typeof(bool), typeof(Behaviors),
-                new PropertyMetadata(false, OnActivationFocusPropertyChanged));
+        private static readonly DependencyProperty HasTentativeActivationFocusProperty =
+            DependencyProperty.RegisterAttached("HasTentativeActivationFocus", typeof(bool), typeof(Behaviors), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty HasActivationFocusProperty =
-            DependencyProperty.RegisterAttached("HasActivationFocus", typeof(bool), typeof(Behaviors),
-                new PropertyMetadata(false, OnActivationFocusPropertyChanged));
-
-        public static readonly RoutedEvent ActivationFocusChangedEvent =
+        private static readonly RoutedEvent ActivationFocusChangedEvent =
             EventManager.RegisterRoutedEvent("ActivationFocusChanged", RoutingStrategy.Bubble,
                 typeof(ActivationFocusChangedRoutedEventHandler), typeof(Behaviors));
-
-        public static bool GetIsActivatable(this UIElement element)
-        {
-            return (bool)element.GetValue(IsActivatableProperty);
-        }
-
-        public static void SetIsActivatable(this UIElement element, bool value)
-        {
-            element.SetValue(IsActivatableProperty, value);
-        }
-
-        public static bool GetIsTentativeFocusEnabled(this UIElement element)
-        {
-            return (bool)element.GetValue(IsTentativeFocusEnabledProperty);
-        }
-
-        public static void SetIsTentativeFocusEnabled(this UIElement element, bool value)
-        {
-            element.SetValue(IsTentativeFocusEnabledProperty, value);
-        }
 
         public static bool GetHasTentativeActivationFocus(this UIElement element)
         {
             return (bool)element.GetValue(HasTentativeActivationFocusProperty);
-        }
-
-        public static bool GetHasActivationFocus(this UIElement element)
-        {
-            return (bool)element.GetValue(HasActivationFocusProperty);
         }
 
         public static void AddActivationFocusChangedHandler(this UIElement element, ActivationFocusChangedRoutedEventHandler handler)
@@ -94,18 +63,6 @@ namespace Tobii.Interaction.Wpf
         public static void RemoveActivationFocusChangedHandler(this UIElement element, ActivationFocusChangedRoutedEventHandler handler)
         {
             element.RemoveHandler(ActivationFocusChangedEvent, handler);
-        }
-
-        private static void OnActivationFocusPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var element = d as UIElement;
-            if (element == null)
-            {
-                return;
-            }
-
-            element.RaiseEvent(new ActivationFocusChangedRoutedEventArgs(ActivationFocusChangedEvent,
-                element.GetHasActivationFocus(), element.GetHasTentativeActivationFocus()));
         }
     }
 }

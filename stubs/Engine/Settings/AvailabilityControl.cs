@@ -99,16 +99,10 @@ namespace Tobii.EyeX.Interaction.Settings.AvailabilityControl
 
     public class ConstraintChangedEventArgs : EventArgs
     {
-        public ConstraintChangedEventArgs(Type constraintType, ConstraintLevel? oldConstraintLevel, ConstraintLevel? newConstraintLevel)
+        public ConstraintChangedEventArgs(ConstraintLevel? newConstraintLevel)
         {
-            ConstraintType = constraintType;
-            OldConstraintLevel = oldConstraintLevel;
             NewConstraintLevel = newConstraintLevel;
         }
-
-        public Type ConstraintType { get; private set; }
-
-        public ConstraintLevel? OldConstraintLevel { get; private set; }
 
         public ConstraintLevel? NewConstraintLevel { get; private set; }
     }
@@ -235,7 +229,7 @@ namespace Tobii.EyeX.Interaction.Settings.AvailabilityControl
                     }
 
                     _lastLevels[entry.Key] = newLevel;
-                    var args = new ConstraintChangedEventArgs(entry.Key, oldLevel, newLevel);
+                    var args = new ConstraintChangedEventArgs(newLevel);
                     notifications.AddRange(entry.Value.Select(c => new KeyValuePair<Action<ConstraintChangedEventArgs>, ConstraintChangedEventArgs>(c, args)));
                 }
             }
