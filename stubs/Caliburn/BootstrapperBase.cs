@@ -46,15 +46,9 @@ namespace Caliburn.Micro
         /// <summary>
         /// The instance of a service; key is null when asked by type only.
         /// </summary>
-        protected virtual object GetInstance(Type service, string key)
-        {
-            return Activator.CreateInstance(service == typeof(IWindowManager) ? typeof(WindowManager) : service);
-        }
+        protected abstract object GetInstance(Type service, string key);
 
-        protected virtual IEnumerable<object> GetAllInstances(Type service)
-        {
-            return new[] { Activator.CreateInstance(service) };
-        }
+        protected abstract IEnumerable<object> GetAllInstances(Type service);
 
         /// <summary>
         /// Application.Startup; e is the StartupEventArgs.
