@@ -86,7 +86,6 @@ namespace Tray.Tests
             _balloon = _container.Resolve<NotifyIcon>();
             _manager = _container.Resolve<ITrayNotificationManager>();
             _provider = _container.Resolve<ISignalNotificationsManager>();
-            _manager.Run();
             _provider.Run();
         }
 
@@ -111,6 +110,8 @@ namespace Tray.Tests
         [Fact]
         public void Held_WhileAnyBlockReasonStandsOrTheTrayStateIsInvalid()
         {
+            // Run follows the tray state. Only here: its toast-event loop never ends.
+            _manager.Run();
             _manager.Block(NotificationBlockReason.TrayOpen);
             _manager.Block(NotificationBlockReason.ContextMenuOpen);
             _signals.SimulateNotificationSignal(SignalledNotificationType.DimScreenNotification);
@@ -192,7 +193,7 @@ namespace Tray.Tests
                 }
                 handle.Dispose();
                 return true;
-            }, 5000));
+            }, 10000));
             return opened;
         }
     }

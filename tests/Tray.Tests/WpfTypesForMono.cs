@@ -43,7 +43,12 @@ namespace Tray.Tests
         private static readonly Dictionary<string, Assembly> Built = new Dictionary<string, Assembly>();
 
         [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Install() => AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+        internal static void Install()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+            // WinForms controls made on a test thread must not replace xunit's synchronization context.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
 
         private static Assembly Resolve(object sender, ResolveEventArgs args)
         {
