@@ -114,7 +114,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
             _eyeTrackerInfoGenerationObserver.Changed += EyeTrackerInfoGenerationChanged;
             EyeTrackerGeneration = _eyeTrackerInfoGenerationObserver.GetValueOrDefault("");
 
-            RefreshAll();
+            RefreshAll(true);
 
             base.Run();
         }
@@ -144,15 +144,15 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         }
 
         /// <summary>
-        /// The list is rebuilt only when the test-eye-tracking availability has actually flipped.
-        /// Other feature changes only raise the Can* notifications.
+        /// The list is rebuilt at Run and when the test-eye-tracking availability has actually
+        /// flipped. Other feature changes only raise the Can* notifications.
         /// </summary>
-        private void RefreshAll()
+        private void RefreshAll(bool rebuild = false)
         {
             NotifyOfPropertyChange(() => CanCreateNewProfile);
             NotifyOfPropertyChange(() => CanChangeCalibrationProfile);
             var enabled = TrayFeatureUtils.TrayFeatureIsEnabled(TrayFeature.TestEyeTracking, _trayFeatureAvailabilityManager);
-            if (enabled != _canTestEyeTracking)
+            if (enabled != _canTestEyeTracking || rebuild)
             {
                 lock (_refreshLock)
                 {

@@ -11,6 +11,9 @@
 // when the types are scanned, laid out or built. A missing one fails with "expected class 'X' in
 // assembly 'PresentationFramework...'": add it under its namespace ("enum"/"struct" before the name
 // if it is one). A WPF interface the program implements would need its members defined here too.
+// "Type.Name=ValueType" is a class with one property that code reaches with no view (the busy
+// marker's Window.Owner), kept in a static field; "static" before it makes the property static
+// (Mouse.OverrideCursor).
 namespace Tray.Tests
 {
     using System;
@@ -25,7 +28,7 @@ namespace Tray.Tests
         {
             ["PresentationFramework"] = new[]
             {
-                "System.Windows: Application ExitEventArgs FrameworkElement Window struct Thickness",
+                "System.Windows: Application ExitEventArgs FrameworkElement.DataContext=object Window.Owner=Window struct Thickness",
                 "System.Windows.Controls: Border Button CheckBox ComboBox Grid ListBox RichTextBox StackPanel TextBlock TextBox UserControl",
                 "System.Windows.Controls.Primitives: ButtonBase ToggleButton",
                 "System.Windows.Media.Animation: Storyboard",
@@ -33,7 +36,7 @@ namespace Tray.Tests
             ["PresentationCore"] = new[]
             {
                 "System.Windows: RoutedEvent RoutedEventArgs RoutedEventHandler UIElement enum FlowDirection enum Visibility",
-                "System.Windows.Input: Cursor KeyEventArgs MouseButtonEventArgs",
+                "System.Windows.Input: Cursor KeyEventArgs MouseButtonEventArgs static Mouse.OverrideCursor=Cursor static Cursors.Wait=Cursor",
                 "System.Windows.Media: struct Color",
                 "System.Windows.Media.Animation: DoubleAnimation",
                 "System.Windows.Resources: AssemblyAssociatedContentFileAttribute",
@@ -72,12 +75,35 @@ namespace Tray.Tests
                         {
                             case "enum": module.DefineEnum(ns + words[++i], TypeAttributes.Public, typeof(int)).CreateType(); break;
                             case "struct": module.DefineType(ns + words[++i], TypeAttributes.Public | TypeAttributes.Sealed, typeof(ValueType)).CreateType(); break;
-                            default: DefineClass(module, ns + words[i]); break;
+                            case "static": DefineProperty(module, ns, words[++i], true); break;
+                            default:
+                                if (words[i].Contains("="))
+                                    DefineProperty(module, ns, words[i], false);
+                                else
+                                    DefineClass(module, ns + words[i]);
+                                break;
                         }
                     }
                 }
                 return Built[name.Name] = module.Assembly;
             }
+        }
+
+        private static void DefineProperty(ModuleBuilder module, string ns, string member, bool isStatic)
+        {
+            var names = member.Split('.', '=');
+            var type = module.DefineType(ns + names[0], TypeAttributes.Public);
+            var valueType = names[2] == "object" ? typeof(object) : names[2] == names[0] ? type : module.GetType(ns + names[2]);
+            var attributes = MethodAttributes.Public | MethodAttributes.SpecialName | (isStatic ? MethodAttributes.Static : MethodAttributes.Virtual);
+            var field = type.DefineField("_" + names[1], valueType, FieldAttributes.Private | FieldAttributes.Static);
+            var get = type.DefineMethod("get_" + names[1], attributes, valueType, Type.EmptyTypes).GetILGenerator();
+            get.Emit(OpCodes.Ldsfld, field);
+            get.Emit(OpCodes.Ret);
+            var set = type.DefineMethod("set_" + names[1], attributes, null, new[] { valueType }).GetILGenerator();
+            set.Emit(isStatic ? OpCodes.Ldarg_0 : OpCodes.Ldarg_1);
+            set.Emit(OpCodes.Stsfld, field);
+            set.Emit(OpCodes.Ret);
+            type.CreateType();
         }
 
         // An attribute gets a constructor taking a string, as the program's assembly attribute

@@ -94,9 +94,8 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
             using (new TrayPanelBusyMarker(this, false))
             {
                 var autoResetEvent = new AutoResetEvent(false);
-                // This method never writes the requested value to the engine itself. It subscribes
-                // and waits up to one second for the engine to report it, and the busy marker
-                // covers that wait.
+                // The requested value is written to the engine, then this waits up to one second
+                // for the engine to report it, and the busy marker covers that wait.
                 EventHandler<EngineStateValue<bool>> valueChangedHandler = (sender, value) =>
                 {
                     if (value.Value == eyeTrackingEnabled)
@@ -109,6 +108,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
                 _eyeTrackingEnabledStateObserver.Changed += valueChangedHandler;
                 await Task.Run(() =>
                 {
+                    _eyeTrackingEnabledStateObserver.SetValue(eyeTrackingEnabled);
                     // A disable waits an extra 500 ms before the one-second wait, so a disable can
                     // hold the panel busy for up to 1.5 s in total.
                     if (!eyeTrackingEnabled)
