@@ -4,6 +4,7 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using Tobii.EyeX.Interaction.Tray.Controls;
 using Tobii.EyeX.Interaction.Tray.Oob;
+using Tobii.EyeX.Interaction.Tray.ViewModels;
 using Tobii.EyeX.Interaction.UI.Common.Controls;
 using Tobii.EyeX.Interaction.UI.Common.Utils;
 
@@ -20,6 +21,14 @@ namespace Tobii.EyeX.Interaction.Tray.Views
             string culture = Thread.CurrentThread.CurrentUICulture.Name;
             FlowDirection = cultureHelper.GetTextFlowDirectionForCulture(culture);
             InitializeComponent();
+		}
+
+		/// <summary>
+		/// Hands the extension of the row whose button was clicked to the view model.
+		/// </summary>
+		private void ExtensionButton_OnClick(object sender, RoutedEventArgs e)
+		{
+			((GamesAndAppsViewModel)DataContext).ExecuteExtensionListItem((ExtensionsListItemViewModel)((FrameworkElement)sender).DataContext);
 		}
 	}
 }

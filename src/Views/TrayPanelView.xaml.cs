@@ -9,6 +9,7 @@ namespace Tobii.EyeX.Interaction.Tray.Views
     using Common;
     using Common.Extensions;
     using Common.Utils;
+    using TrayPanel;
     using UI.Common.Utils;
     using Utils;
     using ViewModels;
@@ -87,6 +88,14 @@ namespace Tobii.EyeX.Interaction.Tray.Views
         private void ViewModelOnShowTrayPanel(object sender, EventArgs eventArgs)
         {
             ShowWindow();
+        }
+
+        /// <summary>
+        /// The message board control's ClickButton hands the board item it shows to the view model.
+        /// </summary>
+        private void MessageBoard_OnClickButton(object sender, RoutedEventArgs e)
+        {
+            _viewModel.ClickTrayPanelMessageBoardButton(((FrameworkElement)sender).DataContext as TrayPanelMessageBoardItem);
         }
 
         private void ShowWindow()

@@ -26,7 +26,7 @@ namespace Tray.Tests
             ["PresentationFramework"] = new[]
             {
                 "System.Windows: Application ExitEventArgs FrameworkElement Window struct Thickness",
-                "System.Windows.Controls: Border Button CheckBox ComboBox Grid ListBox RichTextBox StackPanel TextBlock TextBox UserControl",
+                "System.Windows.Controls: Border Button CheckBox ComboBox Grid ItemsControl ListBox RichTextBox StackPanel TextBlock TextBox UserControl",
                 "System.Windows.Controls.Primitives: ButtonBase ToggleButton",
                 "System.Windows.Media.Animation: Storyboard",
             },
