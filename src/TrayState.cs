@@ -19,9 +19,6 @@ namespace Tobii.EyeX.Interaction.Tray
         Error,
         Strobe,
         FirmwareUpdateInProgress,
-        NoDisplaySetupAndNoCalibrationProfile,
-        Hidden,
-        TrackingLost,
-        WelcomeAllUser
+        NoDisplaySetupAndNoCalibrationProfile
     }
 }

@@ -23,7 +23,7 @@ namespace Tobii.EyeX.Interaction.Tray
 	{
 		/// <summary>
 		/// Milliseconds: a 15 second window after a firmware update or re-enabling tracking during
-		/// which disconnect errors are shown as Hidden.
+		/// which disconnect errors are shown as Initializing.
 		/// </summary>
 		private readonly int WaitForRebootTimeout = 15000;
 
@@ -367,16 +367,16 @@ namespace Tobii.EyeX.Interaction.Tray
 				this.LogInfo($"Update state: eyeTrackingDeviceStatus {_eyeTrackingDeviceStatus}, eyeTrackingEnabled {_eyeTrackingEnabled}, configurationStatus {_eyeTrackingConfigurationStatus}, EyeX Engine state {_eyeXEngineState}, EyeX Interaction state {_eyeXInteractionState}");
 
 				// Engine and interaction services take priority over all tracker state: NotRunning
-				// shows Error, any other non-running state hides the icon.
+				// shows Error, any other non-running state shows Initializing.
 				if (_eyeXEngineState != ApplicationState.Running)
 				{
-					TrayState = _eyeXEngineState == ApplicationState.NotRunning ? TrayState.Error : TrayState.Hidden;
+					TrayState = _eyeXEngineState == ApplicationState.NotRunning ? TrayState.Error : TrayState.Initializing;
 					return;
 				}
 
 				if (_eyeXInteractionState != ApplicationState.Running)
 				{
-					TrayState = _eyeXInteractionState == ApplicationState.NotRunning ? TrayState.Error : TrayState.Hidden;
+					TrayState = _eyeXInteractionState == ApplicationState.NotRunning ? TrayState.Error : TrayState.Initializing;
 					return;
 				}
 
@@ -397,9 +397,9 @@ namespace Tobii.EyeX.Interaction.Tray
 					case EyeTrackingDeviceStatus.Tracking:
 						if (_eyeTrackingEnabled)
 						{
-							// Tracking right after a reboot is still Hidden until the wait ends,
-							// rather than flashing Tracking.
-							TrayState = IsWaitingForReboot() ? TrayState.Hidden : TrayState.Tracking;
+							// Tracking right after a reboot is still Initializing until the wait
+							// ends, rather than flashing Tracking.
+							TrayState = IsWaitingForReboot() ? TrayState.Initializing : TrayState.Tracking;
 						}
 						else
 						{
@@ -408,7 +408,7 @@ namespace Tobii.EyeX.Interaction.Tray
 
 						break;
 					case EyeTrackingDeviceStatus.DeviceValid:
-						TrayState = _eyeTrackingEnabled ? TrayState.Hidden : TrayState.TrackingDisabled;
+						TrayState = _eyeTrackingEnabled ? TrayState.Initializing : TrayState.TrackingDisabled;
 						break;
 					case EyeTrackingDeviceStatus.Pending:
 						TrayState = TrayState.Initializing;
@@ -431,13 +431,13 @@ namespace Tobii.EyeX.Interaction.Tray
 						TrayState = _eyeTrackingEnabled ? TrayState.Initializing : TrayState.TrackingDisabled;
 						break;
 					case EyeTrackingDeviceStatus.Recovery:
-						TrayState = _eyeTrackingEnabled ? TrayState.TrackingLost : TrayState.TrackingDisabled;
+						TrayState = _eyeTrackingEnabled ? TrayState.Initializing : TrayState.TrackingDisabled;
 						break;
 					case EyeTrackingDeviceStatus.DeviceNotConnected:
 					case EyeTrackingDeviceStatus.TrackingOtherApp:
-						// Expected while the tracker restarts, so these show Hidden during the
-						// reboot wait and Error afterwards.
-						TrayState = IsWaitingForReboot() ? TrayState.Hidden : TrayState.Error;
+						// Expected while the tracker restarts, so these show Initializing during
+						// the reboot wait and Error afterwards.
+						TrayState = IsWaitingForReboot() ? TrayState.Initializing : TrayState.Error;
 						break;
 					case EyeTrackingDeviceStatus.BackgroundMode:
 						TrayState = TrayState.Strobe;
@@ -448,8 +448,8 @@ namespace Tobii.EyeX.Interaction.Tray
 						break;
 				}
 
-				// Any settled state other than Initializing ends the wait early; a Pending device
-				// keeps it running until the timer fires.
+				// Any settled state other than Initializing ends the wait early; a device that is
+				// still pending, gone or restarting keeps it running until the timer fires.
 				if (IsWaitingForReboot() && TrayState != TrayState.Initializing)
 				{
 					StopWaitingForReboot();
@@ -469,7 +469,7 @@ namespace Tobii.EyeX.Interaction.Tray
 				case EyeTrackingConfigurationStatus.UserNotPresent:
 					// With no user present, existing profiles mean the user can pick one; none
 					// means a profile must be created first.
-					TrayState = _profiles.Any() ? TrayState.WelcomeAllUser : TrayState.NoCalibrationProfile;
+					TrayState = _profiles.Any() ? TrayState.InvalidCalibration : TrayState.NoCalibrationProfile;
 					break;
 				case EyeTrackingConfigurationStatus.UserNotCalibrated:
 					TrayState = string.IsNullOrEmpty(_profileName) ? TrayState.NoCalibrationProfile : TrayState.InvalidCalibration;

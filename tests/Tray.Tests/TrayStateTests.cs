@@ -7,10 +7,12 @@ namespace Tray.Tests
     using System;
     using System.Collections.Generic;
     using System.Threading;
+    using Castle.MicroKernel.Registration;
     using Castle.Windsor;
     using Tobii.EyeX.Interaction.Core.EngineStates;
     using Tobii.EyeX.Interaction.Tray;
     using Tobii.EyeX.Interaction.Tray.Applications;
+    using Tobii.EyeX.Interaction.Tray.Timers;
     using Tobii.Interaction.Client;
     using Xunit;
     using Firmware = Tobii.EyeX.Common.FirmwareUpdateContract.FirmwareUpdateInformation.UpdateState;
@@ -27,9 +29,11 @@ namespace Tray.Tests
         private readonly IApplicationManager _applications;
         private readonly ITrayStateProvider _provider;
         private readonly List<TrayState> _raised = new List<TrayState>();
+        private readonly ManualTimer _rebootTimer = new ManualTimer();
 
         public TrayStateTests()
         {
+            _container.Register(Component.For<ITimerFactory>().Instance(_rebootTimer).IsDefault());
             _engine = _container.Resolve<EngineContext>();
             _applications = _container.Resolve<IApplicationManager>();
             _applications.Run();
@@ -63,10 +67,10 @@ namespace Tray.Tests
         {
             var cases = new[]
             {
-                (EyeTrackingDeviceStatus.DeviceValid, TrayState.Hidden, TrayState.TrackingDisabled),
+                (EyeTrackingDeviceStatus.DeviceValid, TrayState.Initializing, TrayState.TrackingDisabled),
                 (EyeTrackingDeviceStatus.ConfiguringDevice, TrayState.Configuring, TrayState.TrackingDisabled),
                 (EyeTrackingDeviceStatus.ColdStart, TrayState.Initializing, TrayState.TrackingDisabled),
-                (EyeTrackingDeviceStatus.Recovery, TrayState.TrackingLost, TrayState.TrackingDisabled),
+                (EyeTrackingDeviceStatus.Recovery, TrayState.Initializing, TrayState.TrackingDisabled),
                 (EyeTrackingDeviceStatus.BackgroundMode, TrayState.Strobe, TrayState.Strobe),
                 (EyeTrackingDeviceStatus.DeviceNotConnected, TrayState.Error, TrayState.Error),
                 (EyeTrackingDeviceStatus.TrackingOtherApp, TrayState.Error, TrayState.Error),
@@ -95,7 +99,7 @@ namespace Tray.Tests
             Set("eyeTracking.configurationStatus", EyeTrackingConfigurationStatus.UserNotPresent);
             Assert.Equal(TrayState.NoCalibrationProfile, _provider.TrayState);
             Set("eyeTracking.profiles", new List<string> { "Anna" });
-            Assert.Equal(TrayState.WelcomeAllUser, _provider.TrayState);
+            Assert.Equal(TrayState.InvalidCalibration, _provider.TrayState);
 
             Set("eyeTracking.configurationStatus", EyeTrackingConfigurationStatus.UserNotCalibrated);
             Assert.Equal(TrayState.NoCalibrationProfile, _provider.TrayState);
@@ -137,30 +141,48 @@ namespace Tray.Tests
         }
 
         [Fact]
-        public void FirmwareUpdateDone_DeviceGoneWhileItRestarts_HiddenNotError()
+        public void FirmwareUpdateDone_DeviceGoneWhileItRestarts_InitializingUntilTheWaitEndsThenError()
         {
             Set("firmwareUpdate.state", Firmware.UpdateInProgress);
             Set("firmwareUpdate.state", Firmware.Done);
 
             Set(DeviceStatus, EyeTrackingDeviceStatus.DeviceNotConnected);
-            Assert.Equal(TrayState.Hidden, _provider.TrayState);
-        }
-
-        [Fact]
-        public void FirmwareUpdateDone_RebootWaitEndsAfter15Seconds()
-        {
-            Set("firmwareUpdate.state", Firmware.UpdateInProgress);
-            Set("firmwareUpdate.state", Firmware.Done);
-            // The device still starting (Initializing) keeps the wait until its timer ends it.
-            Thread.Sleep(15500);
-
-            Set(DeviceStatus, EyeTrackingDeviceStatus.DeviceNotConnected);
+            Assert.Equal(TrayState.Initializing, _provider.TrayState);
+            _rebootTimer.Elapse();
             Assert.Equal(TrayState.Error, _provider.TrayState);
         }
 
         private void Set(string path, object value)
         {
             _engine.SetStateAsync(path, value).Wait();
+        }
+
+        /// <summary>The provider's reboot-wait timer, elapsed by the test instead of after 15 s.</summary>
+        private class ManualTimer : ITimer, ITimerFactory
+        {
+            public event EventHandler Tick;
+
+            public TimeSpan Interval { get; set; }
+
+            public bool IsEnabled { get; private set; }
+
+            public void StartTimer() => IsEnabled = true;
+
+            public void StopTimer() => IsEnabled = false;
+
+            public void Elapse()
+            {
+                if (IsEnabled)
+                    Tick?.Invoke(this, EventArgs.Empty);
+            }
+
+            public void Dispose()
+            {
+            }
+
+            public ITimer CreateDispatcherTimer() => this;
+
+            public ITimer CreateSystemTimer() => this;
         }
     }
 }
