@@ -25,7 +25,7 @@ namespace Tobii.Stubs
                 Component.For<Tobii.Interaction.Client.EngineContext, Tobii.Interaction.Model.IContext, Tobii.EyeX.Model.IContext>()
                     .ImplementedBy<Tobii.Interaction.Client.EngineContext>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.Interaction.GlobalDataStreamAgent>().LifestyleSingleton().IsFallback(),
-                Component.For<Tobii.EyeX.Interaction.Core.Statistics.IStatisticsRecorder, Tobii.EyeX.Interaction.Core.Statistics.IStatisticRecorder>()
+                Component.For<Tobii.EyeX.Interaction.Core.Statistics.IStatisticsRecorder>()
                     .ImplementedBy<Tobii.EyeX.Interaction.Core.Statistics.StatisticsRecorder>().LifestyleSingleton().IsFallback(),
                 Component.For<Tobii.EyeX.Interaction.Core.EngineStates.IEyeTrackingEnabledStateObserver>()
                     .ImplementedBy<Tobii.EyeX.Interaction.Core.EngineStates.EyeTrackingEnabledStateObserver>().LifestyleSingleton().IsFallback(),

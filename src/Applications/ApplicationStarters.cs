@@ -34,6 +34,8 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
 				var applicationName = TobiiApplicationUtils.GetProcessNameForTobiiApplication(tobiiApplication);
 				foreach (var process in ProcessUtils.ListRunningProcesses(applicationName))
 				{
+					// The tray is on the stop list too: its own process is left to end through Shutdown.
+					if (process.Id == System.Diagnostics.Process.GetCurrentProcess().Id) continue;
 					try
 					{
 						// Caught per process, so one failure does not stop the remaining processes

@@ -166,8 +166,8 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
         /// <summary>
         /// Registers the voucher and backend services. Several managers are also registered as
         /// INotificationProvider, so that service ends up with several implementations. Of these,
-        /// only the voucher and black bars managers are fallbacks; the others compete for the
-        /// default.
+        /// only the voucher, black bars and update managers are fallbacks; the others compete for
+        /// the default.
         /// </summary>
         private static void RegisterTobiiBackend(IWindsorContainer container)
         {
@@ -185,7 +185,7 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
 
         /// <summary>
         /// Starters and terminators have no lifestyle set, so they are Windsor singletons and each
-        /// is resolved by its concrete type.
+        /// is resolved by its concrete type, the troubleshoot starter by its interface.
         /// </summary>
         private static void RegisterApplicationTerminatorsAndStarters(IWindsorContainer container)
         {

@@ -71,7 +71,7 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 					return;
 				}
 
-				if (status.Updates == null || !status.Updates.Any())
+				if (!status.Updates.Any())
 				{
 					this.LogInfo("OnGetAvailableUpdatesCompleted - No updates available");
 					_completion.SetResult(null);

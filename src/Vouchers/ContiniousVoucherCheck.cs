@@ -7,7 +7,7 @@ using Tobii.Common.Logging;
 using Tobii.EyeX.Interaction.Settings.Configuration;
 using Tobii.EyeX.Interaction.Tray.Foundation;
 using Tobii.EyeX.Interaction.Tray.Oob;
-using Tobii.EyeX.Common.Extensions;
+using Castle.Core.Internal;
 
 namespace Tobii.EyeX.Interaction.Tray.Vouchers
 {

@@ -38,18 +38,18 @@ namespace Tobii.UpdateService.Interface
             }
         }
 
-        /// <summary>The feed's updates, less those installed here; a feed without a list gives no list.</summary>
+        /// <summary>The feed's updates, less those installed here.</summary>
         internal static UpdateStatus GetAvailableUpdates()
         {
             try
             {
-                var updates = ReadFeed();
+                var updates = ReadFeed() ?? new Update[0];
                 lock (Installed)
                 {
                     return new UpdateStatus
                     {
                         ErrorCode = UpdateErrorCode.Success,
-                        Updates = updates?.Where(u => !Installed.Contains(u.Name + " " + u.Version)).ToArray()
+                        Updates = updates.Where(u => !Installed.Contains(u.Name + " " + u.Version)).ToArray()
                     };
                 }
             }

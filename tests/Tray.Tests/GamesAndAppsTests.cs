@@ -12,7 +12,6 @@ namespace Tray.Tests
     using System.Linq;
     using Castle.Windsor;
     using Microsoft.Win32;
-    using Tobii.EyeX.Branding.Framework;
     using Tobii.EyeX.Interaction.Tray.TrayExtensions;
     using Tobii.EyeX.Interaction.Tray.Utils;
     using Tobii.EyeX.Interaction.UI.Common.Localization;
@@ -40,7 +39,7 @@ namespace Tray.Tests
         public void InstalledAndBundledExtensions_ListedWithExecutableOrDownloadLink()
         {
             var game = Install(Registry.CurrentUser, "EyeGame", "Eye Game", "game.exe");
-            ((BrandingManager)_container.Resolve<IBrandingManager>()).BrandingCodeName = "Tobii.Generic";
+            _registry.Set(Registry.LocalMachine, RegistryValues.Branding, "CodeName", "Tobii.Generic");
 
             Assert.Equal(new[]
             {

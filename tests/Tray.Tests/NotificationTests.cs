@@ -208,6 +208,7 @@ namespace Tray.Tests
     {
         public const string Collection = "Tray registry values";
         public const string EyeX = @"Software\Tobii\EyeX";
+        public const string Branding = @"SOFTWARE\Tobii\Branding";
 
         private readonly List<Action> _undo = new List<Action>();
 

@@ -8,31 +8,31 @@ namespace Tray.Tests
     using Castle.MicroKernel.Registration;
     using Castle.Windsor;
     using Microsoft.Win32;
-    using Tobii.EyeX.Branding.Framework;
     using Tobii.EyeX.Interaction.Tray.Oob;
     using Xunit;
 
+    [Collection(RegistryValues.Collection)]
     public class OobTests : System.IDisposable
     {
-        // The keys OobInfoStorage and EulaManager read; the installer creates the first.
-        private const string EyeXKey = @"Software\Tobii\EyeX";
+        // The key EulaManager reads; OobInfoStorage reads RegistryValues.EyeX.
         private const string LicenseKey = @"SOFTWARE\Tobii\License";
 
         private readonly List<IWindsorContainer> _containers = new List<IWindsorContainer>();
-        private readonly List<System.Action> _restore = new List<System.Action>();
+        private readonly List<IOobManager> _started = new List<IOobManager>();
+        private readonly RegistryValues _registry = new RegistryValues();
 
         public OobTests()
         {
-            SetValue(EyeXKey, "HasRunOOBFlow", null);
+            SetValue(RegistryValues.EyeX, "HasRunOOBFlow", null);
             SetValue(LicenseKey, "InstalledEulaVersion", "1.0");
             SetValue(LicenseKey, "AcknowledgedEulaVersion", "1.0");
         }
 
         public void Dispose()
         {
-            _restore.Reverse();
-            _restore.ForEach(r => r());
+            _started.ForEach(oob => oob.Halt());
             _containers.ForEach(c => c.Dispose());
+            _registry.Dispose();
         }
 
         [Fact]
@@ -56,7 +56,7 @@ namespace Tray.Tests
         [InlineData(true, "0.9", "", true)]                 // set-up ran, a newer licence is not accepted
         public void FirstRunDecision(bool setupRun, string acceptedEula, string branding, bool takesOver)
         {
-            SetValue(EyeXKey, "HasRunOOBFlow", setupRun ? "True" : null);
+            SetValue(RegistryValues.EyeX, "HasRunOOBFlow", setupRun ? "True" : null);
             SetValue(LicenseKey, "AcknowledgedEulaVersion", acceptedEula);
             var wizard = new RecordingWizard();
 
@@ -69,46 +69,16 @@ namespace Tray.Tests
             var container = TestProgram.CreateContainer();
             _containers.Add(container);
             container.Register(Component.For<IOobFirstStepViewModel>().Instance(wizard).IsDefault());
-            ((BrandingManager)container.Resolve<IBrandingManager>()).BrandingCodeName = branding;
+            SetValue(RegistryValues.Branding, "CodeName", branding);
             var oob = container.Resolve<IOobManager>();
             oob.Run();
-            _restore.Add(oob.Halt);
+            _started.Add(oob);
             return oob;
         }
 
-        /// <summary>Sets (or, with null, deletes) a value under HKLM; Dispose puts back what was there.</summary>
         private void SetValue(string keyPath, string name, string value)
         {
-            using (var existing = Registry.LocalMachine.OpenSubKey(keyPath))
-            {
-                if (existing == null)
-                {
-                    var parts = keyPath.Split('\\');
-                    var top = parts[0];
-                    for (var i = 1; Exists(top); i++) top += @"\" + parts[i];
-                    _restore.Add(() => Registry.LocalMachine.DeleteSubKeyTree(top, false));
-                }
-                else
-                {
-                    var old = existing.GetValue(name);
-                    _restore.Add(() => Put(keyPath, name, old));
-                }
-            }
-            Put(keyPath, name, value);
-        }
-
-        private static bool Exists(string keyPath)
-        {
-            using (var key = Registry.LocalMachine.OpenSubKey(keyPath)) return key != null;
-        }
-
-        private static void Put(string keyPath, string name, object value)
-        {
-            using (var key = Registry.LocalMachine.CreateSubKey(keyPath))
-            {
-                if (value == null) key.DeleteValue(name, false);
-                else key.SetValue(name, value);
-            }
+            _registry.Set(Registry.LocalMachine, keyPath, name, value);
         }
 
         private sealed class RecordingWizard : IOobFirstStepViewModel

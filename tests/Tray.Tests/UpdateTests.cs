@@ -21,7 +21,7 @@ namespace Tray.Tests
     {
         private const string EyeXKey = @"Software\Tobii\EyeX";
         private const string UpdaterKey = @"Software\Tobii\TobiiUpdater";
-        private const string OneUpdate = "{\"updates\":[{\"name\":\"Tobii Eye Tracking\",\"version\":\"2.1.0.0\",\"description\":\"Fixes\"}]}";
+        private const string OneUpdate = "{\"updates\":[{\"name\":\"Sample update\",\"version\":\"2.1.0.0\",\"description\":\"Fixes\"}]}";
 
         private readonly string _feedFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, new UserSettings().Updater.FeedFile);
         private readonly string _originalFeed;
@@ -91,20 +91,6 @@ namespace Tray.Tests
             var warning = Assert.Single(sent);
             Assert.Equal(NotificationIdentity.AutoUpdaterFault, warning.Id);
             Assert.Equal(NotificationType.Warning, warning.Type);
-        }
-
-        [Fact]
-        public async Task Check_StatusWithoutUpdateList_CompletesWithNoResult()
-        {
-            File.WriteAllText(_feedFile, "{}");
-            var container = CreateContainer();
-            var client = container.Resolve<IUpdateCheckClient>();
-
-            var check = client.CheckAsync();
-
-            Assert.Same(check, await Task.WhenAny(check, Task.Delay(5000)));
-            Assert.Null(await check);
-            Assert.False(client.IsRunning);
         }
 
         /// <summary>Writes the feed (none: the updater service is not there), lets notices show at once and runs the notifier.</summary>

@@ -1,6 +1,7 @@
 // Stand-ins for two outside services:
 // - Tobii.EyeX.Branding.Framework: IBrandingManager (branding code name and configuration). Plain:
-//   BrandingManager keeps what is set (code name empty, no configuration, until set).
+//   BrandingManager reads the code name from the registry (HKLM\SOFTWARE\Tobii\Branding, value
+//   CodeName; empty when not set) and has no configuration.
 // - HockeyApp (the feedback client): HockeyClient.Current and its feedback threads. Plain: a posted
 //   message is logged; nothing is sent anywhere.
 namespace Tobii.EyeX.Branding.Framework
@@ -23,8 +24,10 @@ namespace Tobii.EyeX.Branding.Framework
 
     public class BrandingManager : IBrandingManager
     {
-        public string BrandingCodeName { get; set; } = string.Empty;
-        public IBrandingConfiguration BrandingConfiguration { get; set; }
+        public string BrandingCodeName =>
+            new Tobii.EyeX.Interaction.Core.Utils.RegistryHelper(Microsoft.Win32.RegistryHive.LocalMachine, @"SOFTWARE\Tobii\Branding").ReadKey("CodeName") ?? string.Empty;
+
+        public IBrandingConfiguration BrandingConfiguration { get; }
     }
 }
 

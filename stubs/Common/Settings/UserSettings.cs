@@ -32,8 +32,6 @@ namespace Tobii.EyeX.Interaction.Settings.Configuration
     {
         /// <summary>Address of the voucher service; {0} receives the encrypted request package.</summary>
         public string ServiceUri { get; set; }
-        public string SharedSeed { get; set; }
-        public string SharedKeyForEncryption { get; set; }
         /// <summary>Registry key (under HKCU) where the voucher state is kept.</summary>
         public string VouchersRegKey { get; set; }
         public int UpdateIntervalS { get; set; }

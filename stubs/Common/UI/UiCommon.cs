@@ -54,7 +54,7 @@ namespace Tobii.EyeX.Interaction.UI.Common.Utils
     /// carry no WPF type in their signatures: the container registers them, and under Mono (no
     /// PresentationCore) a WPF type in a virtual method's signature would stop the type from loading.
     /// </summary>
-    public struct CultureFlowDirection : IEquatable<CultureFlowDirection>
+    public struct CultureFlowDirection
     {
         public CultureFlowDirection(bool isRightToLeft)
         {
@@ -67,14 +67,6 @@ namespace Tobii.EyeX.Interaction.UI.Common.Utils
         {
             return direction.IsRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
         }
-
-        public bool Equals(CultureFlowDirection other) => IsRightToLeft == other.IsRightToLeft;
-
-        public override bool Equals(object obj) => obj is CultureFlowDirection other && Equals(other);
-
-        public override int GetHashCode() => IsRightToLeft.GetHashCode();
-
-        public override string ToString() => IsRightToLeft ? "RightToLeft" : "LeftToRight";
     }
 
     public class CultureHelper : ICultureHelper

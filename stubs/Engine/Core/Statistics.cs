@@ -7,12 +7,7 @@ namespace Tobii.EyeX.Interaction.Core.Statistics
     using System.Linq;
     using Tobii.Common.Logging;
 
-    public interface IStatisticsRecorder : IStatisticRecorder
-    {
-    }
-
-    /// <summary>The recorder's older name.</summary>
-    public interface IStatisticRecorder
+    public interface IStatisticsRecorder
     {
         void Record(string key, params object[] values);
     }

@@ -6,11 +6,6 @@ namespace Tobii.EyeX.Model
 {
     using System;
 
-    public enum PropertyBagType
-    {
-        Object
-    }
-
     public interface IContext : Tobii.Interaction.Model.IContext
     {
         new Tobii.EyeX.Client.ConnectionState ConnectionState { get; }
@@ -18,8 +13,6 @@ namespace Tobii.EyeX.Model
         new event EventHandler<Tobii.EyeX.Client.ConnectionStateChangedEventArgs> ConnectionStateChanged;
 
         int RegisterStateChangedHandler(string statePath, Action<IAsyncData> handler);
-
-        PropertyBag CreatePropertyBag(PropertyBagType propertyBagType);
     }
 
     public interface IAsyncData : Tobii.Interaction.Model.IAsyncData

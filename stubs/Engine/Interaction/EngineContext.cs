@@ -170,11 +170,6 @@ namespace Tobii.Interaction.Client
             return new ActionCommand(actionType);
         }
 
-        public Tobii.EyeX.Model.PropertyBag CreatePropertyBag(Tobii.EyeX.Model.PropertyBagType propertyBagType)
-        {
-            return new Tobii.EyeX.Model.PropertyBag();
-        }
-
         public void Dispose()
         {
             lock (_lock)
