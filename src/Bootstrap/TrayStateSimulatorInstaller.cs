@@ -13,6 +13,7 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
     using Tobii.EyeX.Interaction.Tray.Foundation;
     using Tobii.EyeX.Interaction.Tray.Simulator;
     using Tobii.EyeX.Interaction.Tray.TobiiBackend;
+    using Tobii.EyeX.Interaction.Tray.TrayNotifications;
     using Tobii.EyeX.Interaction.Tray.Vouchers;
     using Tobii.EyeX.Interaction.Tray.Updates;
     using Tobii.EyeX.Interaction.Tray.Updates.Poc;
@@ -64,11 +65,17 @@ namespace Tobii.EyeX.Interaction.Tray.Bootstrap
                 Component.For<ITrackingDeviceCapabilityProvider>().ImplementedBy<SimulatedTrackingDeviceCapabilityProvider>());
             container.Register(
                 Component.For<IETSerialNumberStateObserver>().ImplementedBy<SimulatedETSerialNumberObserver>());
+            // The simulated tracker is an Et4C, the device the voucher check asks for.
+            container.Register(
+                Component.For<ITrackingDeviceTypeProvider>().ImplementedBy<TrackingDeviceTypeProvider>().Named("SimulatedEt4CDeviceType")
+                    .OnCreate((kernel, provider) => kernel.Resolve<Tobii.Interaction.Model.IContext>().SetStateAsync("eyeTracking.info.deviceType", TrackingDeviceType.Et4C)));
             // The real scheduler and client are fallbacks, so the simulated ones replace the
             // backend checks that would otherwise run.
             container.Register(
                 Component.For<ITobiiBackendCheckScheduler>().ImplementedBy<SimulatedTobiiBackendCheckScheduler>(),
                 Component.For<IVoucherClient>().ImplementedBy<SimulatedClient>());
+            container.Register(
+                Component.For<INonCriticalNotificationScheduler>().ImplementedBy<SimulatedNonCriticalNotificationsScheduler>());
             container.Register(
                 Component.For<IGetDeviceOptionsStrategy>().ImplementedBy<SimulatedGetDeviceOptionsStrategy>());
             container.Register(

@@ -201,6 +201,7 @@ namespace Tobii.EyeX.Interaction.Tray.Simulator
             get { return _trackingDeviceCapabilityProvider.CurrentDeviceCapability; }
             set
             {
+                _trackingDeviceCapabilityProvider.AvailableDeviceCapability = value;
                 _trackingDeviceCapabilityProvider.CurrentDeviceCapability = value;
                 NotifyOfPropertyChange("CurrentDeviceCapability");
             }

@@ -148,15 +148,18 @@ namespace Tray.Tests
         public void NonCriticalNotifications_HeldUntilTheFirstLaunchPeriodEnds()
         {
             const string firstLaunch = "FirstLaunchTimeUtc";
-            var settings = _container.Resolve<IUserSettings>().Tray.TrayNotitifcationSettings;
-            settings.MinDelaySinceFirstLaunchMinutes = 60;
-            settings.MinDelaySinceLastLaunchMinutes = 0;
 
-            // The first launch ever is stored, and its period starts then.
+            // The program's own scheduler holds them (the simulator's is switched from its window), so
+            // both launches are in normal mode, with the settings file's 60 minutes. The first launch
+            // ever is stored, and its period starts then.
             _registry.Set(Registry.LocalMachine, RegistryValues.EyeX, firstLaunch, null);
-            var scheduler = _container.Resolve<INonCriticalNotificationScheduler>();
-            scheduler.Start();
-            Assert.False(scheduler.CanShowNotifications);
+            using (var first = TestProgram.CreateContainer())
+            {
+                first.Resolve<IUserSettings>().Tray.TrayNotitifcationSettings.MinDelaySinceLastLaunchMinutes = 0;
+                var scheduler = first.Resolve<INonCriticalNotificationScheduler>();
+                scheduler.Start();
+                Assert.False(scheduler.CanShowNotifications);
+            }
             using (var key = Registry.LocalMachine.OpenSubKey(RegistryValues.EyeX))
             {
                 var stored = DateTime.Parse((string)key.GetValue(firstLaunch), null, DateTimeStyles.RoundtripKind);

@@ -180,7 +180,7 @@ namespace Tray.Tests
         }
 
         /// <summary>Records the icons asked for and whether the spinner runs; hands out one plain icon.</summary>
-        private sealed class IconRecorder : ITrayIconRepository, ISpinnerIconUpdater
+        internal sealed class IconRecorder : ITrayIconRepository, ISpinnerIconUpdater
         {
             private readonly List<(TrayIconImage, bool)> _asked = new List<(TrayIconImage, bool)>();
 

@@ -69,7 +69,8 @@ namespace Tobii.EyeX.Interaction.Core.EngineStates
 
     /// <summary>
     /// Follows the engine state that holds the bounds of the tracked screen (a property bag with X,
-    /// Y, Width and Height in device pixels). Until the engine sets it, the bounds are empty.
+    /// Y, Width and Height in device pixels). Until the engine sets it, the bounds are the primary
+    /// screen's, as an engine on this machine reports them.
     /// </summary>
     public class EyeTrackingScreenManager : IDisposable
     {
@@ -107,8 +108,9 @@ namespace Tobii.EyeX.Interaction.Core.EngineStates
         private void Update(EngineStateValue<PropertyBag> value, bool raise)
         {
             var bag = value.GetValueOrDefault();
+            var screen = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             var bounds = bag == null
-                ? Rectangle.Empty
+                ? new Rectangle(screen.X, screen.Y, screen.Width, screen.Height)
                 : new Rectangle(bag.GetPropertyValue<double>("X"), bag.GetPropertyValue<double>("Y"),
                     bag.GetPropertyValue<double>("Width"), bag.GetPropertyValue<double>("Height"));
 
