@@ -1,21 +1,24 @@
 using Caliburn.Micro;
 using Tobii.Common.Logging;
 using Tobii.EyeX.Integration.Framework;
+using Tobii.EyeX.Interaction.Tray.TrayEdi;
 using Tobii.EyeX.Interaction.Tray.TrayIcon;
 
 namespace Tobii.EyeX.Interaction.Tray.TestModules
 {
     /// <summary>
-    /// Test hook for the tray icon: a click opens its right-click menu, and the state is the
-    /// icon's current image or its tooltip text.
+    /// Test hook for the tray icon: a click opens and closes its right-click menu, and the state is
+    /// the eye pair of the eye-position icon (while tracking), else the icon's image, or its tooltip text.
     /// </summary>
     public class TrayIconTestModule : ITestModule
     {
         private readonly ITrayIcon _trayIcon;
+        private readonly IEdiUpdater _ediUpdater;
 
-        public TrayIconTestModule(ITrayIcon trayIcon)
+        public TrayIconTestModule(ITrayIcon trayIcon, IEdiUpdater ediUpdater)
         {
             _trayIcon = trayIcon;
+            _ediUpdater = ediUpdater;
         }
 
         public void ClickItem(string item)
@@ -34,7 +37,8 @@ namespace Tobii.EyeX.Interaction.Tray.TestModules
                 throw new IntegrationException(Result.NotPossibleInCurrentState);
             }
 
-            Execute.OnUIThreadAsync(async () => trayContextMenu.SimulateOpen());
+            // Closed again at once: an open menu blocks notifications.
+            Execute.OnUIThreadAsync(async () => { trayContextMenu.SimulateOpen(); trayContextMenu.SimulateClose(); });
         }
 
         public string GetTestModuleState(string item)
@@ -42,7 +46,9 @@ namespace Tobii.EyeX.Interaction.Tray.TestModules
             this.LogInfo("IntegrationTests: GetTestModuleState of " + item);
             if (item == IntegrationIds.TrayIcon_Icon)
             {
-                return _trayIcon.TrayIconImage.ToString();
+                return _ediUpdater.TryGetEyePairFromImage(_trayIcon.Icon, out var hasRightEye, out var hasLeftEye)
+                    ? "EyePair Right=" + hasRightEye + " Left=" + hasLeftEye
+                    : _trayIcon.TrayIconImage.ToString();
             }
 
             if (item == IntegrationIds.TrayIcon_ToolTip)

@@ -49,12 +49,14 @@ namespace Tobii.EyeX.Interaction.Tray.TestModules
 
             var available = false;
             var enabled = false;
-            // The menu is filled on every opening, so it is opened first, as a right click does.
+            // The menu is filled on every opening, so it is opened first, as a right click does,
+            // and closed after reading, since an open menu blocks notifications.
             Execute.OnUIThread(() =>
             {
                 _trayContextMenu.SimulateOpen();
                 available = _trayContextMenu.IsMenuItemAvailable(item);
                 enabled = _trayContextMenu.IsMenuItemEnabled(item);
+                _trayContextMenu.SimulateClose();
             });
 
             if (!available)

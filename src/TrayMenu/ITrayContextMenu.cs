@@ -16,9 +16,10 @@ namespace Tobii.EyeX.Interaction.Tray.TrayMenu
         void AddSeparator();
         void Halt();
         /// <summary>
-        /// SimulateOpen and ClickOnMenuItem drive the menu without a mouse.
+        /// SimulateOpen, SimulateClose and ClickOnMenuItem drive the menu without a mouse.
         /// </summary>
         void SimulateOpen();
+        void SimulateClose();
         void ClickOnMenuItem(string name);
         bool IsMenuItemEnabled(string name);
         bool IsMenuItemAvailable(string name);

@@ -82,6 +82,12 @@ namespace Tobii.EyeX.Interaction.Tray.TrayMenu
             OnOpening(new CancelEventArgs(false));
         }
 
+        public void SimulateClose()
+        {
+            // Runs the same closing path as a real close: statistics and ContextMenuClosed.
+            OnClosed(new ToolStripDropDownClosedEventArgs(ToolStripDropDownCloseReason.CloseCalled));
+        }
+
         /// <summary>
         /// Item names are the keys passed to AddTrayContextMenuItem; an unknown name is logged and
         /// ignored.

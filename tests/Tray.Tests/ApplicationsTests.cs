@@ -122,15 +122,15 @@ namespace Tray.Tests
     internal static class TestProgram
     {
         /// <summary>
-        /// The program's container in normal or simulator mode. The mode is a static flag, so it is
-        /// set and read under a lock and put back to normal.
+        /// The program's container in normal, simulator or integration-test mode. The mode is a
+        /// static flag, so it is set and read under a lock and put back to normal.
         /// </summary>
-        public static IWindsorContainer CreateContainer(bool simulator = false)
+        public static IWindsorContainer CreateContainer(bool simulator = false, bool integrationTests = false)
         {
             lock (typeof(TrayBootstrapper))
             {
                 TrayBootstrapper.UseSimulator = simulator;
-                TrayBootstrapper.EnableIntegrationTests = false;
+                TrayBootstrapper.EnableIntegrationTests = integrationTests;
                 try
                 {
                     return TrayBootstrapper.CreateContainer();
@@ -138,6 +138,7 @@ namespace Tray.Tests
                 finally
                 {
                     TrayBootstrapper.UseSimulator = false;
+                    TrayBootstrapper.EnableIntegrationTests = false;
                 }
             }
         }

@@ -49,6 +49,8 @@ namespace Tobii.EyeX.Interaction.Settings.Configuration
 
     public class TraySettings
     {
+        /// <summary>Port on 127.0.0.1 where the command messenger takes integration-test commands (--enableIntegrationTests).</summary>
+        public int IntegrationTestPort { get; set; }
         public TrayNotificationSettings TrayNotitifcationSettings { get; set; } = new TrayNotificationSettings();
     }
 

@@ -1,8 +1,9 @@
 // Stand-in for the suite's integration test framework (Tobii.EyeX.Integration.Framework and
 // .TestModule): the test module contract, the ids of the items the tray's test modules serve, the
-// failure a module reports, and the command messenger that would hand test commands to the
-// modules. Plain: the messenger keeps the started modules; no outside test driver is connected here,
-// so no command reaches them.
+// failure a module reports, and the command messenger that hands test commands to the modules.
+// Small: the messenger takes an outside test runner's commands over TCP on 127.0.0.1, at the port
+// of the setting Tray.IntegrationTestPort, one a line: "<moduleId> click <item>" answers "ok",
+// "<moduleId> state <item>" answers the state, and a failure answers its Result name.
 namespace Tobii.EyeX.Integration.Framework
 {
     using System;
@@ -82,7 +83,12 @@ namespace Tobii.EyeX.Integration.Framework.TestModule
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Threading.Tasks;
+    using Tobii.EyeX.Interaction.Settings.Configuration;
 
     public interface ICommandMessenger
     {
@@ -92,19 +98,29 @@ namespace Tobii.EyeX.Integration.Framework.TestModule
     }
 
     /// <summary>
-    /// Keeps the started test modules by id until stopped. No outside test driver is connected, so
-    /// no command reaches them.
+    /// Keeps the started test modules by id and answers commands for them on 127.0.0.1 until
+    /// stopped; each connection is served line by line, one command at a time.
     /// </summary>
     public class CommandMessenger : ICommandMessenger, IDisposable
     {
         private readonly object _lock = new object();
+        private readonly IUserSettings _userSettings;
         private Dictionary<string, ITestModule> _testModules = new Dictionary<string, ITestModule>();
+        private TcpListener _listener;
+
+        public CommandMessenger(IUserSettings userSettings)
+        {
+            _userSettings = userSettings;
+        }
 
         public void Start(IEnumerable<ITestModule> testModules)
         {
             lock (_lock)
             {
                 _testModules = (testModules ?? Enumerable.Empty<ITestModule>()).ToDictionary(m => m.TestModuleId);
+                _listener = new TcpListener(IPAddress.Loopback, _userSettings.Tray.IntegrationTestPort);
+                _listener.Start();
+                Task.Run(() => Listen(_listener));
             }
         }
 
@@ -112,6 +128,8 @@ namespace Tobii.EyeX.Integration.Framework.TestModule
         {
             lock (_lock)
             {
+                _listener?.Stop();
+                _listener = null;
                 _testModules = new Dictionary<string, ITestModule>();
             }
         }
@@ -119,6 +137,63 @@ namespace Tobii.EyeX.Integration.Framework.TestModule
         public void Dispose()
         {
             Stop();
+        }
+
+        private async Task Listen(TcpListener listener)
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return; // stopped
+                }
+                _ = Task.Run(() => Serve(client));
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            using (var reader = new StreamReader(client.GetStream()))
+            using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true })
+            {
+                string command;
+                while ((command = reader.ReadLine()) != null)
+                {
+                    writer.WriteLine(Answer(command.Trim().Split(new[] { ' ' }, 3)));
+                }
+            }
+        }
+
+        private string Answer(string[] command)
+        {
+            ITestModule module;
+            lock (_lock)
+            {
+                _testModules.TryGetValue(command[0], out module);
+            }
+            try
+            {
+                if (module != null && command.Length == 3 && command[1] == "click")
+                {
+                    module.ClickItem(command[2]);
+                    return "ok";
+                }
+                if (module != null && command.Length == 3 && command[1] == "state")
+                {
+                    return module.GetTestModuleState(command[2]);
+                }
+                throw new IntegrationException(Result.ItemIdNotExisting);
+            }
+            catch (IntegrationException e)
+            {
+                return e.Result.ToString();
+            }
         }
     }
 }
