@@ -109,12 +109,12 @@ namespace Tray.Tests
             {
                 var handler = container.Resolve<IApplicationHandler>();
                 // Panel: Settings; games and apps: Intro, ProductOverview; the manager: EngineCore.
-                // Nothing is installed here and the engine is connected, so nothing starts; an
-                // application without a starter throws.
-                foreach (var application in new[] { TobiiApplication.Settings, TobiiApplication.Intro, TobiiApplication.ProductOverview, TobiiApplication.EngineCore })
-                {
-                    await handler.TryStart(application);
-                }
+                // Nothing is installed here, so those do not start; the engine is connected, so its
+                // start succeeds at once. An application without a starter throws.
+                Assert.False(await handler.TryStart(TobiiApplication.Settings));
+                Assert.False(await handler.TryStart(TobiiApplication.Intro));
+                Assert.False(await handler.TryStart(TobiiApplication.ProductOverview));
+                Assert.True(await handler.TryStart(TobiiApplication.EngineCore));
             }
         }
     }

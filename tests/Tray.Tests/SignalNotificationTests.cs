@@ -49,7 +49,7 @@ namespace Tray.Tests
         }
 
         [Fact]
-        public void DimAndTurnOnSignals_EachItsNoticeOnce()
+        public void DimAndTurnOnSignals_EachItsNotice_ShownFlagsStored()
         {
             Signal(SignalledNotificationType.DimScreenNotification);
             Signal(SignalledNotificationType.TurnOnScreenNotification);

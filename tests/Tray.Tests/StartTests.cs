@@ -1,27 +1,25 @@
 // The tests share the program's static start flags, named events and registry: one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Xunit.TestCollectionOrderer("Tray.Tests.RunningTrayManagerLast", "Tray.Tests")]
 
 namespace Tray.Tests
 {
+    using System.Collections.Generic;
     using System.Linq;
     using Castle.MicroKernel;
+    using Castle.MicroKernel.Registration;
     using Castle.Windsor;
     using Castle.Windsor.Diagnostics;
+    using Microsoft.Win32;
     using Tobii.EyeX.Interaction.Tray;
-    using Tobii.EyeX.Interaction.Tray.Applications;
-    using Tobii.EyeX.Interaction.Tray.BlackBars;
     using Tobii.EyeX.Interaction.Tray.Bootstrap;
-    using Tobii.EyeX.Interaction.Tray.ExternalNotifications;
-    using Tobii.EyeX.Interaction.Tray.Oob;
-    using Tobii.EyeX.Interaction.Tray.TrayFeatures;
+    using Tobii.EyeX.Interaction.Tray.TrayIcon;
     using Tobii.EyeX.Interaction.Tray.TrayMenu;
-    using Tobii.EyeX.Interaction.Tray.TrayNotifications;
-    using Tobii.EyeX.Interaction.Tray.TrayPanel;
-    using Tobii.EyeX.Interaction.Tray.Updates;
-    using Tobii.EyeX.Interaction.Tray.Vouchers;
     using Xunit;
+    using Xunit.Abstractions;
+    using Xunit.Sdk;
 
-    /// <summary>Job 1: the container TrayBootstrapper builds, in each start mode, and the modules TrayManager runs.</summary>
+    /// <summary>Job 1: the container TrayBootstrapper builds, in each start mode, and TrayManager's start and halt.</summary>
     public class StartTests
     {
         [Theory]
@@ -50,37 +48,55 @@ namespace Tray.Tests
                 TrayBootstrapper.EnableIntegrationTests = false;
             }
         }
+    }
 
+    [Collection(RunningTrayManagerLast.Collection)]
+    public class TrayManagerStartTests
+    {
         [Fact]
-        public void TrayManagersModulesRunAndHalt()
+        public void TrayManagerRun_OpensThePanelAndFillsTheMenu_HaltEmptiesIt()
         {
-            using (var container = TrayBootstrapper.CreateContainer())
+            using (var registry = new RegistryValues())
+            using (var container = TestProgram.CreateContainer())
             {
-                var modules = new ITrayModule[]
-                {
-                    container.Resolve<IApplicationManager>(),
-                    container.Resolve<ITrayFeatureAvailabilityManager>(),
-                    container.Resolve<ITrayStateProvider>(),
-                    container.Resolve<IOobManager>(),
-                    container.Resolve<TrayMenuBuilder>(),
-                    container.Resolve<ITrayNotificationManager>(),
-                    container.Resolve<IBlackBarsSelectionManager>(),
-                    container.Resolve<IVoucherManager>(),
-                    container.Resolve<ITrayPanelMessageBoardManager>(),
-                    container.Resolve<ISignalNotificationsManager>(),
-                    container.Resolve<IUpdateNotifier>(),
-                };
-                foreach (var module in modules)
-                {
-                    module.Run();
-                }
-                container.Resolve<INonCriticalNotificationScheduler>().Start();
-                container.Resolve<IPreSetupNotificationsManager>().TryActivate();
-                foreach (var module in modules.Reverse())
-                {
-                    module.Halt();
-                }
+                // Set-up has run and the licence is accepted, so the first open is the panel, not the
+                // wizard. The icon waits for a Windows taskbar, so it is not awaited here.
+                registry.Set(Registry.LocalMachine, RegistryValues.EyeX, "HasRunOOBFlow", "True");
+                registry.Set(Registry.LocalMachine, @"SOFTWARE\Tobii\License", "InstalledEulaVersion", "1.0");
+                registry.Set(Registry.LocalMachine, @"SOFTWARE\Tobii\License", "AcknowledgedEulaVersion", "1.0");
+                // Drawing icons needs WPF resources: TrayIconTests' recorder takes the repository's place.
+                container.Register(Component.For<ITrayIconRepository, ISpinnerIconUpdater>().Instance(new TrayIconTests.IconRecorder()));
+                TrayManager manager = null;
+                TestProgram.KeepingSynchronizationContext(() => manager = container.Resolve<TrayManager>());
+                var panelOpened = 0;
+                manager.DisplayRootView += (s, e) => panelOpened++;
+                var menu = container.Resolve<ITrayContextMenu>();
+
+                TestProgram.KeepingSynchronizationContext(manager.Run);
+
+                Assert.Equal(1, panelOpened);
+                menu.SimulateOpen();
+                Assert.True(menu.IsMenuItemAvailable(TrayMenuBuilder.QuitId));
+                menu.SimulateClose();
+
+                manager.Halt();
+                menu.SimulateOpen();
+                Assert.False(menu.IsMenuItemAvailable(TrayMenuBuilder.QuitId));
             }
+        }
+    }
+
+    /// <summary>
+    /// A TrayManager that ran keeps waiting for the open-tray event for the rest of the process (as
+    /// the tray does for its lifetime) and would take that signal from later tests: it runs last.
+    /// </summary>
+    public class RunningTrayManagerLast : ITestCollectionOrderer
+    {
+        public const string Collection = "Running TrayManager";
+
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return new DefaultTestCollectionOrderer().OrderTestCollections(testCollections).OrderBy(c => c.DisplayName == Collection);
         }
     }
 }
