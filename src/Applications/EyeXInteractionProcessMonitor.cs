@@ -55,9 +55,11 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
                 }
                 catch (Win32Exception win32Exception)
                 {
-                    // On access denial the field is kept, and the lookup below overwrites it
-                    // anyway.
+                    // On access denial the old process is released, and the lookup below replaces
+                    // it.
                     this.LogInfo("Exception when accessing EyeX Interaction process: " + win32Exception);
+                    _eyeXInteractionProcess.Exited -= EyeXInteractionProcessOnExited;
+                    _eyeXInteractionProcess.Close();
                 }
                 catch (InvalidOperationException invalidOperationException)
                 {
@@ -95,8 +97,8 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. The field is always nulled in finally, so the next
-        /// IsRunning call searches again.
+        /// Runs on a thread-pool thread. Unless the field already holds a newer process, it is
+        /// nulled in finally, so the next IsRunning call searches again.
         /// </summary>
         private void EyeXInteractionProcessOnExited(object sender, EventArgs eventArgs)
         {
@@ -104,6 +106,13 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
 
             lock (_lock)
             {
+                // A late exit of a process that Refresh has already replaced leaves the new one
+                // alone.
+                if (_eyeXInteractionProcess != null && _eyeXInteractionProcess != sender)
+                {
+                    return;
+                }
+
                 try
                 {
                     if (_eyeXInteractionProcess != null)

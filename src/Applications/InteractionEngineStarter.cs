@@ -73,8 +73,9 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
                 finally
                 {
                     // Always detach, so repeated Start calls do not pile up handlers on the shared
-                    // context.
+                    // context, and only then dispose the event the handler sets.
                     _context.ConnectionStateChanged -= onConnectionChanged;
+                    autoResteEvent.Dispose();
                 }
             });
         }
@@ -86,7 +87,10 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
             const string eyeXEngineIsReady = "Global\\WakeupEngine";
             if (EventWaitHandle.TryOpenExisting(eyeXEngineIsReady, EventWaitHandleRights.Modify, out var eyeXEngineIsReadyHandle))
             {
-                eyeXEngineIsReadyHandle.Set();
+                using (eyeXEngineIsReadyHandle)
+                {
+                    eyeXEngineIsReadyHandle.Set();
+                }
                 return true;
             }
 

@@ -18,18 +18,21 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
         {
             foreach (var process in ListRunningProcesses(processName))
             {
-                try
+                using (process)
                 {
-                    if (!process.WaitForExit(timeout))
+                    try
                     {
+                        if (!process.WaitForExit(timeout))
+                        {
+                            return false;
+                        }
+                    }
+                    catch (System.Exception)
+                    {
+                        // Any failure, such as access denied or an already-exited handle, is
+                        // reported as not ended.
                         return false;
                     }
-                }
-                catch (System.Exception)
-                {
-                    // Any failure, such as access denied or an already-exited handle, is reported
-                    // as not ended.
-                    return false;
                 }
             }
             return true;

@@ -242,7 +242,7 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
             // reports success.
             if (gettingStartedExecutablePath != null)
             {
-                var gettingStartedProcess = new Process
+                using (var gettingStartedProcess = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -251,8 +251,10 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
                         Arguments = "-logFile " + outputLogFilePath
                     },
                     EnableRaisingEvents = true
-                };
-                gettingStartedProcess.Start();
+                })
+                {
+                    gettingStartedProcess.Start();
+                }
             }
         }
 
@@ -263,7 +265,7 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
 
             if (gettingStartedExecutablePath != null)
             {
-                var gettingStartedProcess = new Process
+                using (var gettingStartedProcess = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -272,9 +274,11 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
                         Arguments = "-logFile " + outputLogFilePath
                     },
                     EnableRaisingEvents = true
-                };
-                gettingStartedProcess.Start();
-                gettingStartedProcess.WaitForExit();
+                })
+                {
+                    gettingStartedProcess.Start();
+                    gettingStartedProcess.WaitForExit();
+                }
             }
         }
 
@@ -313,7 +317,10 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
                 return false;
             }
 
-            engineStartupEvent.Set();
+            using (engineStartupEvent)
+            {
+                engineStartupEvent.Set();
+            }
             return true;
         }
 

@@ -48,9 +48,11 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
                 }
                 catch (Win32Exception e)
                 {
-                    // If the old handle cannot be read, the lookup below replaces it without
-                    // unsubscribing.
+                    // If the old handle cannot be read, it is released before the lookup below
+                    // replaces it.
                     this.LogInfo("Exception when accessing EyeX Interaction process: " + e);
+                    _eyeXInteractionProcess.Exited -= EyeXInteractionProcessOnExited;
+                    _eyeXInteractionProcess.Close();
                 }
             }
 
@@ -76,6 +78,11 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
             this.LogInfo("EyeX Interaction process exited");
             lock (_lock)
             {
+                // A late exit of a process that Refresh has already replaced leaves the new one alone.
+                if (_eyeXInteractionProcess != null && _eyeXInteractionProcess != sender)
+                {
+                    return;
+                }
                 try
                 {
                     if (_eyeXInteractionProcess != null)
