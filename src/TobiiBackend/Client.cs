@@ -44,7 +44,7 @@ namespace Tobii.EyeX.Interaction.Tray.TobiiBackend
                 using (var wc = new WebClient())
                 {
                     wc.Headers = new WebHeaderCollection {{"Content-Type", "application/json"}};
-                    var package = "{\"package\"=\"" + requestPackage + "\"}";
+                    var package = "{\"package\":\"" + requestPackage + "\"}";
                     var bytes = Encoding.UTF8.GetBytes(package);
                     wc.Encoding = Encoding.UTF8;
 

@@ -81,25 +81,26 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
         {
             try
             {
-                // This key is opened per call without a using block.
-                var key = Registry.CurrentUser.OpenSubKey(VoucherRegistryKey,RegistryKeyPermissionCheck.ReadSubTree);
-                var campaignId = key?.GetValue("CampaignId");
-
-                if (campaignId == null)
+                using (var key = Registry.CurrentUser.OpenSubKey(VoucherRegistryKey,RegistryKeyPermissionCheck.ReadSubTree))
                 {
-                    return null;
+                    var campaignId = key?.GetValue("CampaignId");
+
+                    if (campaignId == null)
+                    {
+                        return null;
+                    }
+
+                    // A campaign id without a "Notified" value, or a value that is not "True" or
+                    // "False", goes to the catch and returns null.
+                    var notified = Convert.ToBoolean(key.GetValue("Notified").ToString());
+
+                    return new VoucherMessage(string.Empty,
+                                              string.Empty,
+                                              false,
+                                              string.Empty,
+                                              campaignId.ToString(),
+                                              notified);
                 }
-
-                // A campaign id without a "Notified" value, or a value that is not "True" or
-                // "False", goes to the catch and returns null.
-                var notified = Convert.ToBoolean(key.GetValue("Notified").ToString());
-
-                return new VoucherMessage(string.Empty,
-                                          string.Empty,
-                                          false,
-                                          string.Empty,
-                                          campaignId.ToString(),
-                                          notified);
             }
             catch (Exception exception)
             {

@@ -45,13 +45,14 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 
 
         /// <summary>
-        /// Only unsubscribes from events; a pending delayed check is not cancelled here.
+        /// Unsubscribes from events and cancels a pending delayed check; Start schedules anew.
         /// </summary>
         public void Stop()
         {
             this.LogInfo("ContiniousVoucherCheck.Stop");
             _serialNumberStateObserver.Changed -= SerialNumberStateObserver_Changed;
             _oobManager.IsOobModeActiveChanged -= OobManagerOnIsOobModeActiveChanged;
+            CancelTask();
         }
 
 
@@ -158,11 +159,13 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
         {
             try
             {
-                var registryKey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree) ??
-                                  Registry.CurrentUser.CreateSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (registryKey == null)
-                    return;
-                registryKey.SetValue(LastUpdateCheckName, DateTime.Now.ToString(CultureInfo.InvariantCulture));
+                using (var registryKey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree) ??
+                                         Registry.CurrentUser.CreateSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    if (registryKey == null)
+                        return;
+                    registryKey.SetValue(LastUpdateCheckName, DateTime.Now.ToString(CultureInfo.InvariantCulture));
+                }
             }
             catch (Exception e)
             {
@@ -215,6 +218,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
                // value of now.
                registryKey?.SetValue(LastUpdateCheckName, DateTime.Now.ToString(CultureInfo.InvariantCulture));
             }
+            registryKey?.Close();
             nextUpdateTime = nextUpdateTime.AddSeconds(_userSettings.Vouchers.UpdateIntervalS);
             var timeNow = DateTime.Now;
             return nextUpdateTime - timeNow;
@@ -257,8 +261,8 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
             this.LogInfo("ContiniousVoucherCheck.CancelTask");
             if (_tokenSource != null)
             {
-                // Waits at most 250 ms; a check already holding the lock may still finish and
-                // schedule on the old token, which is replaced right after.
+                // Waits at most 250 ms; a check already holding the lock still finishes and
+                // schedules on the old, cancelled token, which is replaced under the lock after it.
                 _tokenSource.Cancel(false);
                 try
                 {
@@ -269,8 +273,11 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
                     //Could Give Exception
                 }
             }
-            _tokenSource = new CancellationTokenSource();
-            _cancellationToken = _tokenSource.Token;
+            lock (_lock)
+            {
+                _tokenSource = new CancellationTokenSource();
+                _cancellationToken = _tokenSource.Token;
+            }
         }
     }
 }

@@ -33,8 +33,9 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
             var webClient = new WebClient();
             webClient.Headers["Content-Type"] = "application/json";
             webClient.UploadDataCompleted += (o, a) => OnReadCompleted(getResponse, a);
+            webClient.UploadDataCompleted += (o, a) => webClient.Dispose();
             // The package is sent both in the query string and in this body.
-            var stringData = "{\"package\"=\"" + voucherPackage + "\"}";
+            var stringData = "{\"package\":\"" + voucherPackage + "\"}";
             var utfData = System.Text.Encoding.UTF8.GetBytes(stringData);
             webClient.Encoding = Encoding.UTF8;
             webClient.UploadDataAsync(new Uri(serviceUri), "POST", utfData);

@@ -154,7 +154,7 @@ namespace Tobii.Stubs.Voucher
             var package = request.QueryString["package"];
             if (string.IsNullOrEmpty(package))
             {
-                // The tray's body is {"package"="…"}, so it is read with a pattern, not as JSON.
+                // The tray's body is {"package":"…"}; the pattern also takes {"package"="…"}.
                 var body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
                 package = Regex.Match(body, "\"package\"\\s*[=:]\\s*\"([^\"]*)\"").Groups[1].Value;
             }
