@@ -81,26 +81,24 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
         {
             try
             {
-                using (var key = Registry.CurrentUser.OpenSubKey(VoucherRegistryKey,RegistryKeyPermissionCheck.ReadSubTree))
+                using var key = Registry.CurrentUser.OpenSubKey(VoucherRegistryKey,RegistryKeyPermissionCheck.ReadSubTree);
+                var campaignId = key?.GetValue("CampaignId");
+
+                if (campaignId == null)
                 {
-                    var campaignId = key?.GetValue("CampaignId");
-
-                    if (campaignId == null)
-                    {
-                        return null;
-                    }
-
-                    // A campaign id without a "Notified" value, or a value that is not "True" or
-                    // "False", goes to the catch and returns null.
-                    var notified = Convert.ToBoolean(key.GetValue("Notified").ToString());
-
-                    return new VoucherMessage(string.Empty,
-                                              string.Empty,
-                                              false,
-                                              string.Empty,
-                                              campaignId.ToString(),
-                                              notified);
+                    return null;
                 }
+
+                // A campaign id without a "Notified" value, or a value that is not "True" or
+                // "False", goes to the catch and returns null.
+                var notified = Convert.ToBoolean(key.GetValue("Notified").ToString());
+
+                return new VoucherMessage(string.Empty,
+                                          string.Empty,
+                                          false,
+                                          string.Empty,
+                                          campaignId.ToString(),
+                                          notified);
             }
             catch (Exception exception)
             {

@@ -159,13 +159,11 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
         {
             try
             {
-                using (var registryKey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree) ??
-                                         Registry.CurrentUser.CreateSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
-                {
-                    if (registryKey == null)
-                        return;
-                    registryKey.SetValue(LastUpdateCheckName, DateTime.Now.ToString(CultureInfo.InvariantCulture));
-                }
+                using var registryKey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree) ??
+                                  Registry.CurrentUser.CreateSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (registryKey == null)
+                    return;
+                registryKey.SetValue(LastUpdateCheckName, DateTime.Now.ToString(CultureInfo.InvariantCulture));
             }
             catch (Exception e)
             {

@@ -29,30 +29,28 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		{
 			try
 			{
-				using (var managementClass = new ManagementClass(managementClassPath))
-				using (var managementObjectCollection = managementClass.GetInstances())
+				using var managementClass = new ManagementClass(managementClassPath);
+				using var managementObjectCollection = managementClass.GetInstances();
+				if (managementObjectCollection.Count == 0)
 				{
-					if (managementObjectCollection.Count == 0)
-					{
-						this.LogWarning("Cannot read bios!");
-						return UnknownTag;
-					}
-					if (managementObjectCollection.Count > 1)
-					{
-						this.LogWarning("There are more than one bios in this computer! This may cause problem.");
-					}
-					foreach (var servicetagObj in managementObjectCollection)
-					{
-						// Non-string values become null through the as cast and are treated like
-						// blanks.
-						var tag = (servicetagObj.Properties[value].Value as string)?.Trim();
-						if (!string.IsNullOrEmpty(tag))
-						{
-							return tag;
-						}
-					}
+					this.LogWarning("Cannot read bios!");
 					return UnknownTag;
 				}
+				if (managementObjectCollection.Count > 1)
+				{
+					this.LogWarning("There are more than one bios in this computer! This may cause problem.");
+				}
+				foreach (var servicetagObj in managementObjectCollection)
+				{
+					// Non-string values become null through the as cast and are treated like
+					// blanks.
+					var tag = (servicetagObj.Properties[value].Value as string)?.Trim();
+					if (!string.IsNullOrEmpty(tag))
+					{
+						return tag;
+					}
+				}
+				return UnknownTag;
 			}
 			catch (Exception e)
 			{

@@ -269,20 +269,18 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		{
 			try
 			{
-				using (var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
+				using var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+				if (subkey == null) return;
+				// Recorded only while a campaign id is stored, so repeated Show false replies
+				// count one redemption.
+				if (subkey.GetValue("CampaignId") != null)
 				{
-					if (subkey == null) return;
-					// Recorded only while a campaign id is stored, so repeated Show false replies
-					// count one redemption.
-					if (subkey.GetValue("CampaignId") != null)
-					{
-						_statisticsRecorder.Record("voucher.redeemed", subkey.GetValue("CampaignId"));
-						subkey.DeleteValue("CampaignId");
-					}
-					if (subkey.GetValue("Notified") != null)
-					{
-						subkey.DeleteValue("Notified");
-					}
+					_statisticsRecorder.Record("voucher.redeemed", subkey.GetValue("CampaignId"));
+					subkey.DeleteValue("CampaignId");
+				}
+				if (subkey.GetValue("Notified") != null)
+				{
+					subkey.DeleteValue("Notified");
 				}
 			}
 			catch (Exception ex)
@@ -295,22 +293,20 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		{
 			try
 			{
-				using (var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree)
-							 ?? Registry.CurrentUser.CreateSubKey(_userSettings.Vouchers.VouchersRegKey))
+				using var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree)
+							 ?? Registry.CurrentUser.CreateSubKey(_userSettings.Vouchers.VouchersRegKey);
+				if (subkey == null)
 				{
-					if (subkey == null)
-					{
-						return;
-					}
-					// Absent on a first voucher and after a different campaign cleared it, so this
-					// counts once per campaign. Later saves from TryNotify do not count.
-					if (subkey.GetValue("CampaignId") == null)
-					{
-						_statisticsRecorder.Record("new.voucher.received", voucher.CampaignId);
-					}
-					subkey.SetValue("CampaignId", voucher.CampaignId);
-					subkey.SetValue("Notified", voucher.Notified);
+					return;
 				}
+				// Absent on a first voucher and after a different campaign cleared it, so this
+				// counts once per campaign. Later saves from TryNotify do not count.
+				if (subkey.GetValue("CampaignId") == null)
+				{
+					_statisticsRecorder.Record("new.voucher.received", voucher.CampaignId);
+				}
+				subkey.SetValue("CampaignId", voucher.CampaignId);
+				subkey.SetValue("Notified", voucher.Notified);
 			}
 			catch (UnauthorizedAccessException ex)
 			{
