@@ -81,8 +81,7 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
         {
             try
             {
-                // This key is opened per call without a using block.
-                var key = Registry.CurrentUser.OpenSubKey(VoucherRegistryKey,RegistryKeyPermissionCheck.ReadSubTree);
+                using var key = Registry.CurrentUser.OpenSubKey(VoucherRegistryKey,RegistryKeyPermissionCheck.ReadSubTree);
                 var campaignId = key?.GetValue("CampaignId");
 
                 if (campaignId == null)

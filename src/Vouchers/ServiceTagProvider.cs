@@ -29,8 +29,8 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		{
 			try
 			{
-				var managementClass = new ManagementClass(managementClassPath);
-				var managementObjectCollection = managementClass.GetInstances();
+				using var managementClass = new ManagementClass(managementClassPath);
+				using var managementObjectCollection = managementClass.GetInstances();
 				if (managementObjectCollection.Count == 0)
 				{
 					this.LogWarning("Cannot read bios!");

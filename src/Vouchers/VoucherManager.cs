@@ -269,7 +269,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		{
 			try
 			{
-				var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+				using var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
 				if (subkey == null) return;
 				// Recorded only while a campaign id is stored, so repeated Show false replies
 				// count one redemption.
@@ -293,7 +293,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		{
 			try
 			{
-				var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree)
+				using var subkey = Registry.CurrentUser.OpenSubKey(_userSettings.Vouchers.VouchersRegKey, RegistryKeyPermissionCheck.ReadWriteSubTree)
 							 ?? Registry.CurrentUser.CreateSubKey(_userSettings.Vouchers.VouchersRegKey);
 				if (subkey == null)
 				{
