@@ -18,21 +18,22 @@ namespace Tobii.EyeX.Interaction.Tray.Applications
         {
             foreach (var process in ListRunningProcesses(processName))
             {
-                using (process)
+                try
                 {
-                    try
+                    if (!process.WaitForExit(timeout))
                     {
-                        if (!process.WaitForExit(timeout))
-                        {
-                            return false;
-                        }
-                    }
-                    catch (System.Exception)
-                    {
-                        // Any failure, such as access denied or an already-exited handle, is
-                        // reported as not ended.
                         return false;
                     }
+                }
+                catch (System.Exception)
+                {
+                    // Any failure, such as access denied or an already-exited handle, is reported
+                    // as not ended.
+                    return false;
+                }
+                finally
+                {
+                    process.Dispose();
                 }
             }
             return true;

@@ -242,7 +242,7 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
             // reports success.
             if (gettingStartedExecutablePath != null)
             {
-                using (var gettingStartedProcess = new Process
+                using var gettingStartedProcess = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -251,10 +251,8 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
                         Arguments = "-logFile " + outputLogFilePath
                     },
                     EnableRaisingEvents = true
-                })
-                {
-                    gettingStartedProcess.Start();
-                }
+                };
+                gettingStartedProcess.Start();
             }
         }
 
@@ -265,7 +263,7 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
 
             if (gettingStartedExecutablePath != null)
             {
-                using (var gettingStartedProcess = new Process
+                using var gettingStartedProcess = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -274,11 +272,9 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
                         Arguments = "-logFile " + outputLogFilePath
                     },
                     EnableRaisingEvents = true
-                })
-                {
-                    gettingStartedProcess.Start();
-                    gettingStartedProcess.WaitForExit();
-                }
+                };
+                gettingStartedProcess.Start();
+                gettingStartedProcess.WaitForExit();
             }
         }
 

@@ -71,11 +71,9 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
             public void Stop(int processId)
             {
                 // Throws if the process has already gone, and that error reaches the caller.
-                using (var p = Process.GetProcessById(processId))
-                {
-                    this.LogInfo($"Stopping process '{p.ProcessName}' ({p.Id})");
-                    p.Kill();
-                }
+                using var p = Process.GetProcessById(processId);
+                this.LogInfo($"Stopping process '{p.ProcessName}' ({p.Id})");
+                p.Kill();
             }
         }
     }
