@@ -208,7 +208,7 @@ namespace Tobii.EyeX.Interaction.Tray {
                     OpenTrayEventHandler.StartWaitingForOpenTrayEvent().Wait();
                     this.LogInfo("Another process signalled to open tray panel");
                     _statisticsRecorder.Record("traypanel.opened", "other");
-                    OpenTrayPanel();
+                    Execute.OnUIThread(OpenTrayPanel);
                 }
             });
         }
@@ -263,23 +263,23 @@ namespace Tobii.EyeX.Interaction.Tray {
 
                     int retryCounter = 0;
                     do {
-                        var process = Process.Start(path, "Tobii.EyeX.Tray.exe");
-
-                        if (process != null) {
-                            // A run that exceeds 1 s counts as a timeout and is retried. That
-                            // process is not waited on again, so attempts can overlap.
-                            if (process.WaitForExit(1000)) {
-                                if (process.ExitCode == 0) {
-                                    this.LogInfo("Tray item visibility: OK");
-                                    return; //Success!
+                        using (var process = Process.Start(path, "Tobii.EyeX.Tray.exe")) {
+                            if (process != null) {
+                                // A run that exceeds 1 s counts as a timeout and is retried. That
+                                // process is not waited on again, so attempts can overlap.
+                                if (process.WaitForExit(1000)) {
+                                    if (process.ExitCode == 0) {
+                                        this.LogInfo("Tray item visibility: OK");
+                                        return; //Success!
+                                    }
+                                    this.LogInfo("Tray item visibility: Failed");
+                                } else {
+                                    this.LogInfo("Tray item visibility: Timeout");
                                 }
-                                this.LogInfo("Tray item visibility: Failed");
-                            } else {
-                                this.LogInfo("Tray item visibility: Timeout");
                             }
-                        }
-                        else {
-                            this.LogInfo("Tray item visibility: Unable to start process");
+                            else {
+                                this.LogInfo("Tray item visibility: Unable to start process");
+                            }
                         }
 
                         if (_cancellationToken.IsCancellationRequested) {
@@ -307,16 +307,17 @@ namespace Tobii.EyeX.Interaction.Tray {
 
             this.LogInfo("TrayManager.Halting...");
 
-            // Set before cancelling so the icon-placement task wakes up and sees the cancellation
-            // instead of blocking forever.
-            _autoResetEvent.Set();
+            // Cancelled before the event is set, so the icon-placement task wakes up and sees the
+            // cancellation instead of blocking forever.
             _tokenSource.Cancel(false);
+            _autoResetEvent.Set();
 
             _trayIcon.MouseLeftClick -= TrayIconOnMouseLeftClick;
             _trayIcon.MouseDoubleClick -= TrayIconOnMouseLeftClick;
             _trayIcon.Halt();
 
             _trayPanel.OnClosed -= TrayPanelOnOnClosed;
+            _trayPanel.OnOpened -= TrayPanelOnOnOpened;
             _trayPanel.Halt();
 
             _trayContextMenu.ContextMenuOpening -= TrayContextMenuOnContextMenuOpening;

@@ -91,6 +91,7 @@ namespace Tobii.EyeX.Interaction.Tray.BlackBars
         {
             _nonNativeAspectRatioAdaptionActiveStateObserver.Changed -= NonNativeAspectRatioAdaptionActiveStateObserverOnChanged;
             _trayStateProvider.TrayStateChanged -= TrayStateProviderOnTrayStateChanged;
+            _oobManager.IsOobModeActiveChanged -= OobManagerOnIsOobModeActiveChanged;
             _screenManager.TrackedScreenBoundsChanged -= OnTrackedScreenBoundsChanged;
 
             NeedUserConfirmationChanged -= BlackBarsSelectionManagerOnNeedUserConfirmationChanged;

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Tobii.Common.Logging;
 using Tobii.EyeX.Common.FirmwareUpdateContract;
 using Tobii.EyeX.Interaction.Foundation.States;
+using Tobii.Interaction;
 
 namespace Tobii.EyeX.Interaction.Tray.Foundation
 {
@@ -15,7 +16,7 @@ namespace Tobii.EyeX.Interaction.Tray.Foundation
         private const int FirmwareUpdateTimeoutMs = 9000;
         private readonly IFirmwareUpdateStateObserver _stateObserver;
         private readonly IStartFirmwareUpdateStateProvider _readyToStartFirmwareUpdateStateProvider;
-        private bool _stateChanged;
+        private volatile bool _stateChanged;
         private FirmwareUpdateInformation _firmwareUpdateInformation;
 
         public FirmwareUpdateStateSignaller(IFirmwareUpdateStateObserver stateObserver, IStartFirmwareUpdateStateProvider readyToStartFirmwareUpdateStateProvider)
@@ -26,13 +27,13 @@ namespace Tobii.EyeX.Interaction.Tray.Foundation
             // Any state from the engine marks the pending timeout as satisfied.
             _stateObserver.Changed += (sender, value) =>
             {
-                FirmwareUpdateInformation =  value.GetValueOrDefault(new FirmwareUpdateInformation());
+                FirmwareUpdateInformation = new FirmwareUpdateInformation { State = value.GetValueOrDefault() };
                 _stateChanged = true;
             };
 
             // Initial value is set through the field, so no Changed event is raised during
             // construction.
-            _firmwareUpdateInformation = _stateObserver.GetValueOrDefault(new FirmwareUpdateInformation());
+            _firmwareUpdateInformation = new FirmwareUpdateInformation { State = _stateObserver.GetValueOrDefault() };
             _readyToStartFirmwareUpdateStateProvider.Changed += ReadyToStartFirmwareUpdateStateProviderOnChanged;
         }
 
@@ -55,10 +56,10 @@ namespace Tobii.EyeX.Interaction.Tray.Foundation
             if (engineStateValue.IsValid)
             {
                 this.LogInfo("Ready to start firmware update state change " + engineStateValue.Value);
-                Changed?.Invoke(this, new FirmwareUpdateInformation() {State = FirmwareUpdateInformation.UpdateState.Downloading});
-                // Cleared after raising Downloading, so only a later engine state can stop the
+                // Cleared before raising Downloading, so any engine state from then on stops the
                 // Error event.
                 _stateChanged = false;
+                Changed?.Invoke(this, new FirmwareUpdateInformation() {State = FirmwareUpdateInformation.UpdateState.Downloading});
 
                 // The continuation runs on a pool thread, so Changed may be raised off the UI
                 // thread.

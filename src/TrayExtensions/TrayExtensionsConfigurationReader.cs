@@ -72,18 +72,20 @@ namespace Tobii.EyeX.Interaction.Tray.TrayExtensions
                     if (subKeyNames != null)
                         foreach (var keyName in subKeyNames)
                         {
-                            var trayExtensionRegKey = trayExtensionsKey.OpenSubKey(keyName);
-                            if (trayExtensionRegKey == null) continue;
-                            // Subkeys with no values are skipped before looking for an install
-                            // path.
-                            if (trayExtensionRegKey.ValueCount == 0) continue;
-                            var installedExtensionConfigPath = GetInstalledExtensionConfigPath(trayExtensionRegKey);
-                            if (!installedExtensionConfigPath.IsNullOrEmpty())
+                            using (var trayExtensionRegKey = trayExtensionsKey.OpenSubKey(keyName))
                             {
-                                var extensionFromJson = GetInstalledExtensionFromJson(installedExtensionConfigPath);
-                                if (extensionFromJson != null)
+                                if (trayExtensionRegKey == null) continue;
+                                // Subkeys with no values are skipped before looking for an install
+                                // path.
+                                if (trayExtensionRegKey.ValueCount == 0) continue;
+                                var installedExtensionConfigPath = GetInstalledExtensionConfigPath(trayExtensionRegKey);
+                                if (!installedExtensionConfigPath.IsNullOrEmpty())
                                 {
-                                    extensionsList.Add(extensionFromJson);
+                                    var extensionFromJson = GetInstalledExtensionFromJson(installedExtensionConfigPath);
+                                    if (extensionFromJson != null)
+                                    {
+                                        extensionsList.Add(extensionFromJson);
+                                    }
                                 }
                             }
                         }
@@ -243,13 +245,16 @@ namespace Tobii.EyeX.Interaction.Tray.TrayExtensions
                     if (subKeyNames != null)
                         foreach (var keyName in subKeyNames)
                         {
-                            // The display name must match exactly, including case.
-                            var programName = uninstallKey.OpenSubKey(keyName)?.GetValue("DisplayName");
-                            if (programName == null || !Equals(programName, programDisplayName)) continue;
-                            // Only the first matching entry is used; a missing InstallLocation
-                            // gives an empty string, which callers treat as not installed.
-                            return uninstallKey.OpenSubKey(keyName)?.GetValue("InstallLocation", string.Empty)
-                                .ToString();
+                            using (var programKey = uninstallKey.OpenSubKey(keyName))
+                            {
+                                // The display name must match exactly, including case.
+                                var programName = programKey?.GetValue("DisplayName");
+                                if (programName == null || !Equals(programName, programDisplayName)) continue;
+                                // Only the first matching entry is used; a missing InstallLocation
+                                // gives an empty string, which callers treat as not installed.
+                                return programKey.GetValue("InstallLocation", string.Empty)
+                                    .ToString();
+                            }
                         }
                 }
             }

@@ -108,6 +108,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 			if (e.IsValid)
 			{
 				_eyeTrackerGeneration = e.Value;
+				Refresh();
 			}
 		}
 

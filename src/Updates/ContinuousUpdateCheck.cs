@@ -25,6 +25,7 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 		private const int CheckInterval = 1000 * 10;
 
 		private bool _quit;
+		private int _loop;
 
 		public ContinuousUpdateCheck(IUpdateCheckClient client)
 		{
@@ -39,13 +40,14 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 		public void Start()
 		{
 			_quit = false;
+			var loop = ++_loop;
 			Task.Factory.StartNew(async () =>
 			{
 				// Thread.Sleep is used instead of await, so this long-running thread is held for
 				// the whole delay.
 				Thread.Sleep(DelayedStartTime);
 
-				while (!_quit)
+				while (!_quit && loop == _loop)
 				{
 					try
 					{

@@ -51,14 +51,14 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 					{
 						break;
 					}
+					// The handle is reset by hand before each run, so a signal that arrives during
+					// the run starts one more check.
+					waitHandle.Reset();
 					this.LogInfo("Start check for updates");
 
 					var didHaveToInstallUpdates = await _softwareUpdateFlow.RunCheckForUpdates();
 					this.LogInfo("Checked for updates ended with result " + didHaveToInstallUpdates);
 					CheckForUpdateSignaller.SignalCheckForUpdatesDone();
-					// The handle is reset by hand after each run, so each signal starts exactly
-					// one check.
-					waitHandle.Reset();
 				}
 			}
 			finally

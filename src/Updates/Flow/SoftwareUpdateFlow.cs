@@ -96,12 +96,13 @@ namespace Tobii.EyeX.Interaction.Tray.Updates.Flow
 
                 // Keeps results from arriving before the checking page has been visible for at
                 // least two seconds, so it does not just flash.
+                _waitForCheckForUpdatesEvent?.Dispose();
                 _waitForCheckForUpdatesEvent = new AutoResetEvent(false);
                 var timer = new System.Timers.Timer(2000 /*ms*/);
                 timer.Elapsed += (sender, args) =>
                 {
                     _waitForCheckForUpdatesEvent.Set();
-                    timer.Stop();
+                    timer.Dispose();
                 };
                 timer.Start();
 
