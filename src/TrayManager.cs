@@ -263,23 +263,23 @@ namespace Tobii.EyeX.Interaction.Tray {
 
                     int retryCounter = 0;
                     do {
-                        using (var process = Process.Start(path, "Tobii.EyeX.Tray.exe")) {
-                            if (process != null) {
-                                // A run that exceeds 1 s counts as a timeout and is retried. That
-                                // process is not waited on again, so attempts can overlap.
-                                if (process.WaitForExit(1000)) {
-                                    if (process.ExitCode == 0) {
-                                        this.LogInfo("Tray item visibility: OK");
-                                        return; //Success!
-                                    }
-                                    this.LogInfo("Tray item visibility: Failed");
-                                } else {
-                                    this.LogInfo("Tray item visibility: Timeout");
+                        using var process = Process.Start(path, "Tobii.EyeX.Tray.exe");
+
+                        if (process != null) {
+                            // A run that exceeds 1 s counts as a timeout and is retried. That
+                            // process is not waited on again, so attempts can overlap.
+                            if (process.WaitForExit(1000)) {
+                                if (process.ExitCode == 0) {
+                                    this.LogInfo("Tray item visibility: OK");
+                                    return; //Success!
                                 }
+                                this.LogInfo("Tray item visibility: Failed");
+                            } else {
+                                this.LogInfo("Tray item visibility: Timeout");
                             }
-                            else {
-                                this.LogInfo("Tray item visibility: Unable to start process");
-                            }
+                        }
+                        else {
+                            this.LogInfo("Tray item visibility: Unable to start process");
                         }
 
                         if (_cancellationToken.IsCancellationRequested) {

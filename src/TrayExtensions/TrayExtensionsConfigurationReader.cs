@@ -72,20 +72,18 @@ namespace Tobii.EyeX.Interaction.Tray.TrayExtensions
                     if (subKeyNames != null)
                         foreach (var keyName in subKeyNames)
                         {
-                            using (var trayExtensionRegKey = trayExtensionsKey.OpenSubKey(keyName))
+                            using var trayExtensionRegKey = trayExtensionsKey.OpenSubKey(keyName);
+                            if (trayExtensionRegKey == null) continue;
+                            // Subkeys with no values are skipped before looking for an install
+                            // path.
+                            if (trayExtensionRegKey.ValueCount == 0) continue;
+                            var installedExtensionConfigPath = GetInstalledExtensionConfigPath(trayExtensionRegKey);
+                            if (!installedExtensionConfigPath.IsNullOrEmpty())
                             {
-                                if (trayExtensionRegKey == null) continue;
-                                // Subkeys with no values are skipped before looking for an install
-                                // path.
-                                if (trayExtensionRegKey.ValueCount == 0) continue;
-                                var installedExtensionConfigPath = GetInstalledExtensionConfigPath(trayExtensionRegKey);
-                                if (!installedExtensionConfigPath.IsNullOrEmpty())
+                                var extensionFromJson = GetInstalledExtensionFromJson(installedExtensionConfigPath);
+                                if (extensionFromJson != null)
                                 {
-                                    var extensionFromJson = GetInstalledExtensionFromJson(installedExtensionConfigPath);
-                                    if (extensionFromJson != null)
-                                    {
-                                        extensionsList.Add(extensionFromJson);
-                                    }
+                                    extensionsList.Add(extensionFromJson);
                                 }
                             }
                         }
@@ -245,16 +243,14 @@ namespace Tobii.EyeX.Interaction.Tray.TrayExtensions
                     if (subKeyNames != null)
                         foreach (var keyName in subKeyNames)
                         {
-                            using (var programKey = uninstallKey.OpenSubKey(keyName))
-                            {
-                                // The display name must match exactly, including case.
-                                var programName = programKey?.GetValue("DisplayName");
-                                if (programName == null || !Equals(programName, programDisplayName)) continue;
-                                // Only the first matching entry is used; a missing InstallLocation
-                                // gives an empty string, which callers treat as not installed.
-                                return programKey.GetValue("InstallLocation", string.Empty)
-                                    .ToString();
-                            }
+                            // The display name must match exactly, including case.
+                            using var programKey = uninstallKey.OpenSubKey(keyName);
+                            var programName = programKey?.GetValue("DisplayName");
+                            if (programName == null || !Equals(programName, programDisplayName)) continue;
+                            // Only the first matching entry is used; a missing InstallLocation
+                            // gives an empty string, which callers treat as not installed.
+                            return programKey.GetValue("InstallLocation", string.Empty)
+                                .ToString();
                         }
                 }
             }
