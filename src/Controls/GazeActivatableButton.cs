@@ -227,6 +227,8 @@ namespace Tobii.EyeX.Interaction.Tray.Controls
                 _delayedActivationFocusTimer.Tick += DelayedActivationFocusTimerOnTick;
                 if (_startTimer != null)
                 {
+                    // SetStartActivationFocusTimeout may have added it already.
+                    _startTimer.Tick -= StartTimerOnTick;
                     _startTimer.Tick += StartTimerOnTick;
                 }
                 HasDelayedActivationFocus = this.GetHasTentativeActivationFocus();

@@ -7,12 +7,12 @@ using Tobii.EyeX.Interaction.Tray.TrayIcon;
 namespace Tobii.EyeX.Interaction.Tray.TrayEdi
 {
 	/// <summary>
-	/// Keyed by the eye pair's hash code, so two pairs sharing a hash share one icon.
+	/// Keyed by the eye pair itself, so two pairs sharing a hash code keep their own icons.
 	/// </summary>
 	internal class EdiIconCache
 	{
 		// A cache of already generated icons, with the most recent icons stored last in the list.
-		private readonly LinkedList<System.Tuple<int, Icon>> _cachedIcons = new LinkedList<System.Tuple<int, Icon>>();
+		private readonly LinkedList<System.Tuple<EyePair, Icon>> _cachedIcons = new LinkedList<System.Tuple<EyePair, Icon>>();
 
 		private const int MaxCachedIcons = 16;
 
@@ -27,7 +27,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
 		public bool TryGetValue(EyePair eyePair, out Icon icon)
 		{
 			icon = _cachedIcons
-				.Where(cachedIcon => cachedIcon.Item1 == eyePair.GetHashCode())
+				.Where(cachedIcon => cachedIcon.Item1 == eyePair)
 				.Select(cachedIcon => cachedIcon.Item2)
 				.FirstOrFallback(null);
 
@@ -37,7 +37,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
 		public bool TryGetHashCode(Icon icon, out int hashCode)
 		{
 			hashCode = _cachedIcons.Where(cachedIcon => cachedIcon.Item2 == icon)
-				.Select(cachedIcon => cachedIcon.Item1).FirstOrDefault();
+				.Select(cachedIcon => cachedIcon.Item1.GetHashCode()).FirstOrDefault();
 			// A cached hash of 0 is indistinguishable from a miss and reports false.
 			return hashCode != 0;
 		}
@@ -45,7 +45,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
 		public bool TryGetEyePairHashCode(Icon icon, out int eyePairHashCode)
 		{
 			eyePairHashCode = _cachedIcons.Where(cachedIcon => cachedIcon.Item2 == icon)
-				.Select(cachedIcon => cachedIcon.Item1).FirstOrDefault();
+				.Select(cachedIcon => cachedIcon.Item1.GetHashCode()).FirstOrDefault();
 			return eyePairHashCode != 0;
 		}
 
@@ -68,7 +68,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
 				}
 			}
 
-			_cachedIcons.AddLast(new System.Tuple<int, Icon>(eyePair.GetHashCode(), icon));
+			_cachedIcons.AddLast(new System.Tuple<EyePair, Icon>(eyePair, icon));
 		}
 
 		public void Dispose()

@@ -258,8 +258,11 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
                     rightX = Math.Max(rightX, MaxEyeSunkCutoff);
                     rightX = Math.Min(rightX, _iconSize - MaxEyeSunkCutoff - (2 * _eyeRadius));
 
-                    // Unlike the other branches, the Y value here is not clamped.
-                    graphics.DrawImage(_eyeBitmap, new Rectangle(rightX, eyePair.RightY - _eyeRadius, _eyeBitmap.Width, _eyeBitmap.Height));
+                    var righty = eyePair.RightY - _eyeRadius;
+                    righty = Math.Max(righty, MaxEyeSunkCutoff);
+                    righty = Math.Min(righty, _iconSize - MaxEyeSunkCutoff - (2 * _eyeRadius));
+
+                    graphics.DrawImage(_eyeBitmap, new Rectangle(rightX, righty, _eyeBitmap.Width, _eyeBitmap.Height));
                 }
 
                 if (addBadge)

@@ -5,11 +5,11 @@ using System.Drawing;
 namespace Tobii.EyeX.Interaction.Tray.TrayIcon
 {
     /// <summary>
-    /// Caches one icon per image so each is created only once.
+    /// Caches one icon per image and badge flag so each is created only once.
     /// </summary>
     public class TrayIconRepository : DisposableBase, ITrayIconRepository
     {
-        private readonly Dictionary<TrayIconImage, Icon> _iconCache = new Dictionary<TrayIconImage, Icon>();
+        private readonly Dictionary<(TrayIconImage, bool), Icon> _iconCache = new Dictionary<(TrayIconImage, bool), Icon>();
         private readonly Dictionary<TrayIconImage, string> _iconPaths 
             = new Dictionary<TrayIconImage, string>
         {
@@ -32,14 +32,14 @@ namespace Tobii.EyeX.Interaction.Tray.TrayIcon
         public Icon GetIconFor(TrayIconImage trayIconImage, bool addBadge)
         {
             // HACK: Prevent the DeleteObject crash in TrayIconUtils.
-            if (_iconCache.ContainsKey(trayIconImage))
+            if (_iconCache.ContainsKey((trayIconImage, addBadge)))
             {
-                return _iconCache[trayIconImage];
+                return _iconCache[(trayIconImage, addBadge)];
             }
 
             // An image with no path entry throws KeyNotFoundException.
             var icon = TrayIconUtils.CreateIcon(_iconPaths[trayIconImage], addBadge);
-            _iconCache.Add(trayIconImage, icon);
+            _iconCache.Add((trayIconImage, addBadge), icon);
             return icon;
         }
 

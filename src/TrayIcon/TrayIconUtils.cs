@@ -82,11 +82,11 @@ namespace Tobii.EyeX.Interaction.Tray.TrayIcon
         /// </summary>
         private static Drawing.Icon CreateIconFromPng(Stream resourceStream, bool addBadge)
         {
-            var bitmap = new Drawing.Bitmap(resourceStream);
+            using var bitmap = new Drawing.Bitmap(resourceStream);
             var width = bitmap.Width;
             // The canvas is width by width, so a non-square source is stretched to a square rather
             // than cropped.
-            var resultBitmap = new Drawing.Bitmap(width, width);
+            using var resultBitmap = new Drawing.Bitmap(width, width);
             using (var graphics = Graphics.FromImage(resultBitmap))
             {
                 graphics.SmoothingMode = SmoothingMode.Default;

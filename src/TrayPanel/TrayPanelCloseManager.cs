@@ -130,7 +130,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
                 // Only a lock closes the view. Unlock and other switch reasons are ignored.
                 case SessionSwitchReason.SessionLock:
                     this.LogDebug("Closing tray due to session event.");
-                    Execute.OnUIThreadAsync(async () => ClosableViewModel.HideTopMostView());
+                    Execute.OnUIThreadAsync(() => ClosableViewModel.HideWindow());
                     break;
                 default:
                     break;

@@ -11,10 +11,9 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
     {
         private readonly ITrayFeatureAvailabilityManager _trayFeatureAvailabilityManager;
         /// <summary>
-        /// Starts at zero and is only set on the first availability change, so Height reads zero
-        /// until the manager raises that event.
+        /// Starts at the base panel size and follows each availability change.
         /// </summary>
-        private double _height ;
+        private double _height = DefaultTrayPanelSize;
         public event EventHandler TrayPanelHeightChanged;
         private const int DefaultTrayPanelSize = 557;
         private const int SingleItemHeight = 90;

@@ -76,13 +76,10 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
             UpdateTrayPanelMessageBoardItem();
         }
 
-        /// <summary>
-        /// Only the voucher handler is removed; the integration-info handler stays attached after
-        /// Halt.
-        /// </summary>
         public void Halt()
         {
             _voucherManager.ActiveVoucherChanged -= ActiveVoucherManagerOnActiveVoucherChanged;
+            _oemIntegrationInfo.Changed -= OemIntegrationInfoOnChanged;
         }
 
         private void UpdateTrayPanelMessageBoardItem()

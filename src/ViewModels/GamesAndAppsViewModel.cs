@@ -125,8 +125,9 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
                 Process.Start(uri);
                 HideTrayPanel();
             }
-            catch (Win32Exception)
+            catch (Win32Exception exception)
             {
+                this.LogError("Method 'GoToWeb' could not open " + uri, exception);
             }
             catch (Exception exception)
             {

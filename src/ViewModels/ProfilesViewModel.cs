@@ -201,8 +201,8 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
         public override double WindowWidth { get { return 400d; } }
 
         /// <summary>
-        /// Setting the generation raises CanCreateNewProfile. Item CanCalibrate flags are updated
-        /// only on the next list rebuild.
+        /// Setting the generation raises CanCreateNewProfile and CanCalibrate. Item CanCalibrate
+        /// flags are updated only on the next list rebuild.
         /// </summary>
         public string EyeTrackerGeneration
         {
@@ -211,6 +211,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
             {
                 _eyeTrackerGeneration = value;
                 NotifyOfPropertyChange(() => CanCreateNewProfile);
+                NotifyOfPropertyChange(() => CanCalibrate);
             }
         }
 

@@ -116,7 +116,9 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
                 }
                 catch (HttpRequestException e)
                 {
-                    this.LogInfo("Cancelled send feedback " + Environment.NewLine + e);
+                    // The form keeps the feedback and no confirmation is shown.
+                    this.LogError("Failed to send feedback", e);
+                    return;
                 }
             }
             // Hide during sending cancels the token, so the panel closes without the confirmation

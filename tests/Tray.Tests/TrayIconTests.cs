@@ -15,6 +15,7 @@ namespace Tray.Tests
     using Castle.MicroKernel.Registration;
     using Castle.Windsor;
     using Microsoft.Win32;
+    using Tobii.EyeX.Common.Mathematics;
     using Tobii.EyeX.Interaction.Foundation.Device;
     using Tobii.EyeX.Interaction.Settings.Configuration;
     using Tobii.EyeX.Interaction.Tray;
@@ -22,6 +23,7 @@ namespace Tray.Tests
     using Tobii.EyeX.Interaction.Tray.Foundation;
     using Tobii.EyeX.Interaction.Tray.Simulator;
     using Tobii.EyeX.Interaction.Tray.TobiiBackend;
+    using Tobii.EyeX.Interaction.Tray.TrayEdi;
     using Tobii.EyeX.Interaction.Tray.TrayIcon;
     using Tobii.EyeX.Interaction.Tray.Vouchers;
     using Tobii.EyeX.Interaction.UI.Common.Localization;
@@ -72,6 +74,29 @@ namespace Tray.Tests
             _trayState.TrayState = TrayState.Tracking;
             Assert.Equal((TrayIconImage.NoGaze, false), _icons.Last);
             AssertTooltip(LanguageResources.TrayIcon_ToolTip_Tracking);
+        }
+
+        [Fact]
+        public async Task EyePositionIcon_OnePerEyePair()
+        {
+            TestProgram.KeepingSynchronizationContext(_trayIcon.Run);
+            // Started as TrayIconManager starts it while tracking; not halted, as freeing its icons
+            // needs user32.
+            var edi = new EdiUpdater(_container.Resolve<IEdiEyePositionStateObserver>(), _trayIcon, _icons, _container.Resolve<IVoucherManager>());
+            edi.StartUpdating(false);
+            var shown = _trayIcon.Icon;
+            // Eye pairs on the 128-pixel icon: the left eye at (60, 60), then at (61, 37), the right
+            // eye at (80, 80); the two pairs' hash codes are equal.
+            foreach (var left in new[] { new Vector2(1 - 60 / 128.0, 60 / 128.0), new Vector2(1 - 61 / 128.0, 37 / 128.0) })
+            {
+                var eyes = new PropertyBag();
+                eyes.Populate(new { Left = left, Right = new Vector2(1 - 80 / 128.0, 80 / 128.0) });
+                await _container.Resolve<IContext>().SetStateAsync("status.edi.eyepositions", eyes);
+                var before = shown;
+                SpinWait.SpinUntil(() => !ReferenceEquals(_trayIcon.Icon, before), 2000);
+                Assert.NotSame(before, shown = _trayIcon.Icon);
+            }
+            edi.StopUpdating();
         }
 
         [Fact]

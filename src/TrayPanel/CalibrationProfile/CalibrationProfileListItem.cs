@@ -152,8 +152,8 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel.CalibrationProfile
                 if (_isSelected != value)
                 {
                     _isSelected = value;
-                    // CanUndoDelete and IsEnabled also depend on IsSelected but are not notified
-                    // here.
+                    this.NotifyOfPropertyChange(() => IsEnabled);
+                    this.NotifyOfPropertyChange(() => CanUndoDelete);
                     this.NotifyOfPropertyChange(() => CanDelete);
                     NotifyOfPropertyChange("IsSelected");
                 }

@@ -288,9 +288,9 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
             var prevPosition = latestUsablePoints.ElementAt(latestUsablePoints.Count - 2);
 
             var actualPositionIndex = latestPoints.FindLastIndex(p => p != null && p.Value.X.Equals(actualPosition.X) && p.Value.Y.Equals(actualPosition.Y));
-            // Indices are found by matching coordinates, so repeated identical points can shift
-            // these indices.
-            var prevPositionIndex = latestPoints.FindIndex(p => p != null && p.Value.X.Equals(prevPosition.X) && p.Value.Y.Equals(prevPosition.Y));
+            // Searched back from just before the actual position, so identical coordinates seen
+            // earlier are not taken.
+            var prevPositionIndex = latestPoints.FindLastIndex(actualPositionIndex - 1, p => p != null && p.Value.X.Equals(prevPosition.X) && p.Value.Y.Equals(prevPosition.Y));
 
             var actualIndex = latestPoints.Count - 1 - actualPositionIndex;
             var indexInRow = actualPositionIndex - prevPositionIndex;

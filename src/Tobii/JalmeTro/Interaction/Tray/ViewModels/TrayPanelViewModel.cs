@@ -677,12 +677,17 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
 
             //show busyMarker while window is visible
             TrayPanelBusyMarker busyMarker = new TrayPanelBusyMarker(this, false, true);
-            // A new handler is added on every open and is never removed.
-            viewModel.VisibilityChanged += (sender, visible) =>
+            // Each open adds a handler that removes itself on the hide.
+            EventHandler<bool> hidden = null;
+            hidden = (sender, visible) =>
             {
                 if (!visible)
+                {
+                    viewModel.VisibilityChanged -= hidden;
                     Execute.OnUIThreadAsync(async () => busyMarker.Dispose());
+                }
             };
+            viewModel.VisibilityChanged += hidden;
             
             _windowManager.ShowWindow(viewModel, settings: settings);
         }
@@ -886,6 +891,7 @@ namespace Tobii.EyeX.Interaction.Tray.ViewModels
             _profileNameStateObserver.Changed -= ProfileNameStateObserverOnChanged;
             SystemEvents.DisplaySettingsChanged -= SystemEventsOnDisplaySettingsChanged;
             _trayPanelMessageManager.TrayPanelMessageChanged -= TrayPanelMessageManagerOnTrayPanelMessageChanged;
+            _trayPanelMessageBoardManager.CurrentTrayPanelMessageBoardItemChanged -= TrayPanelMessageBoardManagerOnCurrentTrayPanelMessageBoardItemChanged;
             _trayFeatureAvailabilityManager.TrayFeatureAvailabilityChanged -= OnTrayFeatureAvailabilityChanged;
             _trayPanelHeightAdjustor.TrayPanelHeightChanged -= TrayPanelHeightAdjustorOnTrayPanelHeightChanged;
             _voucherManager.ActiveVoucherChanged -= OnActiveVoucherChanged;
