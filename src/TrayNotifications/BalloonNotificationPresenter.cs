@@ -56,8 +56,17 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                 this.LogInfo("Disable notifications");
                 _enabled = false;
                 // Clears the balloon on screen as well, so a disabled presenter shows nothing
-                // until Enable or a forced notification.
-                RemoveCurrentNotification();
+                // until Enable or a forced notification. The current one goes back to the head of
+                // the queue, so it shows again after Enable.
+                lock (_notificationLock)
+                {
+                    if (_currentNotification != null)
+                    {
+                        _notifications = new Queue<UserNotification>(new[] { _currentNotification }.Concat(_notifications));
+                    }
+
+                    RemoveCurrentNotification();
+                }
             }
         }
 
@@ -103,8 +112,6 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                 if (_currentNotification != null
                     && _currentNotification.Id == notificationIdentity)
                 {
-                    // Removing the current notification does not show the next one; the queue
-                    // waits for the next add, enable or response.
                     RemoveCurrentNotification();
                 }
 
@@ -114,6 +121,8 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                     // keeping their order.
                     _notifications = new Queue<UserNotification>(_notifications.Where(x => x.Id != notificationIdentity));
                 }
+
+                DisplayNextNotificationInQueue();
             }
         }
 

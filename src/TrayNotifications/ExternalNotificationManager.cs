@@ -171,7 +171,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                 true, // Set Notification as external
                 acceptableResponseType,
                 ticket);
-            _notificationPresenter.EnqueueNotification(userNotification);
+            _notificationPresenter.AddNotification(userNotification);
         }
 
         private static NotificationIdentity GetNotificationId(ExternalNotificationId notificationId)

@@ -38,7 +38,15 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                 _disabled = true;
                 // The current tip is removed but stays at the head of the queue, so it can show
                 // again after Enable.
-                RemoveCurrentNotification();
+                lock (_notificationLock)
+                {
+                    if (_currentNotification != null)
+                    {
+                        _currentNotification.Displayed = false;
+                    }
+
+                    RemoveCurrentNotification();
+                }
             }
         }
 
@@ -91,13 +99,16 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                 {
                     RemoveCurrentNotification();
                 }
-                else if (_notifications.Any(x => x.Id == notificationIdentity))
+
+                if (_notifications.Any(x => x.Id == notificationIdentity))
                 {
                     // Queue has no removal by item, so it is rebuilt without the matching ids,
                     // keeping their order.
                     _notifications =
                         new Queue<UserNotification>(_notifications.Where(x => x.Id != notificationIdentity));
                 }
+
+                DisplayNextNotificationInQueue();
             }
         }
 
@@ -122,9 +133,9 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                     return;
                 }
 
-                // Dequeued here, so DequeCurrentNotification later finds it at the head only if it
-                // was queued again.
-                DisplayNotification(_notifications.Dequeue());
+                // Left at the head while shown; DequeCurrentNotification takes it off once it is
+                // acted on or times out.
+                DisplayNotification(_notifications.Peek());
             }
         }
 
@@ -190,7 +201,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
 
         private void NotifyIconOnBalloonTipClicked(object sender, EventArgs eventArgs)
         {
-            if (_currentNotification.Id == NotificationIdentity.UpdateFound)
+            if (_currentNotification?.Id == NotificationIdentity.UpdateFound)
             {
                 _statisticRecorder.Record("updates.softwareupdate.notification.clicked");
             }
@@ -205,9 +216,9 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
             // actual action when the user has given it input on the actual balloon, and not outside.
             var mouseY = Control.MousePosition.Y;
             var mouseX = Control.MousePosition.X;
-            if (mouseY > Screen.PrimaryScreen.WorkingArea.Height ||
+            if (mouseY > Screen.PrimaryScreen.WorkingArea.Bottom ||
                 mouseY < Screen.PrimaryScreen.WorkingArea.Y ||
-                mouseX > Screen.PrimaryScreen.WorkingArea.Width ||
+                mouseX > Screen.PrimaryScreen.WorkingArea.Right ||
                 mouseX < Screen.PrimaryScreen.WorkingArea.X)
             {
                 return;

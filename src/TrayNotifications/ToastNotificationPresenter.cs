@@ -30,7 +30,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
 
         public void AddNotification(UserNotification notification)
         {
-            lock (_notificationLock)
+            lock (_enabledLock)
             {
                 // While disabled, notifications are dropped, not queued, unlike the balloon
                 // presenter.
@@ -89,11 +89,11 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
         {
             var split = notificationArgs.Split(new []{','}, 4);
             // Anything else gives an empty result with default identity and response type.
-            if (split.Length == 4 && Enum.TryParse(split[0], out NotificationIdentity notificationIdentity))
+            if (split.Length == 4 && Enum.TryParse(split[0], out NotificationIdentity notificationIdentity) && Guid.TryParse(split[1], out Guid id))
             {
                 return new NotificationResponseEventArgs {
                     NotificationIdentity = notificationIdentity,
-                    Id = Guid.Parse(split[1]),
+                    Id = id,
                     NotificationTicket = split[2],
                     Arguments = split[3],
                     ResponseType = responseType

@@ -16,6 +16,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
         private readonly IEnumerable<INotificationProvider> _notificationProviders;
         private readonly INotificationPresenter _notificationPresenter;
         private bool _trayStateValid;
+        private System.Threading.CancellationTokenSource _openTrayEventCancellation;
 
         public TrayNotificationManager(
             INotificationPresenterFactory notificationPresenterFactory,
@@ -49,6 +50,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
         public override void Halt()
         {
             base.Halt();
+            _openTrayEventCancellation?.Cancel();
 
             _notificationPresenter.NotificationResponded -= NotificationResponded;
 
@@ -103,12 +105,13 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
 
         private void StartTaskForOpenTrayEvent()
         {
-            // Runs forever on a pool thread with no exit, even after Halt.
+            // Runs on a pool thread until Halt cancels it; each Run starts a new one.
+            var cancellation = _openTrayEventCancellation = new System.Threading.CancellationTokenSource();
             System.Threading.Tasks.Task.Run(() =>
             {
                 while (true)
                 {
-                    PassToastArgumentsEventHandler.StartWaitingForPassToastArgumentsEvent().Wait();
+                    PassToastArgumentsEventHandler.StartWaitingForPassToastArgumentsEvent().Wait(cancellation.Token);
 
                     this.LogInfo("Another process signalled to activate tray panel using toast activation");
 
@@ -121,7 +124,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
                     // signal.
                     ToastNotificationsStorage.SetLastActivatedNotificationArgs("");
                 }
-            });
+            }, cancellation.Token);
         }
 
         public void HandleStartupActivations(string arguments)

@@ -110,7 +110,7 @@ namespace Tray.Tests
         [Fact]
         public void Held_WhileAnyBlockReasonStandsOrTheTrayStateIsInvalid()
         {
-            // Run follows the tray state. Only here: its toast-event loop never ends.
+            // Run follows the tray state; Dispose's Halt ends its toast-event loop.
             _manager.Run();
             _manager.Block(NotificationBlockReason.TrayOpen);
             _manager.Block(NotificationBlockReason.ContextMenuOpen);
@@ -123,6 +123,12 @@ namespace Tray.Tests
             Assert.Equal("", _balloon.BalloonTipTitle ?? "");
 
             _trayState.TrayState = TrayState.Tracking;
+            Assert.Equal(LanguageResources.DimScreenFeatureNotification_MessageHeading_Default, _balloon.BalloonTipTitle);
+
+            // A balloon on screen when the tray opens shows again when it closes, before the next.
+            _manager.Block(NotificationBlockReason.TrayOpen);
+            _signals.SimulateNotificationSignal(SignalledNotificationType.TurnOnScreenNotification);
+            _manager.CancelBlock(NotificationBlockReason.TrayOpen);
             Assert.Equal(LanguageResources.DimScreenFeatureNotification_MessageHeading_Default, _balloon.BalloonTipTitle);
         }
 
