@@ -70,8 +70,7 @@ namespace Tobii.EyeX.Interaction.Tray {
             var foundArguments = false;
             foreach (var arg in Environment.GetCommandLineArgs()) {
                 if (arg.IsProtocolUrl()) {
-                    var args = arg;
-                    ToastNotificationsStorage.SetLastActivatedNotificationArgs(args);
+                    ToastNotificationsStorage.SetLastActivatedNotificationArgs(arg);
                     PassToastArgumentsEventHandler.NotifyToReadStoredToastActivation();
 
                     foundArguments = true;
