@@ -236,7 +236,7 @@ namespace Tobii.EyeX.Interaction.Tray {
                     Execute.OnUIThread(_trayIconManager.ShowShuttingDown);
                     // The 100 ms delay gives the "shutting down" icon state time to show before
                     // the application shuts down.
-                    Task.Delay(100).ContinueWith(task1 => {
+                    Task.Delay(100).ContinueWith(task => {
                         this.LogInfo("Application shutdown - Shutdown!");
                         Execute.OnUIThreadAsync(async () => System.Windows.Application.Current.Shutdown());
                     });
