@@ -16,10 +16,10 @@ namespace Tobii.EyeX.Interaction.Tray.Controls
         {
             this.SetValue(Behaviors.IsTentativeFocusEnabledProperty, true);
             this.SetValue(Behaviors.IsActivatableProperty, true);
-            Behaviors.AddActivationFocusChangedHandler(this, Handler);
+            Behaviors.AddActivationFocusChangedHandler(this, OnActivationFocusChanged);
         }
 
-        private void Handler(object sender, ActivationFocusChangedRoutedEventArgs activationFocusChangedRoutedEventArgs)
+        private void OnActivationFocusChanged(object sender, ActivationFocusChangedRoutedEventArgs activationFocusChangedRoutedEventArgs)
         {
             // Only gaining activation focus moves keyboard focus; losing it leaves focus where it
             // is.

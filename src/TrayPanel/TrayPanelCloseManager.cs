@@ -22,9 +22,9 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
         private readonly IKeyboard _keyBoardHook;
         private readonly INativeWindowUtils _nativeWindowUtils;
 
-        public TrayPanelCloseManager(IMouseFactory mouseHookDevice, IKeyboard keyBoardHook, INativeWindowUtils nativeWindowUtils)
+        public TrayPanelCloseManager(IMouseFactory mouseFactory, IKeyboard keyBoardHook, INativeWindowUtils nativeWindowUtils)
         {
-            _mouseHookDevice = mouseHookDevice.Create(EventSourceType.EyeXInteractionTray);
+            _mouseHookDevice = mouseFactory.Create(EventSourceType.EyeXInteractionTray);
             _keyBoardHook = keyBoardHook;
             _nativeWindowUtils = nativeWindowUtils;
         }

@@ -222,13 +222,13 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel
             Process.Start(_supportLink);
         }
 
-        private void BlackBarsSelectionManagerOnNeedUserConfirmationChanged(object sender, bool b)
+        private void BlackBarsSelectionManagerOnNeedUserConfirmationChanged(object sender, bool needUserConfirmation)
         {
             // Takes the base class state lock so the flag update and refresh do not interleave
             // with a tray-state refresh.
             lock (HandleStateChangedLock)
             {
-                _showConfirmScreenAdjustmentsMessage = b;
+                _showConfirmScreenAdjustmentsMessage = needUserConfirmation;
                 Refresh();
             }
         }
