@@ -309,7 +309,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
         public static double GetColorDarken(Point? eyePosition)
         {
             const double minDistance = 0.2;
-            const double maxDistance = 255;
+            const double maxDarken = 255;
 
             double distanceFromEdge;
 
@@ -338,18 +338,18 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
                 distanceFromEdge = double.MaxValue;
             }
 
-            double color;
+            double darken;
             if (distanceFromEdge <= 0)
             {
-                color = maxDistance;
+                darken = maxDarken;
             }
             else
             {
                 // Within 0.2 of an edge the level rises linearly; 0.1 from the edge gives (0.2 −
                 // 0.1) / 0.2 × 255 = 127.5.
-                color = distanceFromEdge < minDistance ? (minDistance - distanceFromEdge)/minDistance*maxDistance : 0;
+                darken = distanceFromEdge < minDistance ? (minDistance - distanceFromEdge)/minDistance*maxDarken : 0;
             }
-            return color;
+            return darken;
         }
     }
 }
