@@ -240,16 +240,13 @@ namespace Tobii.EyeX.Interaction.Tray.TrayPanel.EyePositioning
         /// </summary>
         private void SyncEyesPositioningParameters()
         {
-            var leftArg = LeftEyePosition;
-            var rightArg = RightEyePosition;
-
-            _latestLeftEyePoints.Add(leftArg);
+            _latestLeftEyePoints.Add(LeftEyePosition);
             if (_latestLeftEyePoints.Count > MaxCountOfExtrapolatedGazeDataPosition)
             {
                 _latestLeftEyePoints.RemoveAt(0);
             }
 
-            _latestRightEyePoints.Add(rightArg);
+            _latestRightEyePoints.Add(RightEyePosition);
             if (_latestRightEyePoints.Count > MaxCountOfExtrapolatedGazeDataPosition)
             {
                 _latestRightEyePoints.RemoveAt(0);
