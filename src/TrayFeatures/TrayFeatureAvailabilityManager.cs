@@ -184,35 +184,35 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 			Refresh();
 		}
 
-		private void OnAvailableDeviceGazeCapabilityChanged(ConstraintChangedEventArgs obj)
+		private void OnAvailableDeviceGazeCapabilityChanged(ConstraintChangedEventArgs constraintChangedEventArgs)
 		{
 			lock (HandleStateChangedLock)
 			{
 				// A null event argument is treated as Blocked, which removes Gaze from the derived
 				// set.
-				_availableDeviceGazeConstraintLevel = obj?.NewConstraintLevel ?? ConstraintLevel.Blocked;
+				_availableDeviceGazeConstraintLevel = constraintChangedEventArgs?.NewConstraintLevel ?? ConstraintLevel.Blocked;
 				this.LogInfo(
 					$"OnAvailableDeviceGazeCapabilityChanged: Connected device available capability {_availableDeviceGazeConstraintLevel}");
 				Refresh();
 			}
 		}
 
-		private void OnCurrentDeviceGazeCapabilityChanged(ConstraintChangedEventArgs obj)
+		private void OnCurrentDeviceGazeCapabilityChanged(ConstraintChangedEventArgs constraintChangedEventArgs)
 		{
 			lock (HandleStateChangedLock)
 			{
-				_currentDeviceGazeConstraintLevel = obj?.NewConstraintLevel ?? ConstraintLevel.Blocked;
+				_currentDeviceGazeConstraintLevel = constraintChangedEventArgs?.NewConstraintLevel ?? ConstraintLevel.Blocked;
 				this.LogInfo(
 					$"OnCurrentDeviceGazeCapabilityChanged: Connected device capability {_currentDeviceGazeConstraintLevel}");
 				Refresh();
 			}
 		}
 
-		private void OnHighestEverDeviceGazeCapabilityChanged(ConstraintChangedEventArgs obj)
+		private void OnHighestEverDeviceGazeCapabilityChanged(ConstraintChangedEventArgs constraintChangedEventArgs)
 		{
 			lock (HandleStateChangedLock)
 			{
-				_highestEverDeviceGazeConstraintLevel = obj?.NewConstraintLevel ?? ConstraintLevel.Blocked;
+				_highestEverDeviceGazeConstraintLevel = constraintChangedEventArgs?.NewConstraintLevel ?? ConstraintLevel.Blocked;
 				this.LogInfo(
 					$"OnHighestEverDeviceGazeCapabilityChanged: Highest ever device capability {_highestEverDeviceGazeConstraintLevel}");
 				Refresh();
