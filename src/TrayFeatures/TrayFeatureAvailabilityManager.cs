@@ -318,13 +318,10 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 			this.LogDebug($"RefreshTrayFeatureAvailabilities:{Environment.NewLine}{stringBuilder}");
 		}
 
-		/// <summary>
-		/// Despite the parameter name, callers pass the highest-ever set here.
-		/// </summary>
-		private bool FeatureIsVisible(TrayFeature feature, TrayFeatureSet currentSet, TrayFeatureSet availableSet)
+		private bool FeatureIsVisible(TrayFeature feature, TrayFeatureSet highestEverSet, TrayFeatureSet availableSet)
 		{
 			var requiredFeatureSet = _trayFeatureToRequiredFeatureSetMapping[feature];
-			return (currentSet & requiredFeatureSet.EnabledFeatures) == requiredFeatureSet.EnabledFeatures &&
+			return (highestEverSet & requiredFeatureSet.EnabledFeatures) == requiredFeatureSet.EnabledFeatures &&
 				   (availableSet & requiredFeatureSet.AvailableFeatures) == requiredFeatureSet.AvailableFeatures;
 		}
 
