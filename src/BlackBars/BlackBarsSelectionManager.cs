@@ -156,7 +156,7 @@ namespace Tobii.EyeX.Interaction.Tray.BlackBars
             RefreshNeedUserConfirmation();
         }
 
-        private void OobManagerOnIsOobModeActiveChanged(object sender, bool b)
+        private void OobManagerOnIsOobModeActiveChanged(object sender, bool isOobModeActive)
         {
             RefreshNeedUserConfirmation();
         }

@@ -502,7 +502,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayIcon
             }
         }
 
-        private void OobManagerOnIsOobModeActiveChanged(object sender, bool b)
+        private void OobManagerOnIsOobModeActiveChanged(object sender, bool isOobModeActive)
         {
             UpdateTrayIconAndToolTipText();
         }
