@@ -205,9 +205,9 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
                 return _trayIconRepository.GetIconFor(TrayIconImage.NoGaze, addBadge);
             }
 
-            var icon = new Bitmap(_iconSize, _iconSize);
+            var bitmap = new Bitmap(_iconSize, _iconSize);
 
-            using (var graphics = Graphics.FromImage(icon))
+            using (var graphics = Graphics.FromImage(bitmap))
             {
                 graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
 
@@ -267,13 +267,13 @@ namespace Tobii.EyeX.Interaction.Tray.TrayEdi
 
                 if (addBadge)
                 {
-                    graphics.FillEllipse(TrayIconUtils.BrushForBadge, TrayIconUtils.GetRectangleForBadge(icon.Width));
+                    graphics.FillEllipse(TrayIconUtils.BrushForBadge, TrayIconUtils.GetRectangleForBadge(bitmap.Width));
                 }
             }
 
             // The icon wraps a native handle from GetHicon; the cache owns these icons and
             // releases them on Dispose.
-            Icon iconFromBitmap = Icon.FromHandle(icon.GetHicon());
+            Icon iconFromBitmap = Icon.FromHandle(bitmap.GetHicon());
 
             _iconCache.Add(eyePair, iconFromBitmap);
 
