@@ -184,35 +184,35 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 			Refresh();
 		}
 
-		private void OnAvailableDeviceGazeCapabilityChanged(ConstraintChangedEventArgs obj)
+		private void OnAvailableDeviceGazeCapabilityChanged(ConstraintChangedEventArgs constraintChangedEventArgs)
 		{
 			lock (HandleStateChangedLock)
 			{
 				// A null event argument is treated as Blocked, which removes Gaze from the derived
 				// set.
-				_availableDeviceGazeConstraintLevel = obj?.NewConstraintLevel ?? ConstraintLevel.Blocked;
+				_availableDeviceGazeConstraintLevel = constraintChangedEventArgs?.NewConstraintLevel ?? ConstraintLevel.Blocked;
 				this.LogInfo(
 					$"OnAvailableDeviceGazeCapabilityChanged: Connected device available capability {_availableDeviceGazeConstraintLevel}");
 				Refresh();
 			}
 		}
 
-		private void OnCurrentDeviceGazeCapabilityChanged(ConstraintChangedEventArgs obj)
+		private void OnCurrentDeviceGazeCapabilityChanged(ConstraintChangedEventArgs constraintChangedEventArgs)
 		{
 			lock (HandleStateChangedLock)
 			{
-				_currentDeviceGazeConstraintLevel = obj?.NewConstraintLevel ?? ConstraintLevel.Blocked;
+				_currentDeviceGazeConstraintLevel = constraintChangedEventArgs?.NewConstraintLevel ?? ConstraintLevel.Blocked;
 				this.LogInfo(
 					$"OnCurrentDeviceGazeCapabilityChanged: Connected device capability {_currentDeviceGazeConstraintLevel}");
 				Refresh();
 			}
 		}
 
-		private void OnHighestEverDeviceGazeCapabilityChanged(ConstraintChangedEventArgs obj)
+		private void OnHighestEverDeviceGazeCapabilityChanged(ConstraintChangedEventArgs constraintChangedEventArgs)
 		{
 			lock (HandleStateChangedLock)
 			{
-				_highestEverDeviceGazeConstraintLevel = obj?.NewConstraintLevel ?? ConstraintLevel.Blocked;
+				_highestEverDeviceGazeConstraintLevel = constraintChangedEventArgs?.NewConstraintLevel ?? ConstraintLevel.Blocked;
 				this.LogInfo(
 					$"OnHighestEverDeviceGazeCapabilityChanged: Highest ever device capability {_highestEverDeviceGazeConstraintLevel}");
 				Refresh();
@@ -318,13 +318,10 @@ namespace Tobii.EyeX.Interaction.Tray.TrayFeatures
 			this.LogDebug($"RefreshTrayFeatureAvailabilities:{Environment.NewLine}{stringBuilder}");
 		}
 
-		/// <summary>
-		/// Despite the parameter name, callers pass the highest-ever set here.
-		/// </summary>
-		private bool FeatureIsVisible(TrayFeature feature, TrayFeatureSet currentSet, TrayFeatureSet availableSet)
+		private bool FeatureIsVisible(TrayFeature feature, TrayFeatureSet highestEverSet, TrayFeatureSet availableSet)
 		{
 			var requiredFeatureSet = _trayFeatureToRequiredFeatureSetMapping[feature];
-			return (currentSet & requiredFeatureSet.EnabledFeatures) == requiredFeatureSet.EnabledFeatures &&
+			return (highestEverSet & requiredFeatureSet.EnabledFeatures) == requiredFeatureSet.EnabledFeatures &&
 				   (availableSet & requiredFeatureSet.AvailableFeatures) == requiredFeatureSet.AvailableFeatures;
 		}
 
