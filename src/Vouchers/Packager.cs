@@ -10,12 +10,12 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 {
     public class Packager : IPackager
     {
-        private readonly IScrambleStringBuilder _scrambleStringProvider;
+        private readonly IScrambleStringBuilder _scrambleStringBuilder;
         private readonly IVoucherData _voucherData;
 
-        public Packager(IScrambleStringBuilder scrambleStringProvider, IVoucherData voucherData)
+        public Packager(IScrambleStringBuilder scrambleStringBuilder, IVoucherData voucherData)
         {
-            _scrambleStringProvider = scrambleStringProvider;
+            _scrambleStringBuilder = scrambleStringBuilder;
             _voucherData = voucherData;
         }
 
@@ -34,7 +34,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
                 var voucherRequest = objectToPackage as VoucherRequest;
                 if (voucherRequest != null)
                 {
-                    jsonString = _scrambleStringProvider.GetScrambledString(voucherRequest, _voucherData.SharedSeed);
+                    jsonString = _scrambleStringBuilder.GetScrambledString(voucherRequest, _voucherData.SharedSeed);
                 }
                 
             }
