@@ -25,7 +25,7 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 		/// Returns the first non-blank trimmed value of the property across all instances, or
 		/// UNKNOWN on no instances, only blank values, or any exception.
 		/// </summary>
-		private string GetValueFromBios(string managementClassPath, string value)
+		private string GetValueFromBios(string managementClassPath, string propertyName)
 		{
 			try
 			{
@@ -40,11 +40,11 @@ namespace Tobii.EyeX.Interaction.Tray.Vouchers
 				{
 					this.LogWarning("There are more than one bios in this computer! This may cause problem.");
 				}
-				foreach (var servicetagObj in managementObjectCollection)
+				foreach (var managementObject in managementObjectCollection)
 				{
 					// Non-string values become null through the as cast and are treated like
 					// blanks.
-					var tag = (servicetagObj.Properties[value].Value as string)?.Trim();
+					var tag = (managementObject.Properties[propertyName].Value as string)?.Trim();
 					if (!string.IsNullOrEmpty(tag))
 					{
 						return tag;
