@@ -48,10 +48,9 @@ namespace Tobii.EyeX.Interaction.Tray.TobiiBackend
                     var bytes = Encoding.UTF8.GetBytes(package);
                     wc.Encoding = Encoding.UTF8;
 
-                    var byteData = await wc.UploadDataTaskAsync(new Uri(completeRequestString), "POST",
+                    resultData = await wc.UploadDataTaskAsync(new Uri(completeRequestString), "POST",
                             bytes)
                         .ConfigureAwait(false);
-                    resultData = byteData;
                 }
             }
             catch(Exception e)

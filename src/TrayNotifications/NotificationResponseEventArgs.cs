@@ -50,8 +50,7 @@ namespace Tobii.EyeX.Interaction.Tray.TrayNotifications
 				return false;
 			}
 			
-			NotificationResponseEventArgs notificationResponseEventArgs = (NotificationResponseEventArgs)obj;
-			return Equals(notificationResponseEventArgs);
+			return Equals((NotificationResponseEventArgs)obj);
 		}
 
 		public override int GetHashCode()
