@@ -99,10 +99,10 @@ namespace Tobii.EyeX.Interaction.Tray.Simulator
 
             // Both capability lists hold every DeviceCapability value, so current and highest-ever
             // can be set independently, even to combinations a real device would not report.
-            foreach (var stateItem in listCapabilities)
+            foreach (var capability in listCapabilities)
             {
-                HighestEverConnectedDeviceCapabilities.Add(stateItem);
-                ConnectedDeviceCapabilities.Add(stateItem);
+                HighestEverConnectedDeviceCapabilities.Add(capability);
+                ConnectedDeviceCapabilities.Add(capability);
             }
 
             // Offers the integration type strings defined by the extensions class; a type added
