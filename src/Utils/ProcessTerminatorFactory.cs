@@ -58,9 +58,9 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
                 IProcess[] processInfos;
                 if (_processManager.TryGetProcessByName(_processName, out processInfos))
                 {
-                    foreach (var processId1 in processInfos.Select(p => p.Id))
+                    foreach (var matchingProcessId in processInfos.Select(p => p.Id))
                     {
-                        _inner.Stop(processId1);
+                        _inner.Stop(matchingProcessId);
                     }
                 }
             }
