@@ -291,12 +291,12 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 		/// T is the element type, so the serializer root is T[]; this must match typeof(Update[])
 		/// in GetPersistedUpdates.
 		/// </summary>
-		private static string SerializeToString<T>(object obj)
+		private static string SerializeToString<T>(object value)
 		{
 			var serializer = new XmlSerializer(typeof(T[]));
 			using (var textWriter = new StringWriter())
 			{
-				serializer.Serialize(textWriter, obj);
+				serializer.Serialize(textWriter, value);
 				return textWriter.ToString();
 			}
 		}
@@ -341,10 +341,10 @@ namespace Tobii.EyeX.Interaction.Tray.Updates
 			}
 		}
 
-		private static T DeserializeFromString<T>(string obj)
+		private static T DeserializeFromString<T>(string xml)
 		{
 			var serializer = new XmlSerializer(typeof(T));
-			using (var strReader = new StringReader(obj))
+			using (var strReader = new StringReader(xml))
 			{
 				return (T)serializer.Deserialize(strReader);
 			}
