@@ -33,11 +33,11 @@ namespace Tobii.EyeX.Interaction.Tray.Utils
             _oobManager.IsOobModeActiveChanged += OobManagerOnIsOobModeActiveChanged;
         }
 
-        private void OobManagerOnIsOobModeActiveChanged(object sender, bool isOobModeActiveChanged)
+        private void OobManagerOnIsOobModeActiveChanged(object sender, bool isOobModeActive)
         {
             // Acts only when the mode turns off, and unsubscribes so listening is never started
             // twice.
-            if (!isOobModeActiveChanged)
+            if (!isOobModeActive)
             {
                 StartListenToTrayStateChange();
                 _oobManager.IsOobModeActiveChanged -= OobManagerOnIsOobModeActiveChanged;
